@@ -1,0 +1,47 @@
+using Autodesk.Revit.Attributes;
+using Autodesk.Revit.DB;
+using Autodesk.Revit.UI;
+using System.Windows.Forms;
+using Application = Autodesk.Revit.ApplicationServices.Application;
+
+namespace TalriTor.UnitConverter {
+    [Transaction(TransactionMode.Manual)]
+    public class CmdUnitConverter : IExternalCommand {
+        public Result Execute(ExternalCommandData commandData, ref string
+            message, ElementSet elements) {
+            UIApplication uiApp = commandData.Application;
+            UIDocument uiDoc = uiApp.ActiveUIDocument;
+            Application app = uiApp.Application;
+            Document doc = uiDoc.Document;
+
+            // Units are reset to the defaults of the current display system, not toggled to the
+            // other one.
+            DisplayUnit du = doc.DisplayUnitSystem;
+            Units units;
+            string message1;
+            // Any value other than METRIC gets imperial units.
+            if (du == DisplayUnit.METRIC) {
+                units = new Units(UnitSystem.Metric);
+                message1 = LocalizedStrings.MsgUnitMetric;
+            } else {
+                units = new Units(UnitSystem.Imperial);
+                message1 = LocalizedStrings.MsgUnitImperial;
+            }
+
+            // SetUnits changes the document, so it needs an open transaction; the command is
+            // marked Manual.
+            using (Transaction t = new Transaction(doc)) {
+                t.Start("SolveRia Unit Switcher");
+                doc.SetUnits(units);
+                t.Commit();
+            }
+
+            // Shown only after the commit, so the message reflects the units already applied.
+            MessageBox.Show(message1, LocalizedStrings.Info,
+                        MessageBoxButtons.OK, MessageBoxIcon.Information);
+
+            return Result.Succeeded;
+        }
+
+    }
+}

@@ -1,0 +1,99 @@
+using Autodesk.Revit.DB;
+using MelroBex.Handlers.Element;
+using TalriTor.Common;
+using System;
+using System.Collections.Generic;
+
+namespace TalriTor.Addon.Element
+{
+    class FloorHandler : BaseTypeHandler, ISlabHandler
+    {
+        public FloorHandler(ElementHandler baseHandler, AttributeHandler attributeHandler) : base(baseHandler, attributeHandler)
+        {
+        }
+
+        public void GetSlabInfo(ref SlabInfo info)
+        {
+            using (Autodesk.Revit.DB.Floor floor = baseHandler.App.ActiveUIDocument.Document.GetElement(info.baseInfo.BT_ElementId()) as Autodesk.Revit.DB.Floor)
+            {
+                // A missing id or an element of another class both end here, since the cast yields
+                // null.
+                if (floor == null) throw new Exception();
+
+                // The level's element id is reported as the floor index, not a storey number.
+                info.baseInfo.FloorIndex = floor.LevelId.IntegerValue;
+
+                if (info.quanitites != null)
+                {
+                    // Top and bottom net surfaces are both set to the one net area value.
+                    info.quanitites.TopNetSurface = floor.BT_NetArea();
+                    info.quanitites.BottomNetSurface = floor.BT_NetArea();
+
+                    // Index 0 holds the gross area and index 1 the gross volume.
+                    double[] RequestedValues = floor.BT_GrossAreaVolume();
+                    info.quanitites.TopGrossSurface = RequestedValues[0];
+                    info.quanitites.BottomGrossSurface = info.quanitites.TopGrossSurface;
+                    info.quanitites.NetVolume = floor.BT_NetVolume();
+                    info.quanitites.GrossVolume = RequestedValues[1];
+
+                    info.quanitites.Perimeter = floor.BT_Perimeter();
+                    // Edge surface is perimeter times thickness, e.g. 40 m perimeter and 0.25 m
+                    // slab gives 10 m².
+                    info.quanitites.EdgeNetSurface = info.quanitites.Perimeter * floor.BT_Thickness();
+                    info.quanitites.EdgeGrossSurface = info.quanitites.EdgeNetSurface;
+                }
+
+                using (CompoundStructure compoundStructure = floor.FloorType.GetCompoundStructure())
+                {
+                    // Some floor types have no compound structure, and then no layers are added.
+                    if (compoundStructure != null)
+                    {
+                        foreach (var layer in compoundStructure.GetLayers())
+                        {
+                            ElementId id = layer.MaterialId;
+
+                            // Layers without a material are skipped; each listed material becomes
+                            // one entry with its volume and projected area converted to metric.
+                            if (id != ElementId.InvalidElementId)
+                            {
+                                // Layers are written even when quantities were not requested, so
+                                // this needs info.quanitites to be set.
+                                info.quanitites.Layers.Add(
+                                    new ElementHandler.LayerQuantity()
+                                    {
+                                        BuildingMaterial = id.ToString(),
+                                        NetVolume = Utils.CovertToM3(floor.GetMaterialVolume(id)),
+                                        ProjectedSurface = Utils.CovertToM2(floor.GetMaterialArea(id, false))
+                                    });
+                            }
+                        }
+                    }
+                }
+            }
+
+            if (info.userData != null)
+            {
+                using (var p = info.userData.GetProperties())
+                {
+                    // A fresh GUID is written on every call, so repeated queries for the same
+                    // floor give different values.
+                    p.SetUniquePropertyValue("guid", Guid.NewGuid().ToString());
+                }
+            }
+        }
+
+
+        /// <summary>
+        /// Lists instance floors only, with type elements excluded, as id strings.
+        /// </summary>
+        public IEnumerable<string> ListSlabs()
+        {
+            var collector = new FilteredElementCollector(baseHandler.App.ActiveUIDocument.Document);
+            ICollection<ElementId> toRetrieve = collector.WhereElementIsNotElementType().OfClass(typeof(Autodesk.Revit.DB.Floor)).ToElementIds();
+            foreach (ElementId id in toRetrieve)
+            {
+                yield return id.ToString();
+            }
+        }
+    }
+}

@@ -1,0 +1,61 @@
+using Autodesk.Revit.UI;
+using MelroBex.Handlers;
+using MelroBex.Handlers.Element;
+using System.Collections.Generic;
+
+namespace TalriTor.Addon
+{
+    /// <summary>
+    /// Routes wall, slab and roof requests to the Revit-specific handlers and runs each request
+    /// inside a Revit event so the API is used in a valid context.
+    /// </summary>
+    class ElementHandler : MelroBex.Handlers.Element.ElementHandler
+    {
+        public UIApplication App { get; set; }
+        private AttributeHandler attributeHandler;
+
+        public ElementHandler(AttributeHandler attributeHandler)
+        {
+            this.attributeHandler = attributeHandler;
+        }
+
+        public override void HandleElement(ElementType elementType, string elementId, Dictionary<string, string> paramters, HTTPJsonRequestCallback callback)
+        {
+            // The base handler runs only once the event fires, so App is set before any type
+            // handler reads it.
+            Common.RevitEvent.Raise((app) =>
+            {
+                App = app;
+                base.HandleElement(elementType, elementId, paramters, callback);
+            });
+        }
+
+        public override void HandleElements(ElementType elementType, Dictionary<string, string> paramters, HTTPJsonRequestCallback callback)
+        {
+            Common.RevitEvent.Raise((app) =>
+            {
+                App = app;
+                base.HandleElements(elementType, paramters, callback);
+            });
+        }
+
+        /// <summary>
+        /// A new handler is created per call, so its layer cache lasts only as long as that
+        /// handler.
+        /// </summary>
+        public override IWallHandler GetWallHandler()
+        {
+            return new Element.WallHandler(this, attributeHandler);
+        }
+
+        public override ISlabHandler GetSlabHandler()
+        {
+            return new Element.FloorHandler(this, attributeHandler);
+        }
+
+        public override IRoofHandler GetRoofHandler()
+        {
+            return new Element.RoofHandler(this, attributeHandler);
+        }
+    }
+}

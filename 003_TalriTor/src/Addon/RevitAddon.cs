@@ -1,0 +1,272 @@
+using Autodesk.Revit.UI;
+using MelroBex;
+using MelroBex.Handlers;
+using TalriTor.Catalogues.Forms;
+using TalriTor.Common;
+using TalriTor.Common.Objects;
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+
+namespace TalriTor.Addon
+{
+    class RevitAddon : MelroBex.Addon
+    {
+        private AttributeHandler attributeHandler;
+        public AttributeHandler AttributeHandler
+        {
+            get
+            {
+                if (this.attributeHandler == null)
+                {
+                    this.attributeHandler = new AttributeHandler();
+                }
+                return this.attributeHandler;
+            }
+        }
+        private string RvtDir { get; set; }
+        private string RfaDir { get; set; }
+        private string TextureDir { get; set; }
+        private int credenatialsAttemptFromSettings = 0;
+        protected ElementImportHandler elementHandler;
+        private AddonCommand catalogue;
+
+        public RevitAddon(string configFile) : base(false, false, 10, new BTVersion { major = 2, minor = 1, build = 0 }, configFile)
+        {
+            this.RvtDir = Settings.Instance.FilesDir;
+            this.RfaDir = Settings.Instance.FamiliesDir;
+            this.TextureDir = Settings.Instance.TextureDir;
+        }
+
+        public void OpenCatalogue(AddonCommand catalogue)
+        {
+            this.catalogue = catalogue;
+            ExecuteAddonCommand(catalogue);
+        }
+
+        public void Init(string brand)
+        {
+            var parent_process = System.Diagnostics.Process.GetCurrentProcess();
+            var parent_window = parent_process.MainWindowHandle;
+            this.InitAddon(parent_window, "revit", brand, true);
+            this.InitServer(24001, 100);
+
+            this.elementHandler = new ElementImportHandler();
+        }
+
+        protected override StatusHandler InitStatusHandler()
+        {
+            return new AddonStatusHandler();
+        }
+
+        protected override ProjectSettings CreateProjectSettings()
+        {
+            return ProjectSettingsCS.Instance;
+        }
+
+        protected override RequestsHandler InitRequestsHandler()
+        {
+            return new RequestHandler(this, this.AttributeHandler);
+        }
+
+        protected override IAttributeHandler InitAttributeHandler()
+        {
+            return this.AttributeHandler;
+        }
+
+        /// <summary>
+        /// Copies every file of an extracted package into one of three folders chosen by name:
+        /// project, drawing and image files go to RvtDir, .txt and .rfa files to RfaDir, and
+        /// anything else is treated as a texture.
+        /// </summary>
+        private IEnumerable<string> GetExtractedFiles(string aPath)
+        {
+            var files = Directory.GetFiles(aPath);
+            var extracted = new List<string>();
+
+            foreach (string file in files)
+            {
+                var finfo = new FileInfo(file);
+                string newPath;
+                // Plain .png files fall through to TextureDir; only .png files whose names start
+                // with "ortho_" count as drawings and go to RvtDir.
+                if (finfo.Name.EndsWith(".rvt") || finfo.Name.EndsWith(".xml") || finfo.Name.EndsWith(".svg") || finfo.Name.EndsWith(".dwg") ||
+                    (finfo.Name.StartsWith("ortho_") && finfo.Name.EndsWith(".png")) || finfo.Name.EndsWith(".jpg"))
+                {
+                    // The directory and file name are concatenated with no separator, so RvtDir,
+                    // RfaDir and TextureDir must already end with a path separator.
+                    newPath = RvtDir + finfo.Name;
+                }
+                else if (finfo.Name.EndsWith(".txt") || finfo.Name.EndsWith(".rfa"))
+                {
+                    newPath = RfaDir + finfo.Name;
+                }
+                else
+                {
+                    newPath = TextureDir + finfo.Name;
+                }
+                // A file that cannot be copied is skipped silently and is left out of the returned
+                // list, so callers may get fewer files than the package holds, or none at all.
+                try
+                {
+                    File.Copy(file, newPath, true);
+                    extracted.Add(newPath);
+                }
+                catch { }
+            }
+            return extracted;
+        }
+
+        /// <summary>
+        /// Which importer runs depends on the catalogue stored by OpenCatalogue, so that call must
+        /// come before the package arrives. Any other command value gets no import and no callback.
+        /// </summary>
+        protected override void ProcessFilesOfDirectory(string aPath, StringCompletedCallback callback)
+        {
+        
+            try
+            {
+                // Material and colour swatch packages are parsed the same way; the choice between
+                // them is made again inside the Revit event, which reads this.catalogue when the
+                // event runs.
+                if (this.catalogue == AddonCommand.KBimTool_Materials || this.catalogue == AddonCommand.KBimTool_RALs)
+                {
+
+                    // When the package holds no .xml file, null is passed to the parser; whatever
+                    // that throws is reported through the catch below as an invalid format.
+                    var material = XmlParser.DeserializeElement<Material>(GetExtractedFiles(aPath).Where(x => x.EndsWith(".xml")).FirstOrDefault());
+                    // Model changes have to run inside a Revit API context, so the import is
+                    // queued with RevitEvent rather than run on this thread. Exceptions thrown
+                    // later inside the queued action are not caught here.
+                    RevitEvent.Raise((app) =>
+                    {
+                        if(this.catalogue == AddonCommand.KBimTool_Materials)
+                        {
+                            elementHandler.ImportMaterial(app, material, callback);
+                        }
+                        else
+                        {
+                            elementHandler.ImportRALs(app, material, callback);
+                        }
+                        
+                    });
+
+                    
+                }
+                else if (this.catalogue == AddonCommand.KBimTool_Sandwiches)
+                {
+                    var sandwich = XmlParser.DeserializeElement<Sandwich>(GetExtractedFiles(aPath).Where(x => x.EndsWith(".xml")).FirstOrDefault());
+                    RevitEvent.Raise((app) =>
+                    {
+                        this.elementHandler.ImportSandwich(app, sandwich, callback);
+                    });
+                }
+                else if (this.catalogue == AddonCommand.KBimTool_Objects)
+                {
+                    var files = GetExtractedFiles(aPath);
+
+                    var family = XmlParser.DeserializeElement<Family>(files.Where(x => x.EndsWith(".xml")).FirstOrDefault());
+                    RevitEvent.Raise((app) =>
+                    {
+                        this.elementHandler.ImportObjects(app, family, callback);
+                    });
+                }
+                else if (this.catalogue == AddonCommand.KBimTool_Cadastre)
+                {
+                    var files = GetExtractedFiles(aPath);
+                    var svg = files.Where(x => x.EndsWith(".svg")).FirstOrDefault();
+                    var txt = files.Where(x => x.EndsWith(".txt")).FirstOrDefault();
+                    // Every .png and .jpg file goes with the drawing, including the "ortho_"
+                    // images that were copied into RvtDir.
+                    var additionalFiles = files.Where(x => x.EndsWith(".png") || x.EndsWith(".jpg"));
+                    RevitEvent.Raise((app) =>
+                    {
+                        this.elementHandler.ImportCadastre(app, svg, txt, additionalFiles, callback);
+                    });
+                }
+                else if (this.catalogue == AddonCommand.KBimTool_CADDetails)
+                {
+
+                    var detail = XmlParser.DeserializeElement<TalriTor.Catalogues.Objects.Detail>(GetExtractedFiles(aPath).Where(x => x.EndsWith(".xml")).FirstOrDefault());
+                    RevitEvent.Raise((app) =>
+                    {
+                        this.elementHandler.ImportDetail(app, detail, callback);
+                    });
+
+                    
+                }
+            }
+            catch (Exception exc)
+            {
+                // Only failures while extracting or parsing reach this point; the callback gets
+                // the message together with the invalid-format code.
+                callback.Completed(exc.Message, (int)AddonError.Invalid_format);
+            }
+        }
+
+
+        protected override void InitHandlers(ref List<AddonHandlerBase> handlers)
+        {
+            return;
+        }
+
+        /// <summary>
+        /// Stored proxy credentials are offered once, on the first request for the saved address.
+        /// After that the counter is never reset, so later requests, including retries after a
+        /// rejected login, always show the login form.
+        /// </summary>
+        protected override void GetCredentialsForRealm(string aResourceURI, bool aIsProxy, string aRealm, int aLastError, StringsCompletedCallback callback)
+        {
+            string address = aResourceURI;
+            if (address == Properties.Settings.Default.ProxyAddress && !String.IsNullOrEmpty(Properties.Settings.Default.ProxyUsername) && !String.IsNullOrEmpty(Properties.Settings.Default.ProxyPassword) && credenatialsAttemptFromSettings == 0)
+            {
+                credenatialsAttemptFromSettings++;
+                callback.Completed(Properties.Settings.Default.ProxyUsername, Properties.Settings.Default.ProxyPassword, (int)Authentization.OK);
+                return;
+            }
+
+            var form = new ProxyLoginForm(address);
+            if (form.ShowDialog() == System.Windows.Forms.DialogResult.OK)
+            {
+                // Username and password are saved to the user settings only when the user asks for
+                // it, and they replace any earlier saved proxy address.
+                if (form.Rememeber)
+                {
+                    Properties.Settings.Default.ProxyAddress = address;
+                    Properties.Settings.Default.ProxyUsername = form.Username;
+                    Properties.Settings.Default.ProxyPassword = form.Password;
+                    Properties.Settings.Default.Save();
+                }
+                callback.Completed(form.Username, form.Password, (int)Authentization.OK);
+            }
+            else
+            {
+                callback.Completed((int)Authentization.Cancel);
+            }
+        }
+
+
+        private ProgressWindow progressWindow;
+        protected override MelroBex.ProgressWindow CreateProgressWindow(IntPtr mainWindow)
+        {
+            this.progressWindow = new ProgressWindow();
+            return this.progressWindow;
+        }
+
+        protected override bool OnDoEvents()
+        {
+            // Pumps the Windows Forms message queue so that progress windows keep repainting while
+            // long work runs on the UI thread.
+            System.Windows.Forms.Application.DoEvents();
+            return true;
+        }
+
+        public ProgressForm GetProgressForm()
+        {
+            // Returns null if CreateProgressWindow has not yet been called.
+            return this.progressWindow.ProgressForm;
+        }
+    }
+}

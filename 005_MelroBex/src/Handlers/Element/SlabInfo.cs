@@ -1,0 +1,100 @@
+using Newtonsoft.Json.Linq;
+
+namespace MelroBex.Handlers.Element
+{
+    /// <summary>
+    /// Per-request slab container. Sections are created only for requested flags, and the others
+    /// stay null.
+    /// </summary>
+    public class SlabInfo : ElementHandler.IElementInfo
+    {
+        public ElementHandler.ElementInfo baseInfo;
+        public readonly SlabAttributes attributes;
+        public readonly SlabPlacement placement;
+        public readonly SlabQuantities quanitites;
+        public readonly Shape3D geometry;
+        public readonly MelroBex.UserData.SolveriaUserData userData;
+        public readonly MelroBex.UserData.IfcProperties ifc;
+
+        /// <summary>
+        /// The slab handler fills in everything past the id and type through the ref call.
+        /// </summary>
+        internal SlabInfo(string id, ElementHandler.ElementProperty properties)
+        {
+            baseInfo.Id = id;
+            baseInfo.ElementType = ElementType.Slab;
+
+            if (properties.HasFlag(ElementHandler.ElementProperty.EAttributes))
+            {
+                attributes = new SlabAttributes();
+            }
+
+            if (properties.HasFlag(ElementHandler.ElementProperty.EPlacement))
+            {
+                placement = new SlabPlacement();
+            }
+
+            if (properties.HasFlag(ElementHandler.ElementProperty.EQuantities))
+            {
+                quanitites = new SlabQuantities();
+            }
+
+            if (properties.HasFlag(ElementHandler.ElementProperty.EGeometry))
+            {
+                geometry = new Shape3D();
+            }
+
+            if (properties.HasFlag(ElementHandler.ElementProperty.EUserData))
+            {
+                userData = new MelroBex.UserData.SolveriaUserData();
+            }
+
+            if (properties.HasFlag(ElementHandler.ElementProperty.EIfc))
+            {
+                ifc = new MelroBex.UserData.IfcProperties();
+            }
+        }
+
+        /// <summary>
+        /// ElementInfo is a struct, so the caller gets a copy of baseInfo.
+        /// </summary>
+        ElementHandler.ElementInfo ElementHandler.IElementInfo.GetBaseInfo()
+        {
+            return baseInfo;
+        }
+
+        IJsonSerializable ElementHandler.IElementInfo.GetAttributes()
+        {
+            return attributes;
+        }
+
+        IJsonSerializable ElementHandler.IElementInfo.GetPlacement()
+        {
+            return placement;
+        }
+
+        Shape3D ElementHandler.IElementInfo.GetGeometry()
+        {
+            return geometry;
+        }
+
+        IJsonSerializable ElementHandler.IElementInfo.GetQuantities()
+        {
+            return quanitites;
+        }
+
+        MelroBex.UserData.SolveriaUserData ElementHandler.IElementInfo.GetUserData()
+        {
+            return userData;
+        }
+
+        /// <summary>
+        /// This is public rather than an explicit implementation, so it can be called directly on a
+        /// SlabInfo.
+        /// </summary>
+        public MelroBex.UserData.IfcProperties GetIfcProperties()
+        {
+            return ifc;
+        }
+    }
+}

@@ -1,0 +1,77 @@
+using System.Collections.Generic;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+
+namespace MelroBex
+{
+	/// <summary>
+	/// Defers serialization: the JSON text is fetched from the source only when written, and
+	/// inserted raw without validation.
+	/// </summary>
+	public class LazyJObject : JObject
+	{
+		IJsonStringable source;
+
+		public LazyJObject(IJsonStringable source)
+		{
+			this.source = source;
+		}
+
+		public override void WriteTo(JsonWriter writer, params JsonConverter[] converters)
+		{
+			string strval = source.ToJsonString();
+			writer.WriteRawValue(strval);
+		}
+	}
+
+	public partial struct Point2D
+		: IJsonSerializable, IJsonDeSerializable
+	{
+		public double X { get; set; }
+		public double Y { get; set; }
+
+		public JObject ToJson()
+		{
+			return new JObject {
+				["x"] = X,
+				["y"] = Y
+			};
+		}
+	}
+
+	public partial class Point3D
+		: IJsonSerializable, IJsonDeSerializable
+	{
+		public double X { get; set; }
+		public double Y { get; set; }
+		public double Z { get; set; }
+
+		public JObject ToJson()
+		{
+			return new JObject {
+				["x"] = X,
+				["y"] = Y,
+				["z"] = Z
+			};
+		}
+	}
+
+	public partial class Path3D
+		: List<Point3D>, IJsonSerializable, IJsonDeSerializable
+	{
+	}
+
+	public partial class Polygon3D
+		: IJsonSerializable, IJsonDeSerializable
+	{
+		public TPoint3D NormaleVector { get; set; }
+		public Path3D Outline { get; set; }
+		public IList<Path3D> Holes { get; set; }
+	}
+
+	public partial class Shape3D
+		: IJsonSerializable, IJsonDeSerializable
+	{
+		public IList<Polygon3D> Faces { get; set; }
+	}
+}
