@@ -81,9 +81,9 @@ namespace MelroBex
 		public readonly double z;
 
 		/// <summary>
-		/// Private, so outside code gets only default(TPoint3D), which is (0, 0, 0).
+		/// Internal, so outside code gets only default(TPoint3D), which is (0, 0, 0).
 		/// </summary>
-		private TPoint3D(double x = 0d, double y = 0d, double z = 0d)
+		internal TPoint3D(double x = 0d, double y = 0d, double z = 0d)
 		{
 			this.x = x;
 			this.y = y;
@@ -158,7 +158,7 @@ namespace MelroBex
 				}
 				return null;
 			};
-			d_showApproval = (text, title) => { return (int)OnApproval(text, title);};
+			d_showApproval = (text, title) => { return (int)OnApproval(title, text);};
 			d_showAlert = (text, title) => { return OnAlert(title, text);};
 			d_showWarning = (text) => { return OnWarning(text);};
 			d_doEvents = () => { return OnDoEvents();};
@@ -267,9 +267,9 @@ namespace MelroBex
 					}
 					catch (System.Exception ex)
 					{
-						aSerialziedJson = new JObject {["message"] = ex.Message, ["stack_trace"] = ex.InnerException != null ? ex.InnerException.StackTrace : ex.StackTrace, ["error"] = ex.HResult}.ToString(Formatting.None);
+						// The JSON parameter is by value, so the error goes back as the code: the HResult, or -5 if that is 0.
+						return ex.HResult != 0 ? ex.HResult : -5;
 					}
-					// Always returns 0, even when the set failed.
 					return 0;
 				};
 				d_getAttributeUserData = (aAttributeType, attributeId, aOutUserData) =>

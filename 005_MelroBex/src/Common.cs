@@ -53,5 +53,10 @@ namespace MelroBex
         public readonly double iPhaseMin;
         public readonly double iPhaseMax;
         public readonly double iPhaseValue;
+
+        internal ProgressWindowInfo(string aTitle, string aPhaseTitle, int aPhases, double aMin, double aMax, double aValue)
+        {
+            iTitle = aTitle; iPhaseTitle = aPhaseTitle; iPhases = aPhases; iPhaseMin = aMin; iPhaseMax = aMax; iPhaseValue = aValue;
+        }
     }
 }

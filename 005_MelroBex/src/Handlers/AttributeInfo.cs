@@ -325,17 +325,16 @@ namespace MelroBex.Handlers.Attribute {
 			AttributeInfo aInfo;
 
 			if (type == AttributeType.BuildingMaterial && this.buildingMaterialHandler != null) {
-				// The building material path wraps the caller's user data object and carries no
-				// details; the other types get a fresh EUserData-only info.
+				// Each path wraps the caller's user data object, so the handler fills it in place.
 				var aBuildingMaterialInfo = new BuildingMaterialInfo (attributeId, ref userData);
 				this.buildingMaterialHandler.GetBuildingMaterialInfo (ref aBuildingMaterialInfo);
 				aInfo = aBuildingMaterialInfo;
 			} else if (type == AttributeType.Sandwich && this.sandwichHandler != null) {
-				var aSandwichInfo = new SandwichInfo (attributeId, AttributeProperty.EUserData);
+				var aSandwichInfo = new SandwichInfo (attributeId, ref userData);
 				this.sandwichHandler.GetSandwichInfo (ref aSandwichInfo);
 				aInfo = aSandwichInfo;
 			} else if (type == AttributeType.Object && this.objectHandler != null) {
-				var aObjectInfo = new ObjectInfo (attributeId, AttributeProperty.EUserData);
+				var aObjectInfo = new ObjectInfo (attributeId, ref userData);
 				this.objectHandler.GetObjectInfo (ref aObjectInfo);
 				aInfo = aObjectInfo;
 			} else if (type == AttributeType.Story && this.storyHandler != null) {
@@ -346,8 +345,8 @@ namespace MelroBex.Handlers.Attribute {
 				throw new Exception ("Unsupported attribute type");
 			}
 
-			// For Story this is always null, because StoryInfo carries no user data.
-			userData = aInfo.GetUserData ();
+			// StoryInfo carries no user data, so the caller's object is kept (empty).
+			userData = aInfo.GetUserData () ?? userData;
 		}
 
 		/// <summary>

@@ -17,16 +17,12 @@ namespace MelroBex.Handlers.Attribute {
 			}
 		}
 
-		/// <summary>
-		/// Reading uses "full_description" while writing uses "FullDescription", so the value does
-		/// not survive a round trip under a single key.
-		/// </summary>
 		public override JObject ToJson ()
 		{
 			var aJson = base.ToJson ();
 
 			if (FullDescription != null) {
-				aJson ["FullDescription"] = FullDescription;
+				aJson ["full_description"] = FullDescription;
 			}
 
 			return aJson;

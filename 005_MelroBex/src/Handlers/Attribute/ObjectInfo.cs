@@ -33,9 +33,8 @@ namespace MelroBex.Handlers.Attribute {
 
 			JToken aValue;
 			if (source.TryGetValue ("object_type", out aValue)) {
-				// Reads ObjectType.GetType() on the current value, so an unset ObjectType (null)
-				// throws here.
-				this.ObjectType = (ObjectType)AdvancedEnum.FromName (this.ObjectType.GetType ().Name, (string)aValue);
+				// The registry is keyed by the type's full name; reading Window makes sure it is filled.
+				this.ObjectType = (ObjectType)AdvancedEnum.FromName (ObjectType.Window.GetType ().FullName, (string)aValue);
 			}
 		}
 

@@ -34,8 +34,8 @@ namespace MelroBex.Handlers.Element {
 
 			aJson ["wall_type"] = WallType.ToString ();
 
-			// These writes index into "contour", so they rely on the base JSON already holding a
-			// "contour" object whenever a pen is set.
+			// The base JSON holds no "contour" object, so it is made before the writes index into it.
+			aJson ["contour"] = aJson ["contour"] ?? new JObject ();
 			if (!String.IsNullOrEmpty (ContourPen)) { aJson ["contour"] ["pen"] = ContourPen; }
 			if (!String.IsNullOrEmpty (ContourPen3D)) { aJson ["contour"] ["pen_3d"] = ContourPen3D; }
 			// The line type is written only when ContourPen is non-empty, not when ContourLineType
