@@ -3,7 +3,7 @@ using torderel.View;
 using torderel.ViewModel.Command;
 using System.Windows.Input;
 using Autodesk.Revit.UI;
-using Solveria.Common.UserData;
+using torderel.Model.Revit.UserData;
 using torderel.ViewModel.HelperClass;
 using System;
 using System.Collections.Generic;
@@ -286,7 +286,7 @@ namespace torderel.ViewModel
                 // category containing "2" loads terrain_2.png, so that resource must exist.
                 TerrainImage = new BitmapImage(
                     new Uri(
-                        string.Format("/solveria-revit-anchor;component/Resources/terrain_{0}.png", terrainCategoryNumber),
+                        string.Format("/{1};component/Resources/terrain_{0}.png", terrainCategoryNumber, typeof(AnchorViewModel).Assembly.GetName().Name),
                         UriKind.Relative));
                 TerrainNumber = terrainCategoryNumber + ".";
                 RaisePropertyChangedEvent("SelectedTerrainIndex");
@@ -505,7 +505,7 @@ namespace torderel.ViewModel
         /// </summary>
         protected void UpdateAnchorFromSchema(AnchorSchema selectedSchema)
         {
-            SelectedSandwich.SelectedAnchors = new ObservableCollection<Solveria.Common.UserData.Anchor>(
+            SelectedSandwich.SelectedAnchors = new ObservableCollection<Anchor>(
                 SelectedSandwich.Anchors.Where(x => x.Schema == selectedSchema.Index));
         }
 

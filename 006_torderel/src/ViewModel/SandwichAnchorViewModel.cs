@@ -1,4 +1,4 @@
-using Solveria.Common.UserData;
+using torderel.Model.Revit.UserData;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 
@@ -65,7 +65,7 @@ namespace torderel.ViewModel
 
                 if (SelectedAnchor != null)
                 {
-                    if (nrkUser != 0 && nrkUser < SelectedAnchor.Nrk)
+                    if (nrkUser != 0 && nrkUser < SelectedAnchor.InSituForce)
                     {
                         SelectedAnchor.Nrk = nrkUser;
                     }

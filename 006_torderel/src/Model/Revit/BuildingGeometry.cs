@@ -110,6 +110,7 @@ namespace torderel.Model.Revit
                 foreach (IList<CurveLoop> xyzAndCurveList2 in xyzAndCurveListList)
                 {
                     Entity.Polygon polygon = new Entity.Polygon();
+                    polygon.Id = etics.Geometry.Polygons.Count + 1;
                     // The type id links polygons of the same wall type to one sandwich definition.
                     // In wind-load mode every polygon gets DEFAULT_SANDWICH_ID.
                     polygon.SandwichDefinitionId = computeAnchors ? hostElement.GetTypeId().IntegerValue : DEFAULT_SANDWICH_ID;
@@ -181,6 +182,7 @@ namespace torderel.Model.Revit
                                                 foreach (CurveLoop curveLoop in xyzAndCurveList4)
                                                 {
                                                     Entity.Polygon polygon2 = new Entity.Polygon();
+                                                    polygon2.Id = etics.Geometry.Polygons.Count + 1;
                                                     polygon2.SandwichDefinitionId = computeAnchors ? hostElement.GetTypeId().IntegerValue : DEFAULT_SANDWICH_ID;
                                                     Entity.Polyline polyline = new Entity.Outline();
                                                     polygon2.Normal = GetPoint(normald);
@@ -293,7 +295,7 @@ namespace torderel.Model.Revit
                 element.MontageType = viewModel.SelectedAnchor.Montage;
                 element.Rpanel = viewModel.SelectedAnchor.Rpanel;
                 element.Rjoint = viewModel.SelectedAnchor.Rjoint;
-                element.Nrk = viewModel.SelectedAnchor.InSituForce;
+                element.Nrk = viewModel.SelectedAnchor.Nrk;
                 element.SystemKlasse = viewModel.SelectedAnchor.SystemKlasse;
                 element.EticsDensity = viewModel.SelectedAnchor.EticsDensity;
                 element.AnchorSchema = viewModel.SelectedAnchor.Schema;
@@ -545,11 +547,11 @@ namespace torderel.Model.Revit
             }
             Family family = null;
 
-            // The template path with ".rft" replaced by "_<guid>.rfa" gives every polygon its own
-            // temporary file next to the template. For example, "anchors.rft" becomes
+            // The template path with its extension replaced by "_<guid>.rfa" gives every polygon its
+            // own temporary file next to the template. For example, "anchors.rft" becomes
             // "anchors_<guid>.rfa". The unique file name also gives each loaded family a name that
             // differs from earlier ones.
-            string tempPath = templateFamilyPath.Replace(RFT_EXT, string.Concat("_", Guid.NewGuid().ToString(), RFA_EXT));
+            string tempPath = Path.ChangeExtension(templateFamilyPath, null) + string.Concat("_", Guid.NewGuid().ToString(), RFA_EXT);
             Autodesk.Revit.DB.Document fdoc = null;
             try
             {
@@ -612,11 +614,11 @@ namespace torderel.Model.Revit
                     {
                         plane = Autodesk.Revit.DB.Plane.CreateByOriginAndBasis(plane.Origin, plane.XVec.Negate(), plane.YVec.Negate());
                     }
-                    else if (plane.Normal.X > 0 && plane.Normal.Y == 0 && plane.Normal.Z > 0d)
+                    else if (polygon.Normal.X > 0 && polygon.Normal.Y == 0 && polygon.Normal.Z > 0d)
                     {
                         plane = Autodesk.Revit.DB.Plane.CreateByOriginAndBasis(plane.Origin, plane.YVec, plane.XVec.Negate());
                     }
-                    else if (plane.Normal.X < 0 && plane.Normal.Y == 0 && plane.Normal.Z < 0d)
+                    else if (polygon.Normal.X < 0 && polygon.Normal.Y == 0 && polygon.Normal.Z < 0d)
                     {
                         plane = Autodesk.Revit.DB.Plane.CreateByOriginAndBasis(plane.Origin, plane.YVec, plane.XVec.Negate());
                     }

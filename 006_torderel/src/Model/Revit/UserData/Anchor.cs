@@ -18,6 +18,15 @@ namespace torderel.Model.Revit.UserData
 
         public double InSituForce { get; set; }
 
+        /// <summary>
+        /// 0 T-schema, 1 W-schema, 2 in the panel axis (P).
+        /// </summary>
+        public int Schema { get; set; }
+
+        public string SystemKlasse { get; set; }
+
+        public double EticsDensity { get; set; }
+
         private double nrk;
         /// <summary>
         /// Nrk stays out of the xml. Setting it notifies bound views.

@@ -1,0 +1,9 @@
+namespace torderel.Model.Revit.UserData
+{
+    /// <summary>
+    /// Sendvič skladby v xml
+    /// </summary>
+    public class UserSandwich
+    {
+    }
+}
