@@ -6,7 +6,6 @@ using Autodesk.Revit.UI.Selection;
 
 using TalriTor.Common;
 using TalriTor.Tools;
-using TalriTor.CadastreTools;
 
 using Autodesk.Revit.ApplicationServices;
 

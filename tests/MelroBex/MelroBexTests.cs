@@ -93,12 +93,15 @@ namespace Tests.MelroBexTests
 		}
 
 		[Fact]
-		public void ShippedEnglishTableHoldsEveryCodeTheAddinAsks()
+		public void ShippedTablesHoldTheCodesTheAddinAsks()
 		{
 			Config.Init(Scratch.Ini("[Settings]\nlang=cs\n"));
 			LocalizationManager.ReloadLocalizations(false);
 			foreach (string code in new[] { "BtnAdd", "PanelCatalogues", "Var2", "name" })
 				Assert.NotEqual(code, LocalizationManager.GetString(code));
+			Assert.Equal("Soubor a.xml nebyl nalezen.", LocalizationManager.GetString("ErrFileNotFound", '\r', "a.xml"));
+			Config.Init(Scratch.Ini("[Settings]\nlang=en\n"));
+			LocalizationManager.ReloadLocalizations(false);
 			Assert.Equal("File a.xml was not found.", LocalizationManager.GetString("ErrFileNotFound", '\r', "a.xml"));
 		}
 	}

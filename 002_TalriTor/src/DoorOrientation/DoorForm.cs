@@ -89,7 +89,7 @@ namespace TalriTor.DoorOrientation
                 IEnumerable<ElementId> elementIds = GetElementIdList();
                 // The exceptions and the swing variant are stored in the document before UpdateAll
                 // runs, so the update sees the new values.
-                doorHandler.InfoGenerator.SetDoorData(doc, elementIds, (rdVar0.Checked ? DoorCreated.SwingTop : DoorCreated.SwingBottom));
+                doorHandler.InfoGenerator.SetDoorData(doc, elementIds, (rdVar0.Checked ? DoorCreated.SwingTop : DoorCreated.SwingDown));
                 Properties.Settings.Default.LeftOrientation = txtLeftSwing.Text;
                 Properties.Settings.Default.RightOrientation = txtRightSwing.Text;
                 Properties.Settings.Default.Save();

@@ -19,7 +19,7 @@ namespace TalriTor.SetPrinter {
             printManager = doc.PrintManager;
             // Selected-range mode makes SubmitPrint(view) print just the given view instead of the
             // current view or a whole range.
-            printManager.PrintRange = PrintRange.Select;
+            printManager.PrintRange = Autodesk.Revit.DB.PrintRange.Select;
             // Captured before any SelectNewPrintDriver call, so it holds the printer in effect
             // when this object was made.
             defaultPrinter = printManager.PrinterName;

@@ -1,6 +1,5 @@
 using Autodesk.Revit.UI;
 using TalriTor.Common;
-using ras;
 
 namespace TalriTor.UnitConverter {
     public class AppUnitConverter : IApp {

@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
-using Autodesk.Revit.DB.Mechanical;
-using Autodesk.Revit.DB.Electrical;
 using MelroBex.Handlers;
 using MelroBex.Handlers.Attribute;
 using MelroBex.UserData;
@@ -307,7 +305,7 @@ namespace TalriTor.Addon
 						SolveriaPropertySets psets = info.userData.GetPropertySets();
 						if(psets != null && psets.Count() > 0)
 						{
-							using(ElementImporter eimporter = new ElementImporter(App))
+							using(TalriTor.Common.ElementImporter eimporter = new TalriTor.Common.ElementImporter(App))
 							{
 								// The last argument is true for materials and false for sandwich
 								// types. The shown code does not reveal what the flag controls.
@@ -359,7 +357,7 @@ namespace TalriTor.Addon
 						SolveriaPropertySets psets = info.userData.GetPropertySets();
 						if(psets != null && psets.Count() > 0)
 						{
-							using(ElementImporter eimporter = new ElementImporter(App))
+							using(TalriTor.Common.ElementImporter eimporter = new TalriTor.Common.ElementImporter(App))
 							{
 								eimporter.ImportPsetProperties(doc, hostObj, psets, false);
 							}

@@ -1,4 +1,4 @@
-using MelroBex.Addon;
+using static MelroBex.Addon;
 using TalriTor.Common;
 
 namespace TalriTor.Addon

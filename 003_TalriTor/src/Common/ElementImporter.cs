@@ -6,7 +6,6 @@ using TalriTor.Common.Objects;
 using TalriTor.FamilyCatalog;
 using MelroBex.UserData;
 using torderel.Model.Revit;
-using torderel.Model.Xml;
 using Microsoft.CSharp.RuntimeBinder;
 using Newtonsoft.Json;
 using System;
@@ -902,7 +901,7 @@ namespace TalriTor.Common
                             // Revit Cost parameter
                             if (!string.IsNullOrEmpty(detail.Cost))
                             {
-                                detailSym.get_Parameter(BuiltInParameter.ALL_MODEL_COST).Set(detail.Cost);
+                                detailSym.get_Parameter(BuiltInParameter.ALL_MODEL_COST).Set(double.Parse(detail.Cost, CultureInfo.InvariantCulture));
                             }
                         }
                     }
@@ -974,6 +973,158 @@ namespace TalriTor.Common
                 {
                     // nthg
                 }
+            }
+        }
+        #endregion
+
+        #region Sandwich
+
+        /// <summary>
+        /// Imports a sandwich (wall, floor, roof or ceiling type) from Xml: the appearances and fill
+        /// patterns of the layers are copied from the package's files, the layer materials are
+        /// imported silently, and the checked compound structure is given to a type of the
+        /// sandwich's name, made from a basic type of the project (or of the sandwich template
+        /// when the project has none). A type of that name already in the project is updated.
+        /// </summary>
+        /// <param name="sandwich">Sandwich object</param>
+        public void ImportSandwich<T>(Sandwich sandwich)
+            where T : HostObjAttributes
+        {
+            Document doc = this.uiApp.ActiveUIDocument.Document;
+            T importedType = null;
+
+            ProgressForm progress = App.mainApp.GetProgress($"{LocalizedStrings.TitleGenerateSandwich}... {sandwich.Name}", sandwich.Layers.Count + 3);
+            try
+            {
+                foreach (RvtFile rvtFile in sandwich.Files)
+                {
+                    Document fileDoc = this.uiApp.Application.OpenDocumentFile(rvtFile.GetFile());
+                    try
+                    {
+                        foreach (Layer layer in sandwich.Layers)
+                        {
+                            ImportItemFromFile<AppearanceAssetElement>(fileDoc, doc, rvtFile.Id, layer.Material.Appearance);
+                            ImportItemFromFile<FillPatternElement>(fileDoc, doc, rvtFile.Id, layer.Material.CutPattern);
+                            ImportItemFromFile<FillPatternElement>(fileDoc, doc, rvtFile.Id, layer.Material.SurfacePattern);
+                        }
+                    }
+                    finally
+                    {
+                        fileDoc.Close(false);
+                    }
+                }
+                progress.Increment();
+
+                // Layers go from the exterior (or top) side in their Order; widths are in
+                // millimetres, and a layer thinner than minThickness gets minThickness.
+                List<Layer> orderedLayers = sandwich.Layers.OrderBy(x => x.Order).ToList();
+                IList<CompoundStructureLayer> structureLayers = new List<CompoundStructureLayer>();
+                foreach (Layer layer in orderedLayers)
+                {
+                    ElementId matId = ImportMaterial(layer.Material, doc);
+                    double width = Utils.CovertToInches(Math.Max(layer.Width, this.minThickness));
+                    structureLayers.Add(new CompoundStructureLayer(width, (MaterialFunctionAssignment)layer.Priority, matId));
+                    progress.Increment();
+                }
+
+                CompoundStructure structure = CompoundStructure.CreateSimpleCompoundStructure(structureLayers);
+                // The core is the run of IsCore layers; the layers before it form the exterior
+                // shell and those after it the interior one.
+                int firstCore = orderedLayers.FindIndex(x => x.IsCore);
+                int lastCore = orderedLayers.FindLastIndex(x => x.IsCore);
+                if (firstCore >= 0)
+                {
+                    structure.SetNumberOfShellLayers(ShellLayerType.Exterior, firstCore);
+                    structure.SetNumberOfShellLayers(ShellLayerType.Interior, orderedLayers.Count - 1 - lastCore);
+                }
+                if (typeof(T) == typeof(WallType))
+                {
+                    for (int i = 0; i < orderedLayers.Count; i++)
+                    {
+                        structure.SetParticipatesInWrapping(i, orderedLayers[i].IsWrapping);
+                    }
+                }
+
+                IsSandwichValid(doc, structure);
+
+                importedType = this.FindElementByName<T>(doc, sandwich.Name);
+                T baseType = importedType ?? new FilteredElementCollector(doc).OfClass(typeof(T)).Cast<T>().FirstOrDefault(x => x.GetCompoundStructure() != null);
+                if (baseType == null)
+                {
+                    Document templateDoc = this.uiApp.Application.OpenDocumentFile(Settings.Instance.RvtSandwich);
+                    try
+                    {
+                        T templateType = new FilteredElementCollector(templateDoc).OfClass(typeof(T)).Cast<T>().First(x => x.GetCompoundStructure() != null);
+                        baseType = doc.GetElement(CopyElement(templateDoc, doc, templateType.Id)) as T;
+                    }
+                    finally
+                    {
+                        templateDoc.Close(false);
+                    }
+                }
+
+                using (Transaction t = new Transaction(doc))
+                {
+                    t.Start("SolveRia - generate sandwich");
+
+                    if (importedType == null)
+                    {
+                        importedType = baseType.Duplicate(sandwich.Name) as T;
+                    }
+                    importedType.SetCompoundStructure(structure);
+                    SetSandwichParameters(sandwich, importedType);
+
+                    t.Commit();
+                }
+                progress.Increment();
+
+                if (sandwich.Parameters.Count > 0)
+                {
+                    SetParameters(doc, sandwich, importedType.Id);
+                }
+
+                if (!string.IsNullOrEmpty(sandwich.Guid))
+                {
+                    this.infoGenerator.AddInfo(importedType, sandwich.Guid, doc, "sandwich");
+                }
+
+                if (sandwich.UserData != null)
+                {
+                    new UserDataStorage(doc).WriteData(importedType, sandwich.UserData.ToString());
+                    SolveriaPropertySets psets = sandwich.UserData.GetPropertySets();
+                    if (psets != null && psets.Count() > 0)
+                    {
+                        ImportPsetProperties(doc, importedType, psets, false);
+                    }
+                }
+                progress.Increment();
+            }
+            catch (Exception e)
+            {
+                progress.CloseForm();
+                this.ShowErrorMsg($"{LocalizedStrings.ErrSandwichNotImported}\n{e.Message}");
+                throw;
+            }
+            finally
+            {
+                progress.CloseForm();
+            }
+
+            if (Properties.Settings.Default.ObjectInsert)
+            {
+                try
+                {
+                    this.uiApp.ActiveUIDocument.PostRequestForElementTypePlacement(importedType);
+                }
+                catch
+                {
+                    // nthg
+                }
+            }
+            else
+            {
+                this.ShowInfoDialog(LocalizedStrings.MsgCreatedSandwich, sandwich.Name);
+                App.mainApp.ShowCatalogue();
             }
         }
         #endregion
@@ -1784,7 +1935,7 @@ namespace TalriTor.Common
 
             if (!string.IsNullOrEmpty(material.Cost))
             {
-                importedMat.get_Parameter(BuiltInParameter.ALL_MODEL_COST).Set(material.Cost);
+                importedMat.get_Parameter(BuiltInParameter.ALL_MODEL_COST).Set(double.Parse(material.Cost, CultureInfo.InvariantCulture));
             }
         }
 
@@ -1818,7 +1969,7 @@ namespace TalriTor.Common
             newSandwich.get_Parameter(BuiltInParameter.ALL_MODEL_URL).Set(sandwich.Url);
             if (!string.IsNullOrEmpty(sandwich.Cost))
             {
-                newSandwich.get_Parameter(BuiltInParameter.ALL_MODEL_COST).Set(sandwich.Cost);
+                newSandwich.get_Parameter(BuiltInParameter.ALL_MODEL_COST).Set(double.Parse(sandwich.Cost, CultureInfo.InvariantCulture));
             }
         }
         #endregion

@@ -4,7 +4,6 @@ using Autodesk.Revit.DB;
 using Autodesk.Revit.DB.ExtensibleStorage;
 using System.Linq;
 using System.Windows.Forms;
-using torderel.Model.Enums;
 using TalriTor.DoorOrientation;
 
 namespace TalriTor.Common

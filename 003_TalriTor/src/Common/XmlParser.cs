@@ -40,6 +40,7 @@ namespace TalriTor.Common
                     using (StreamReader reader = new StreamReader(file))
                     {
                         T obj = (T)xmlWriter.Deserialize(reader);
+                        if (obj is XmlObject) (obj as XmlObject).XmlFile = file;
                         // Sandwich is tested before BaseProduct because a Sandwich is also a
                         // BaseProduct and would otherwise skip the per-layer user data.
                         if (obj is Sandwich)

@@ -93,7 +93,7 @@ namespace TalriTor.DoorOrientation
                         IsShared = true,
                         IsInstance = true,
                         Guid = Settings.Instance.DoorParameterGuid.ToString(),
-                        ParameterType = ParameterType.Text
+                        ParameterType = (int)ParameterType.Text
                     };
 
                     parameterImporter.AddDefinitionToProject(

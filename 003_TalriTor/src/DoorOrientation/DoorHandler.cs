@@ -69,7 +69,7 @@ namespace TalriTor.DoorOrientation
         private string GetOrientation(bool mirrored, Document doc, ElementId familyId)
         {
             var doorHand = infoGenerator.GetDoorCreatedData(doc);
-            if (doorHand == DoorCreated.Left)
+            if (doorHand == DoorCreated.SwingTop)
             {
                 mirrored = !mirrored;
             }

@@ -100,7 +100,7 @@ namespace Autodesk.Revit.DB
     /// <summary>A rendering appearance, found by name.</summary>
     public partial class AppearanceAssetElement : Element
     {
-        protected AppearanceAssetElement() { }
+        internal AppearanceAssetElement() { }
 
         public static AppearanceAssetElement GetAppearanceAssetElementByName(Document doc, string name) =>
             doc.AllElements.OfType<AppearanceAssetElement>().FirstOrDefault(a => a.Name == name);
@@ -180,7 +180,7 @@ namespace Autodesk.Revit.DB
         internal ThermalAsset thermal;
         internal StructuralAsset structural;
 
-        protected PropertySetElement() { }
+        internal PropertySetElement() { }
 
         public static PropertySetElement Create(Document document, ThermalAsset thermalAsset)
         {

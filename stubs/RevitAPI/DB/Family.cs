@@ -260,7 +260,7 @@ namespace Autodesk.Revit.DB
 
         internal static ModelCurve Create(Document document, Curve curve, SketchPlane sketchPlane)
         {
-            ModelCurve mc = document.AddElement(new ModelCurve());
+            ModelCurve mc = document.AddElement(curve is Line ? new ModelLine() : new ModelCurve());
             mc.categoryId = new ElementId(BuiltInCategory.OST_Lines);
             mc.curve = curve;
             mc.sketchPlaneId = sketchPlane.Id;

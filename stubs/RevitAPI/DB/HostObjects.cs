@@ -331,6 +331,6 @@ namespace Autodesk.Revit.DB
         public int GetFirstCoreLayerIndex() => firstCore;
         public int GetLastCoreLayerIndex() => lastCore;
 
-        internal CompoundStructure Copy() => new CompoundStructure { layers = GetLayers().ToList(), firstCore = firstCore, lastCore = lastCore };
+        internal CompoundStructure Copy() => new CompoundStructure { layers = GetLayers().ToList(), firstCore = firstCore, lastCore = lastCore, wrapping = new HashSet<int>(wrapping) };
     }
 }

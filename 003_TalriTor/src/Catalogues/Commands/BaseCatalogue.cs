@@ -1,7 +1,7 @@
 using Autodesk.Revit.Attributes;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
-using MelroBex.Addon;
+using static MelroBex.Addon;
 using TalriTor.Common;
 using TalriTor.Properties;
 using System;
@@ -61,7 +61,7 @@ namespace TalriTor.Catalogues.Commands
         {
             // The assembly path and class name must match this command type, or Revit cannot load
             // it.
-            PushButtonData __pushBtnDta = new PushButtonData(ButtonName, ButtonTitle, Settings.Instance.CurrentAssembly, CommandName);
+            PushButtonData __pushBtnDta = new PushButtonData(ButtonName, ButtonTitle, Common.Settings.Instance.CurrentAssembly, CommandName);
             __pushBtnDta.ToolTip = ButtonTooltip;
             __pushBtnDta.LargeImage = Utils.ConvertFromImage(ButtonIcon);
             

@@ -1,7 +1,7 @@
 using Autodesk.Revit.Attributes;
 using TalriTor.Catalogues.Commands;
 using System.Drawing;
-using MelroBex.Addon;
+using static MelroBex.Addon;
 using TalriTor.Catalogues.Commands.Cadastre;
 
 namespace TalriTor.Catalogues.Commands

@@ -1,7 +1,7 @@
 using System.Drawing;
 using Autodesk.Revit.Attributes;
 using Autodesk.Revit.DB;
-using MelroBex.Addon;
+using static MelroBex.Addon;
 using TalriTor.Properties;
 
 namespace TalriTor.Catalogues.Commands

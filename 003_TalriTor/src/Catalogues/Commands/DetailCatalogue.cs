@@ -1,6 +1,6 @@
 using System.Drawing;
 using Autodesk.Revit.Attributes;
-using MelroBex.Addon;
+using static MelroBex.Addon;
 using TalriTor.Properties;
 
 namespace TalriTor.Catalogues.Commands

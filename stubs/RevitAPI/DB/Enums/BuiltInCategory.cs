@@ -22,5 +22,8 @@ namespace Autodesk.Revit.DB
         OST_DwgLinks = -2009027,
         OST_Dimensions = -2000260,
         OST_SectionBox = -2000301,
+        OST_Topography = -2001340,
+        OST_ProjectInformation = -2003101,
+        OST_SiteLocation = -2001330,
     }
 }

@@ -1,9 +1,7 @@
 using Autodesk.Revit.Attributes;
 using Autodesk.Revit.DB;
-using Autodesk.Revit.DB.Electrical;
 using Autodesk.Revit.UI;
 using Autodesk.Revit.UI.Events;
-using Revit.Duct;
 
 namespace TalriTor.Tools.Project.Setting {
     [Transaction(TransactionMode.Manual)]
