@@ -16,21 +16,17 @@ namespace TalriTor
   /// </summary>
   public class AppManager
   {
-    /// <summary>
-    /// Both lists start empty and nothing here adds to them, so the loops over them do no work
-    /// unless apps are added elsewhere.
-    /// </summary>
     private List<IApp> projectApps;
     private List<IApp> familyApps;
     private IApp settingApp;
 
     /// <summary>
-    /// Create empty
+    /// Create with the project tools and the family tools
     /// </summary>
     public AppManager()
     {
-      this.projectApps = new List<IApp>();
-      this.familyApps = new List<IApp>();
+      this.projectApps = new List<IApp> { new DoorOrientation.AppDoorOrientation(), new LayersTag.AppLayersTag(), new Tools.Project.WindowSill.AppWindowSill() };
+      this.familyApps = new List<IApp> { new UnitConverter.AppUnitConverter() };
     }
 
     /// <summary>

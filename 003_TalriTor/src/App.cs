@@ -99,6 +99,11 @@ namespace TalriTor
             this.appManager.RegisterAll(a);
             this.appManager.SetSetting(settingPanel);
 
+            projectToolPanel = a.CreateRibbonPanel(BT_TAB, LocalizedStrings.PanelProjectTools);
+            this.appManager.SetProjectButtons(projectToolPanel);
+            familyToolPanel = a.CreateRibbonPanel(BT_TAB, LocalizedStrings.PanelFamilyTools);
+            this.appManager.SetFamilyButtons(familyToolPanel);
+
             LoadWindLoadLibrary();
             // This reads Revit.ini and throws if the file is missing, which stops startup before
             // the document events below get subscribed.
@@ -154,8 +159,9 @@ namespace TalriTor
         private void ControlledApplication_DocumentClosing(object sender, DocumentClosingEventArgs e)
         {
             Autodesk.Revit.ApplicationServices.Application app = sender as Autodesk.Revit.ApplicationServices.Application;
-            // The catalogue window is closed only when the application has no documents left.
-            if (app != null && app.Documents.Size == 0)
+            // The catalogue window is closed only when the application has no documents left: the
+            // closing document still counts here.
+            if (app != null && app.Documents.Size <= 1)
             {
                 DisposeCatalogue();
             }
@@ -200,9 +206,8 @@ namespace TalriTor
                 DisposeCatalogue();
             }
 
-            if (this.addon != null)
+            if (this.addon != null && e.Document != null)
             {
-                // e.Document is dereferenced here without the null check used above.
                 if (!e.Document.IsFamilyDocument)
                 {
                     if (e.Document.GetHashCode() != activeProjectHash)

@@ -37,7 +37,7 @@ namespace RevitHost
             this.session = session;
             this.ui = ui;
             Text = "Revit (stand-in) " + session.VersionNumber;
-            Size = new Size(1100, 700);
+            Size = new Size(1500, 750);
 
             var menu = new MenuStrip();
             var file = new ToolStripMenuItem("File");
@@ -255,11 +255,11 @@ namespace RevitHost
                     var panels = new FlowLayoutPanel { Dock = DockStyle.Fill, WrapContents = false, AutoScroll = true };
                     foreach (RibbonPanel panel in tab.Value)
                     {
-                        var box = new GroupBox { Text = panel.Title, AutoSize = true, Tag = panel };
-                        var row = new FlowLayoutPanel { Dock = DockStyle.Fill, AutoSize = true, WrapContents = false };
+                        var box = new GroupBox { Text = panel.Title, AutoSize = true, AutoSizeMode = AutoSizeMode.GrowAndShrink, Tag = panel };
+                        var row = new FlowLayoutPanel { Location = new Point(3, 16), AutoSize = true, AutoSizeMode = AutoSizeMode.GrowAndShrink, WrapContents = false };
                         foreach (PushButton item in panel.GetItems().OfType<PushButton>())
                         {
-                            var button = new Button { Size = new Size(90, 95), TextImageRelation = TextImageRelation.ImageAboveText, Tag = item };
+                            var button = new Button { Size = new Size(84, 95), TextImageRelation = TextImageRelation.ImageAboveText, Tag = item };
                             button.Click += (s, e) => Run((PushButton)((Button)s).Tag);
                             buttons[item] = button;
                             row.Controls.Add(button);

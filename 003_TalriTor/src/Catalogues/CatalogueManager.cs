@@ -15,12 +15,15 @@ namespace TalriTor.Catalogues
 
         private void LoadCatalogues()
         {
-            // The order of this array is the order of the buttons on the panel; catalogues not
-            // listed here get no button.
+            // The order of this array is the order of the buttons on the panel.
             Catalogues = new BaseCatalogue[]
             {
                 new MaterialCatalogue(),
+                new PaletteCatalogue(),
                 new SandwichCatalogue(),
+                new ObjectCatalogue(),
+                new CadastreCatalogue(),
+                new DetailCatalogue(),
                 new ReportCatalogue(),
                 new DataVerificationCatalogue(),
                 new WindLoadCatalogue(),
