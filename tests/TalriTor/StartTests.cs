@@ -27,6 +27,9 @@ namespace Tests.TalriTor
             var addInId = new AddInId(Guid.NewGuid());
             var controlled = new UIControlledApplication(session, addInId);
             var app = (IExternalApplication)Activator.CreateInstance(Type.GetType("TalriTor.App, TalriTor", true));
+            // RevitEvent is made once a Revit session; this start is a session of its own.
+            var revitEvent = typeof(global::TalriTor.Common.RevitEvent).GetField("self", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static);
+            revitEvent.SetValue(null, null);
 
             Assert.Equal(Result.Succeeded, app.OnStartup(controlled));
             try
@@ -53,6 +56,7 @@ namespace Tests.TalriTor
             finally
             {
                 Assert.Equal(Result.Succeeded, app.OnShutdown(controlled));
+                revitEvent.SetValue(null, null);
             }
             Assert.False(UpdaterRegistry.IsUpdaterRegistered(new UpdaterId(addInId, new Guid("80DE2B19-7581-4297-91B8-12392765A8CA"))));
         }
