@@ -48,7 +48,7 @@ namespace Tests.TalriTor
                     Assert.Equal(HttpStatusCode.OK, response.StatusCode);
 
                 string project = Path.Combine(Path.GetTempPath(), "start-" + Guid.NewGuid().ToString("N") + ".rvt");
-                File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, @"..\..\..\stubs\RevitAPI\Examples\house.rvt"), project);
+                File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, @"..\..\..\stubs\RevitAPI\Examples\etics-building.rvt"), project);
                 session.OpenDocumentFile(project);
                 foreach (string guid in new[] { "80DE2B19-7581-4297-91B8-12392765A8CA", "B4E873DD-EBD1-48B5-BB8E-FBF342F10051", "D52DC887-13D4-4F7C-B992-E7A44A22372F" })
                     Assert.True(UpdaterRegistry.IsUpdaterRegistered(new UpdaterId(addInId, new Guid(guid))), guid);
