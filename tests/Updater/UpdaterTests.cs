@@ -40,10 +40,18 @@ namespace Tests.Updater
             string uiCulture = null;
             var main = Assembly.Load("solveria-updater").GetType("zenretra.Program").GetMethod("Main", BindingFlags.NonPublic | BindingFlags.Static);
             string shown = null;
+            Exception failure = null;
             var thread = new Thread(() =>
             {
-                main.Invoke(null, new object[] { args });
-                uiCulture = Thread.CurrentThread.CurrentUICulture.Name;
+                try
+                {
+                    main.Invoke(null, new object[] { args });
+                    uiCulture = Thread.CurrentThread.CurrentUICulture.Name;
+                }
+                catch (TargetInvocationException e)
+                {
+                    failure = e.InnerException;
+                }
             });
             thread.SetApartmentState(ApartmentState.STA);
             thread.Start();
@@ -66,6 +74,7 @@ namespace Tests.Updater
                 }
             }
             Assert.True(thread.Join(timeoutMs), "the updater did not end");
+            Assert.Null(failure);
             culture = uiCulture;
             return shown;
         }
