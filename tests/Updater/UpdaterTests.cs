@@ -136,6 +136,9 @@ namespace Tests.Updater
             {
                 try
                 {
+                    // Until its exec the new process still carries this one's name.
+                    var watch = Stopwatch.StartNew();
+                    while (Process.GetProcessById(sleeper.Id).ProcessName != "sleep" && watch.ElapsedMilliseconds < 5000) Thread.Sleep(50);
                     string shown = RunMain(new[] { zip, "sleep", "en", target }, "No");
                     Assert.Contains("sleep", shown);
                     Assert.Contains("Caution", shown);
