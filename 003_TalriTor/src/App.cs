@@ -190,7 +190,8 @@ namespace TalriTor
             {
                 var modified = e.GetModifiedElementIds();
                 var doc = e.GetDocument();
-                if (modified.Contains(doc.ProjectInformation.Id) || modified.Contains(doc.SiteLocation.Id))
+                // Family documents have no project information.
+                if (!doc.IsFamilyDocument && (modified.Contains(doc.ProjectInformation.Id) || modified.Contains(doc.SiteLocation.Id)))
                 {
                     this.addon.ProjectSettingsChanged(false);
                 }

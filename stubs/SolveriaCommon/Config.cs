@@ -98,7 +98,12 @@ namespace MelroBex
 			s_config.Load(iniFile);
 		}
 
-		public static IntPtr Config_Create() => NewHandle(s_config);
+		/// <summary>A new config object reads the ini file again (App.ReloadLocalization reads a changed lang through one).</summary>
+		public static IntPtr Config_Create()
+		{
+			s_config.Load(s_config.Path);
+			return NewHandle(s_config);
+		}
 
 		public static void Config_Delete(IntPtr config) => FreeHandle(config);
 

@@ -49,7 +49,10 @@ namespace TalriTor.PluginUpdater
                 ? App.currentPlugin.XmlFile.Substring(0, App.currentPlugin.XmlFile.Length - @"\PackageContents.xml".Length)
                 : Settings.Instance.PluginsAppDir + Settings.Instance.PluginDir;
             string processName = Process.GetCurrentProcess().ProcessName;
-            Process.Start(Settings.Instance.UpdaterApp, $"\"{zipFile}\" \"{processName}\" {App.lang} \"{bundleDir}\"");
+            // Paths in the platform's separators: under Mono the updater started by a path with
+            // backslashes does not find its config (and its native library map).
+            string Native(string path) => path.Replace('\\', Path.DirectorySeparatorChar);
+            Process.Start(Native(Settings.Instance.UpdaterApp), $"\"{Native(zipFile)}\" \"{processName}\" {App.lang} \"{Native(bundleDir)}\"");
         }
     }
 }

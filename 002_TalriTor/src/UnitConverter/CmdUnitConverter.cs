@@ -14,13 +14,12 @@ namespace TalriTor.UnitConverter {
             Application app = uiApp.Application;
             Document doc = uiDoc.Document;
 
-            // Units are reset to the defaults of the current display system, not toggled to the
-            // other one.
+            // Units are switched to the defaults of the other display system.
             DisplayUnit du = doc.DisplayUnitSystem;
             Units units;
             string message1;
-            // Any value other than METRIC gets imperial units.
-            if (du == DisplayUnit.METRIC) {
+            // Metric units become imperial; any other value gets metric units.
+            if (du != DisplayUnit.METRIC) {
                 units = new Units(UnitSystem.Metric);
                 message1 = LocalizedStrings.MsgUnitMetric;
             } else {

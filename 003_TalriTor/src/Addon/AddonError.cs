@@ -6,6 +6,7 @@ namespace TalriTor.Addon
     public enum AddonError
     {
         None = 0,
-        Invalid_format = -5
+        Invalid_format = -5,
+        Not_supported = -10
     }
 }

@@ -379,10 +379,9 @@ namespace TalriTor.Addon
 					throw new Exception();
 				}
 				info.Name = level.Name;
-				// Height and elevation come straight from the level. The unit conversion, if any,
-				// depends on BT_LevelHeight and on ProjectElevation in internal units.
+				// Height and elevation both in metres.
 				info.Height = (double)level.BT_LevelHeight();
-				info.Level = level.ProjectElevation;
+				info.Level = Utils.ConvertToMeters(level.ProjectElevation);
 			}
 		}
 

@@ -36,7 +36,7 @@ namespace TalriTor.Addon
             // each phase.
             currentPhase++;
             string format = aPhaseTitle + " {0}%";
-            if (ProgressForm != null)
+            if (ProgressForm != null && !ProgressForm.IsDisposed)
             {
                 ProgressForm.Format = format;
                 ProgressForm.SetValue(0, 100);

@@ -76,7 +76,7 @@ namespace TalriTor.Addon
             jsonSettings["GUID"] = doc.ProjectInformation.UniqueId;
             jsonSettings["PROJECTNAME"] = doc.ProjectInformation.Name;
             // Address lines are joined with ";" for the catalogue; DoWriteSystemProperties turns
-            // ";" back into "\r".
+            // ";" back into "\n".
             jsonSettings["SITEFULLADDRESS"] = doc.ProjectInformation.Address != null ? doc.ProjectInformation.Address.Replace("\n", ";") : String.Empty;
             jsonSettings["CLIENT_GIVENNAME"] = doc.ProjectInformation.ClientName;
             try
@@ -125,9 +125,8 @@ namespace TalriTor.Addon
                 }
                 if (jsonProperties.ContainsKey("SITEFULLADDRESS"))
                 {
-                    // Each ";" becomes "\r", while the read side only turns "\n" into ";", so a
-                    // round trip does not rebuild the original line breaks exactly.
-                    doc.ProjectInformation.Address = jsonProperties["SITEFULLADDRESS"] != null ? jsonProperties["SITEFULLADDRESS"].ToString().Replace(";", "\r") : String.Empty;
+                    // Each ";" becomes "\n", the separator the read side turns back into ";".
+                    doc.ProjectInformation.Address = jsonProperties["SITEFULLADDRESS"] != null ? jsonProperties["SITEFULLADDRESS"].ToString().Replace(";", "\n") : String.Empty;
                 }
                 try
                 {

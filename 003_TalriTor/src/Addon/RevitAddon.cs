@@ -121,16 +121,24 @@ namespace TalriTor.Addon
 
         /// <summary>
         /// Which importer runs depends on the catalogue stored by OpenCatalogue, so that call must
-        /// come before the package arrives. Any other command value gets no import and no callback.
+        /// come before the package arrives. Any other command value gets no import and completes
+        /// with AddonError.Not_supported.
         /// </summary>
         protected override void ProcessFilesOfDirectory(string aPath, StringCompletedCallback callback)
         {
-        
+            var catalogue = this.catalogue;
             try
             {
+                // A package holding a zip is a plug-in update: App.OnShutdown hands it to the updater.
+                if (Directory.GetFiles(aPath, "*.zip").Length > 0)
+                {
+                    App.UpdateZipFile = GetExtractedFiles(aPath).First(x => x.EndsWith(".zip"));
+                    callback.Completed(0);
+                    return;
+                }
                 // Material and colour swatch packages are parsed the same way; the choice between
-                // them is made again inside the Revit event, which reads this.catalogue when the
-                // event runs.
+                // them is made inside the Revit event, from the catalogue open when the package
+                // arrived.
                 if (this.catalogue == AddonCommand.KBimTool_Materials || this.catalogue == AddonCommand.KBimTool_RALs)
                 {
 
@@ -142,7 +150,7 @@ namespace TalriTor.Addon
                     // later inside the queued action are not caught here.
                     RevitEvent.Raise((app) =>
                     {
-                        if(this.catalogue == AddonCommand.KBimTool_Materials)
+                        if(catalogue == AddonCommand.KBimTool_Materials)
                         {
                             elementHandler.ImportMaterial(app, material, callback);
                         }
@@ -196,6 +204,10 @@ namespace TalriTor.Addon
                     });
 
                     
+                }
+                else
+                {
+                    callback.Completed(catalogue?.ToString(), (int)AddonError.Not_supported);
                 }
             }
             catch (Exception exc)
@@ -265,8 +277,9 @@ namespace TalriTor.Addon
 
         public ProgressForm GetProgressForm()
         {
-            // Returns null if CreateProgressWindow has not yet been called.
-            return this.progressWindow.ProgressForm;
+            // Null before CreateProgressWindow, and once an importer has closed the shared form.
+            var form = this.progressWindow?.ProgressForm;
+            return form == null || form.IsDisposed ? null : form;
         }
     }
 }

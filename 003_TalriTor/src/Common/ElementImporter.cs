@@ -467,6 +467,8 @@ namespace TalriTor.Common
             }
             catch (Exception e)
             {
+                // The transaction rolled back, so the family is not in the document.
+                importedFamily = null;
                 this.ShowErrorMsg(e.Message);
             }
             finally

@@ -94,8 +94,8 @@ namespace TalriTor.Common
 
         /// <summary>
         /// Door data lives on the first DataStorage named DOOR_ORIENTATION. If there is none, one
-        /// is created in a separate transaction, so this must not run while another transaction is
-        /// open. It therefore changes the document even on a read path.
+        /// is created, in a transaction of its own when none is open. It therefore changes the
+        /// document even on a read path.
         /// </summary>
         private DataStorage GetDoorDataStorage(Document doc)
         {
@@ -103,12 +103,14 @@ namespace TalriTor.Common
                 .OfClass(typeof(DataStorage)).Cast<DataStorage>().Where(x => x.Name == DOOR_ORIENTATION).FirstOrDefault();
             if (ds == null)
             {
+                // Inside an open transaction (the door updater's) no transaction of its own is started.
+                bool own = !doc.IsModifiable;
                 using (Transaction t = new Transaction(doc, "Creating door storage"))
                 {
-                    t.Start();
+                    if (own) t.Start();
                     ds = DataStorage.Create(doc);
                     ds.Name = DOOR_ORIENTATION;
-                    t.Commit();
+                    if (own) t.Commit();
                 }
             }
             return ds;
@@ -125,9 +127,10 @@ namespace TalriTor.Common
             {
                 if (schema == null)
                 {
+                    bool own = !doc.IsModifiable;
                     using (Transaction t = new Transaction(doc, "Adding door info"))
                     {
-                        t.Start();
+                        if (own) t.Start();
                         using (SchemaBuilder schemaBuilder = new SchemaBuilder(Settings.Instance.DoorSchemaGuid))
                         {
                             schemaBuilder.SetReadAccessLevel(AccessLevel.Public);
@@ -137,7 +140,7 @@ namespace TalriTor.Common
                             schemaBuilder.AddArrayField("door_reversed", typeof(ElementId));
                             schema = schemaBuilder.Finish();
                         }
-                        t.Commit();
+                        if (own) t.Commit();
                     }
                 }
             }

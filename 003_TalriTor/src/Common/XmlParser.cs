@@ -55,7 +55,7 @@ namespace TalriTor.Common
                     }
                 }
                 // A missing file throws here and is then rewrapped by the catch below.
-                throw new FileNotFoundException(LocalizedStrings.Get("ErrFileNotFound", file.ToString()));
+                throw new FileNotFoundException(LocalizedStrings.Get("ErrFileNotFound", file ?? ""));
             }
             catch (Exception e)
             {

@@ -70,7 +70,8 @@ namespace TalriTor.DoorOrientation
                 }
 
                 var generator = new InfoGenerator();
-                generator.AddDoorInfo(doc, null);
+                // Only a document without stored door settings gets the empty ones.
+                if (generator.GetDoorReversedData(doc) == null) generator.AddDoorInfo(doc, null);
 
                 // Runs on every open or create and starts its own transaction. It must stay
                 // outside any open transaction.

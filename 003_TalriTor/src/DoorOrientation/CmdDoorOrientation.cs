@@ -8,11 +8,11 @@ namespace TalriTor.DoorOrientation
     public class CmdDoorOrientation : IExternalCommand
     {
         /// <summary>
-        /// Returns success without touching the document. Door values are written by DoorUpdater,
-        /// not by this command.
+        /// Opens the door settings dialog for the active document; saving it writes every door.
         /// </summary>
         public Result Execute(ExternalCommandData commandData, ref string message, ElementSet elements)
         {
+            new DoorForm(commandData.Application.ActiveUIDocument.Document).ShowDialog();
             return Result.Succeeded;
         }
     }

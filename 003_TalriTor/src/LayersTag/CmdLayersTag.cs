@@ -28,7 +28,9 @@ namespace TalriTor.LayersTag
             // The parameters and the tag family must exist before a tag is placed. Both methods
             // report their own errors and return, so the pick runs even if they fail.
             AddParam(doc);
-            LoadTagFamily(doc, Settings.Instance.LayerTagFamily);
+            // The path is built here, not read from LayerTagFamily, which throws for a missing file
+            // before LoadTagFamily can show its own message.
+            LoadTagFamily(doc, Settings.Instance.ResourceVersionDir + Settings.Instance.LayerTagFamilyName + ".rfa");
 
             Reference reference;
             try

@@ -199,7 +199,7 @@ namespace Autodesk.Revit.DB
                 Settings.Categories.AddSubcategory(parent, layer, NewId());
             }
             CADLinkType type = AddElement(new CADLinkType());
-            type.categoryId = parent.Id;
+            type.categoryId = new ElementId(BuiltInCategory.OST_DwgLinks);
             type.Name = name;
             ImportInstance instance = AddElement(new ImportInstance());
             instance.typeId = type.Id;

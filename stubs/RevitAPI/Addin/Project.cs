@@ -170,6 +170,9 @@ namespace Autodesk.Revit.Model
     {
         static partial void ReadMore(Document doc, Element e, JObject o)
         {
+            ReadSlab(e, o);
+            ReadTools(doc, e, o);
+            ReadImports(e, o);
             switch (e)
             {
                 case ProjectInfo pi:
@@ -198,6 +201,9 @@ namespace Autodesk.Revit.Model
 
         static partial void WriteMore(Element e, JObject o)
         {
+            WriteSlab(e, o);
+            WriteTools(e, o);
+            WriteImports(e, o);
             switch (e)
             {
                 case ProjectInfo pi:

@@ -43,23 +43,27 @@ namespace Autodesk.Revit.DB
                     copy.categoryId = new ElementId(BuiltInCategory.OST_Materials);
                 }
             }
-            FamilySymbol symbol = Document.AllElements.OfType<FamilySymbol>().FirstOrDefault(s => s.familyId == Id);
-            if (symbol == null)
+            // One symbol per type of the family file (StandInFile "familyTypes"), else one named after the family.
+            foreach (string typeName in newContent.familyTypes.DefaultIfEmpty(null))
             {
-                symbol = Document.AddElement(new FamilySymbol { familyId = Id });
-                symbol.Name = Name;
-            }
-            symbol.categoryId = categoryId;
-            foreach (FamilyParameterDef p in newContent.familyParameters.Where(x => !x.IsInstance))
-            {
-                Parameter existing = symbol.parameters.FirstOrDefault(x => x.Definition.Name == p.Name);
-                if (existing == null)
+                FamilySymbol symbol = Document.AllElements.OfType<FamilySymbol>().FirstOrDefault(s => s.familyId == Id && (typeName == null || s.Name == typeName));
+                if (symbol == null)
                 {
-                    symbol.parameters.Add(new Parameter(symbol, new InternalDefinition(p.Name, BuiltInParameter.INVALID, p.StorageType), p.StorageType, p.Value));
+                    symbol = Document.AddElement(new FamilySymbol { familyId = Id });
+                    symbol.Name = typeName ?? Name;
                 }
-                else if (overwriteParameterValues)
+                symbol.categoryId = categoryId;
+                foreach (FamilyParameterDef p in newContent.familyParameters.Where(x => !x.IsInstance))
                 {
-                    existing.value = p.Value;
+                    Parameter existing = symbol.parameters.FirstOrDefault(x => x.Definition.Name == p.Name);
+                    if (existing == null)
+                    {
+                        symbol.parameters.Add(new Parameter(symbol, new InternalDefinition(p.Name, BuiltInParameter.INVALID, p.StorageType), p.StorageType, p.Value));
+                    }
+                    else if (overwriteParameterValues)
+                    {
+                        existing.value = p.Value;
+                    }
                 }
             }
         }

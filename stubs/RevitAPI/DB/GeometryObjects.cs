@@ -131,7 +131,7 @@ namespace Autodesk.Revit.DB
         public Curve Curve
         {
             get => curve;
-            set { Curve old = curve; owner.Document.Touch(owner, () => curve = old); curve = value; }
+            set { Curve old = curve; owner.Document.Touch(owner, () => curve = old, true); curve = value; }
         }
 
         /// <summary>Walls whose location line ends at this end (0 start, 1 end) of this one.</summary>
@@ -166,7 +166,7 @@ namespace Autodesk.Revit.DB
         public XYZ Point
         {
             get => point;
-            set { XYZ old = point; owner.Document.Touch(owner, () => point = old); point = value; }
+            set { XYZ old = point; owner.Document.Touch(owner, () => point = old, true); point = value; }
         }
 
         public double Rotation { get; internal set; }

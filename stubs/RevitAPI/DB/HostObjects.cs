@@ -101,6 +101,8 @@ namespace Autodesk.Revit.DB
             CompoundStructure old = this.structure;
             Document.Touch(this, () => this.structure = old, true);
             this.structure = structure?.Copy();
+            // The elements of the type get the new structure too: their geometry changes.
+            foreach (Element e in Document.AllElements.Where(x => x.typeId == Id)) Document.Touch(e, () => { }, true);
         }
     }
 

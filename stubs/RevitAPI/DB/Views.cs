@@ -102,6 +102,7 @@ namespace Autodesk.Revit.DB
                     continue;
                 }
                 Element copy = destinationDocument.AddElement(Model.StandInFile.Clone(source));
+                CopyMaterialAssets(sourceDocument, copy, destinationDocument);
                 if (map.TryGetValue(copy.typeId, out ElementId typeId))
                 {
                     copy.typeId = typeId;

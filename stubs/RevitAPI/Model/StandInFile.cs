@@ -103,6 +103,7 @@ namespace Autodesk.Revit.Model
                     doc.AddElement(element, (int?)e["id"] ?? 0);
                 }
                 doc.activeViewId = new ElementId((int?)o["activeView"] ?? -1);
+                ReadDocumentMore(doc, o);
             }
             finally
             {
@@ -138,6 +139,7 @@ namespace Autodesk.Revit.Model
             }));
             o["activeView"] = doc.activeViewId.IntegerValue;
             o["elements"] = new JArray(doc.AllElements.Select(WriteElement));
+            WriteDocumentMore(doc, o);
             return o;
         }
 
@@ -200,7 +202,7 @@ namespace Autodesk.Revit.Model
                     if (field != null)
                     {
                         entity.values[f.Name] = field.ContainerType != null
-                            ? f.Value.ToObject(typeof(List<>).MakeGenericType(field.ValueType))
+                            ? field.ValueType == typeof(ElementId) ? f.Value.Select(Id).ToList() : f.Value.ToObject(typeof(List<>).MakeGenericType(field.ValueType))
                             : field.ValueType == typeof(ElementId) ? Id(f.Value) : f.Value.ToObject(field.ValueType);
                     }
                 }
@@ -421,6 +423,8 @@ namespace Autodesk.Revit.Model
         /// <summary>Other stand-in files read and write the fields of the element classes they add.</summary>
         static partial void ReadMore(Document doc, Element e, JObject o);
         static partial void WriteMore(Element e, JObject o);
+        static partial void ReadDocumentMore(Document doc, JObject o);
+        static partial void WriteDocumentMore(Document doc, JObject o);
 
         // ---- values ----
 

@@ -43,6 +43,8 @@ namespace TalriTor.Addon.Element
                     info.quanitites.EdgeGrossSurface = info.quanitites.EdgeNetSurface;
                 }
 
+                // Layers belong to the quantities, as for walls and roofs.
+                if (info.quanitites != null)
                 using (CompoundStructure compoundStructure = floor.FloorType.GetCompoundStructure())
                 {
                     // Some floor types have no compound structure, and then no layers are added.
@@ -56,8 +58,6 @@ namespace TalriTor.Addon.Element
                             // one entry with its volume and projected area converted to metric.
                             if (id != ElementId.InvalidElementId)
                             {
-                                // Layers are written even when quantities were not requested, so
-                                // this needs info.quanitites to be set.
                                 info.quanitites.Layers.Add(
                                     new ElementHandler.LayerQuantity()
                                     {

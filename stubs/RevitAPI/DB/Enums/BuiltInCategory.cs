@@ -25,5 +25,6 @@ namespace Autodesk.Revit.DB
         OST_Topography = -2001340,
         OST_ProjectInformation = -2003101,
         OST_SiteLocation = -2001330,
+        OST_SWallRectOpening = -2000999,
     }
 }

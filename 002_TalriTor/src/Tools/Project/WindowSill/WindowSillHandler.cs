@@ -72,7 +72,7 @@ namespace TalriTor.Tools.Project.WindowSill
                   dim.Below = sValue;
               }
               else
-                return;
+                continue;
 
             }
             catch (Exception ex)
