@@ -13,10 +13,8 @@ namespace Autodesk.Revit.DB
     public enum ViewFamily
     {
         Invalid = 0,
-        ThreeDimensional = 102,
         FloorPlan = 109,
         CeilingPlan = 110,
-        Drafting = 111,
     }
 
     public partial class ViewFamilyType : ElementType
@@ -43,8 +41,6 @@ namespace Autodesk.Revit.DB
                 return existing ?? SketchPlane.Create(Document, Plane.CreateByNormalAndOrigin(XYZ.BasisZ, new XYZ(0, 0, z)));
             }
         }
-
-        public bool GetCategoryHidden(ElementId categoryId) => hiddenCategories.Contains(categoryId.IntegerValue);
 
         public void SetCategoryHidden(ElementId categoryId, bool hide)
         {
@@ -211,8 +207,8 @@ namespace Autodesk.Revit.DB
     }
 
     public enum ImportPlacement { Origin = 0, Centered = 1, Shared = 2 }
-    public enum ImportUnit { Default = 0, Inch = 1, Foot = 2, Centimeter = 3, Millimeter = 4, Meter = 5 }
-    public enum ImportColorMode { BlackAndWhite = 0, Preserved = 1, InvertColors = 2 }
+    public enum ImportUnit { Default = 0, Foot = 2, Millimeter = 4 }
+    public enum ImportColorMode { BlackAndWhite = 0, Preserved = 1 }
 
     public partial class DWGImportOptions
     {
@@ -336,9 +332,9 @@ namespace Autodesk.Revit.DB
         }
     }
 
-    public enum TagMode { TM_ADDBY_CATEGORY = 0, TM_ADDBY_MULTICATEGORY = 1, TM_ADDBY_MATERIAL = 2 }
+    public enum TagMode { TM_ADDBY_CATEGORY = 0, TM_ADDBY_MULTICATEGORY = 1 }
     public enum TagOrientation { Horizontal = 0, Vertical = 1 }
-    public enum LeaderEndCondition { Attached = 0, Free = 1 }
+    public enum LeaderEndCondition { Attached = 0 }
 
     public partial class IndependentTag : Element
     {

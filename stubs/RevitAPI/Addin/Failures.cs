@@ -9,9 +9,6 @@ namespace Autodesk.Revit.DB
     public enum FailureProcessingResult
     {
         Continue = 0,
-        ProceedWithRollBack = 1,
-        ProceedWithCommit = 2,
-        WaitForUserInput = 3,
     }
 
     public enum FailureSeverity
@@ -19,7 +16,6 @@ namespace Autodesk.Revit.DB
         None = 0,
         Warning = 1,
         Error = 2,
-        DocumentCorruption = 3,
     }
 
     public partial interface IFailuresPreprocessor
@@ -64,8 +60,6 @@ namespace Autodesk.Revit.DB
         public FailuresAccessor(Document document) { Document = document; }
 
         public Document Document { get; }
-
-        public void PostFailure(FailureMessageAccessor message) => messages.Add(message);
 
         public IList<FailureMessageAccessor> GetFailureMessages() => messages.ToList();
 

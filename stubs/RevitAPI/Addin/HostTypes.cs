@@ -85,7 +85,6 @@ namespace Autodesk.Revit.DB
         None = 0,
         LayerWidthNotPositive = 1,
         CoreLayerOutsideCore = 2,
-        NonCoreLayerInCore = 3,
         MembraneTooThick = 4,
         InvalidMaterialId = 5,
     }
@@ -93,9 +92,6 @@ namespace Autodesk.Revit.DB
     public partial class CompoundStructure
     {
         internal HashSet<int> wrapping = new HashSet<int>();
-
-        public int GetNumberOfShellLayers(ShellLayerType shellLayerType) =>
-            shellLayerType == ShellLayerType.Exterior ? firstCore : layers.Count - 1 - lastCore;
 
         public void SetNumberOfShellLayers(ShellLayerType shellLayerType, int numLayers)
         {

@@ -63,7 +63,6 @@ namespace Autodesk.Revit.DB
         }
 
         public ElementId ThermalAssetId => thermalAssetId;
-        public ElementId StructuralAssetId => structuralAssetId;
 
         public void SetMaterialAspectByPropertySet(MaterialAspect aspect, ElementId propertySet)
         {
@@ -197,7 +196,6 @@ namespace Autodesk.Revit.DB
         }
 
         public ThermalAsset GetThermalAsset() => thermal;
-        public StructuralAsset GetStructuralAsset() => structural;
 
         internal override bool BuiltInStorage(BuiltInParameter bip, out StorageType storage, out bool readOnly)
         {

@@ -70,12 +70,6 @@ namespace Autodesk.Revit.DB
 
         public ProjectPosition GetProjectPosition(XYZ point) => new ProjectPosition(point.X, point.Y, point.Z, angle);
 
-        public void SetProjectPosition(XYZ point, ProjectPosition position)
-        {
-            double old = angle;
-            Document.Touch(this, () => angle = old);
-            angle = position.Angle;
-        }
     }
 
     public enum DisplayUnit
@@ -137,8 +131,6 @@ namespace Autodesk.Revit.DB
         public ProjectLocation ActiveProjectLocation => Single(() => new ProjectLocation(), BuiltInCategory.OST_SiteLocation);
 
         public DisplayUnit DisplayUnitSystem => units == null || units.UnitSystem == UnitSystem.Metric ? DisplayUnit.METRIC : DisplayUnit.IMPERIAL;
-
-        public Units GetUnits() => units ?? new Units(UnitSystem.Metric);
 
         public void SetUnits(Units units)
         {

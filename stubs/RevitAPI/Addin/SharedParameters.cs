@@ -180,6 +180,5 @@ namespace Autodesk.Revit.DB
         public Guid GUID { get; set; }
         public bool Visible { get; set; } = true;
         public string Description { get; set; } = "";
-        public bool UserModifiable { get; set; } = true;
     }
 }

@@ -24,7 +24,6 @@ namespace Autodesk.Revit.ApplicationServices
         public string VersionNumber => "2020";
         public string VersionName => "Revit API stand-in 2020";
         public string VersionBuild => "20200101_0000(x64)";
-        public string SubVersionNumber => "2020.0";
         public string Username { get; set; } = Environment.UserName;
         public double ShortCurveTolerance => Line.ShortCurveTolerance;
         public DocumentSet Documents => new DocumentSet(documents);
@@ -51,17 +50,6 @@ namespace Autodesk.Revit.ApplicationServices
             Document doc = Model.StandInFile.Load(this, templateFileName);
             doc.IsFamilyDocument = true;
             doc.Title = "Family1";
-            documents.Add(doc);
-            DocumentCreated?.Invoke(this, new DocumentCreatedEventArgs(doc));
-            return doc;
-        }
-
-        /// <summary>A new project from a project template stand-in file (.rte), or empty when the name is empty.</summary>
-        public Document NewProjectDocument(string templateFileName)
-        {
-            Document doc = string.IsNullOrEmpty(templateFileName) ? new Document(this, false) : Model.StandInFile.Load(this, templateFileName);
-            doc.IsFamilyDocument = false;
-            doc.Title = "Project" + (documents.Count + 1);
             documents.Add(doc);
             DocumentCreated?.Invoke(this, new DocumentCreatedEventArgs(doc));
             return doc;
@@ -112,7 +100,6 @@ namespace Autodesk.Revit.DB.Events
 {
     public partial class RevitAPIEventArgs : EventArgs
     {
-        public bool Cancellable => false;
     }
 
     public partial class RevitAPIPostDocEventArgs : RevitAPIEventArgs

@@ -12,11 +12,8 @@ namespace Autodesk.Revit.Creation
         internal Application() { }
 
         public CurveArray NewCurveArray() => new CurveArray();
-        public CurveArrArray NewCurveArrArray() => new CurveArrArray();
         public CategorySet NewCategorySet() => new CategorySet();
         public TypeBinding NewTypeBinding(CategorySet categorySet) => new TypeBinding(categorySet);
-        public InstanceBinding NewInstanceBinding(CategorySet categorySet) => new InstanceBinding(categorySet);
-        public XYZ NewXYZ(double x, double y, double z) => new XYZ(x, y, z);
     }
 
     public partial class ItemFactoryBase
@@ -58,16 +55,6 @@ namespace Autodesk.Revit.Creation
             FamilyInstance fi = FamilyInstance.Create(document, location, symbol, null);
             fi.LevelId = level.Id;
             return fi;
-        }
-
-        /// <summary>A rectangular opening in a wall between two corner points.</summary>
-        public Opening NewOpening(Wall wall, XYZ pntStart, XYZ pntEnd)
-        {
-            Opening o = document.AddElement((Opening)System.Activator.CreateInstance(typeof(Opening), true));
-            o.points = new[] { pntStart, pntEnd };
-            o.hostId = wall.Id;
-            document.Touch(wall, () => { }, true);
-            return o;
         }
     }
 

@@ -22,7 +22,6 @@ namespace Autodesk.Revit.DB
         public string Name { get; }
         public Category Parent { get; }
         public CategoryNameMap SubCategories { get; }
-        public bool AllowsBoundParameters => Parent == null;
         public Color LineColor { get; set; } = new Color(0, 0, 0);
     }
 
@@ -131,7 +130,6 @@ namespace Autodesk.Revit.DB
         public bool IsEmpty => items.Count == 0;
         public bool Contains(Category category) => items.Any(c => c.Id == category.Id);
         public bool Insert(Category category) { if (Contains(category)) return false; items.Add(category); return true; }
-        public int Erase(Category category) => items.RemoveAll(c => c.Id == category.Id);
         public void Clear() => items.Clear();
         public IEnumerator GetEnumerator() => items.GetEnumerator();
     }

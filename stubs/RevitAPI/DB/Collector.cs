@@ -79,10 +79,8 @@ namespace Autodesk.Revit.DB
         public FilteredElementCollector WherePasses(ElementFilter filter) { filters.Add(filter); return this; }
         public FilteredElementCollector OfClass(Type type) => WherePasses(new ElementClassFilter(type));
         public FilteredElementCollector OfCategory(BuiltInCategory category) => WherePasses(new ElementCategoryFilter(category));
-        public FilteredElementCollector OfCategoryId(ElementId categoryId) => WherePasses(new ElementCategoryFilter(categoryId));
         public FilteredElementCollector WhereElementIsElementType() => WherePasses(new ElementIsElementTypeFilter());
         public FilteredElementCollector WhereElementIsNotElementType() => WherePasses(new ElementIsElementTypeFilter(true));
-        public FilteredElementCollector Excluding(ICollection<ElementId> ids) => WherePasses(new ExclusionFilter(ids));
 
         private IEnumerable<Element> Matching() => document.AllElements.Where(e => (among == null || among.Contains(e.Id)) && filters.All(f => f.PassesFilter(e)));
 
@@ -90,7 +88,6 @@ namespace Autodesk.Revit.DB
         public ICollection<ElementId> ToElementIds() => Matching().Select(e => e.Id).ToList();
         public Element FirstElement() => Matching().FirstOrDefault();
         public ElementId FirstElementId() => FirstElement()?.Id ?? ElementId.InvalidElementId;
-        public int GetElementCount() => Matching().Count();
         public IEnumerator<Element> GetEnumerator() => Matching().GetEnumerator();
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
         public void Dispose() { }

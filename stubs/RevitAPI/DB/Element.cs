@@ -183,23 +183,12 @@ namespace Autodesk.Revit.DB
             entities[guid] = entity.Copy();
         }
 
-        public bool DeleteEntity(Schema schema)
-        {
-            if (!entities.TryGetValue(schema.GUID, out Entity old))
-            {
-                return false;
-            }
-            Document.Touch(this, () => entities[schema.GUID] = old);
-            return entities.Remove(schema.GUID);
-        }
-
         public IList<Guid> GetEntitySchemaGuids() => entities.Keys.ToList();
 
         // ---- change types for updater triggers ----
 
         public static ChangeType GetChangeTypeAny() => new ChangeType(ChangeType.Kind.Any, null);
         public static ChangeType GetChangeTypeElementAddition() => new ChangeType(ChangeType.Kind.Addition, null);
-        public static ChangeType GetChangeTypeElementDeletion() => new ChangeType(ChangeType.Kind.Deletion, null);
         public static ChangeType GetChangeTypeGeometry() => new ChangeType(ChangeType.Kind.Geometry, null);
         public static ChangeType GetChangeTypeParameter(ElementId parameterId) => new ChangeType(ChangeType.Kind.Parameter, parameterId);
         public static ChangeType GetChangeTypeParameter(Parameter parameter) => new ChangeType(ChangeType.Kind.Parameter, parameter.Id);
@@ -214,6 +203,5 @@ namespace Autodesk.Revit.DB
         protected ElementType() { }
 
         public virtual string FamilyName => GetType().Name.Replace("Type", " Type");
-        public virtual bool CanBeDeleted => true;
     }
 }

@@ -9,7 +9,6 @@ namespace Autodesk.Revit.DB.ExtensibleStorage
     public enum AccessLevel
     {
         Public = 1,
-        Vendor = 2,
         Application = 3,
     }
 
@@ -53,12 +52,8 @@ namespace Autodesk.Revit.DB.ExtensibleStorage
         public bool IsValidObject => true;
 
         public static Schema Lookup(Guid guid) => registry.TryGetValue(guid, out Schema s) ? s : null;
-        public static IList<Schema> ListSchemas() => registry.Values.ToList();
 
         public Field GetField(string name) => fields.FirstOrDefault(f => f.FieldName == name);
-        public IList<Field> ListFields() => fields.ToList();
-        public bool ReadAccessGranted() => true;
-        public bool WriteAccessGranted() => true;
         public void Dispose() { }
 
         internal static Schema Register(Schema schema)
@@ -88,13 +83,10 @@ namespace Autodesk.Revit.DB.ExtensibleStorage
         public void SetSchemaName(string name) => schema.SchemaName = name;
         public void SetReadAccessLevel(AccessLevel level) => schema.ReadAccessLevel = level;
         public void SetWriteAccessLevel(AccessLevel level) => schema.WriteAccessLevel = level;
-        public void SetVendorId(string vendorId) => schema.VendorId = vendorId;
-        public void SetApplicationGUID(Guid guid) { }
         public void SetDocumentation(string documentation) { }
 
         public FieldBuilder AddSimpleField(string name, Type type) => Add(name, type, null);
         public FieldBuilder AddArrayField(string name, Type type) => Add(name, type, typeof(IList<>));
-        public FieldBuilder AddMapField(string name, Type keyType, Type valueType) => Add(name, valueType, typeof(IDictionary<,>));
 
         private FieldBuilder Add(string name, Type type, Type container)
         {

@@ -15,8 +15,6 @@ namespace Autodesk.Revit.DB
         protected Family() { }
 
         public Category FamilyCategory => Document.Settings.Categories.get_Item(content?.familyCategory ?? BuiltInCategory.OST_GenericModel);
-        public bool IsEditable => true;
-        public bool IsInPlace => false;
 
         public ISet<ElementId> GetFamilySymbolIds() => new HashSet<ElementId>(Document.AllElements.OfType<FamilySymbol>().Where(s => s.familyId == Id).Select(s => s.Id));
 
@@ -290,6 +288,5 @@ namespace Autodesk.Revit.DB
 
         protected Group() { }
 
-        public IList<ElementId> GetMemberIds() => members.ToList();
     }
 }

@@ -15,7 +15,6 @@ namespace Autodesk.Revit.DB
 
     public abstract partial class GeometryObject : APIObject
     {
-        public ElementId GraphicsStyleId { get; internal set; } = ElementId.InvalidElementId;
     }
 
     public partial class GeometryElement : GeometryObject, IEnumerable<GeometryObject>
@@ -33,7 +32,6 @@ namespace Autodesk.Revit.DB
         internal Solid(IEnumerable<Face> faces) { Faces = new FaceArray(faces); }
 
         public FaceArray Faces { get; }
-        public double SurfaceArea => Faces.Cast<Face>().Sum(f => f.Area);
     }
 
     public partial class FaceArray : APIObject, IEnumerable
@@ -92,8 +90,6 @@ namespace Autodesk.Revit.DB
     public partial class Options : APIObject
     {
         public bool ComputeReferences { get; set; }
-        public bool IncludeNonVisibleObjects { get; set; }
-        public ViewDetailLevel DetailLevel { get; set; }
         public View View { get; set; }
     }
 
@@ -109,11 +105,9 @@ namespace Autodesk.Revit.DB
         }
 
         public ElementId ElementId { get; }
-        public ElementId LinkedElementId => ElementId.InvalidElementId;
         public XYZ GlobalPoint { get; set; }
         internal string FaceKey { get; }
 
-        public string ConvertToStableRepresentation(Document document) => FaceKey == null ? ElementId.ToString() : ElementId + ":" + FaceKey;
     }
 
     public partial class Location : APIObject

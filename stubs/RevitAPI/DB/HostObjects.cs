@@ -111,7 +111,6 @@ namespace Autodesk.Revit.DB
         Unknown = -1,
         Basic = 0,
         Curtain = 1,
-        Stacked = 2,
     }
 
     public partial class WallType : HostObjAttributes
@@ -144,7 +143,6 @@ namespace Autodesk.Revit.DB
 
         public WallType WallType => Document.GetElement(typeId) as WallType;
         public double Width => Thickness;
-        public bool Flipped => flipped;
         internal Curve LocationLine => (location as LocationCurve)?.Curve;
 
         /// <summary>Points to the exterior side: left of the location line's direction, or right when flipped.</summary>
@@ -218,8 +216,6 @@ namespace Autodesk.Revit.DB
         protected Opening() { }
 
         public Element Host => Document.GetElement(hostId);
-        public bool IsRectBoundary => true;
-        public IList<XYZ> BoundaryRect => points.ToList();
         internal override bool DependsOn(int id) => hostId.IntegerValue == id;
     }
 
@@ -324,11 +320,7 @@ namespace Autodesk.Revit.DB
             lastCore = Math.Max(0, this.layers.Count - 1);
         }
 
-        public int LayerCount => layers.Count;
         public double GetWidth() => layers.Sum(l => l.Width);
-        public double GetLayerWidth(int index) => layers[index].Width;
-        public void SetLayerWidth(int index, double width) => layers[index].Width = width;
-        public ElementId GetMaterialId(int index) => layers[index].MaterialId;
         public void SetMaterialId(int index, ElementId materialId) => layers[index].MaterialId = materialId;
         public int GetFirstCoreLayerIndex() => firstCore;
         public int GetLastCoreLayerIndex() => lastCore;

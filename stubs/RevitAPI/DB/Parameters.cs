@@ -47,30 +47,10 @@ namespace Autodesk.Revit.DB
         public string AsString() => StorageType == StorageType.String ? (string)Value : null;
         public ElementId AsElementId() => Value as ElementId ?? ElementId.InvalidElementId;
 
-        public string AsValueString()
-        {
-            switch (StorageType)
-            {
-                case StorageType.Double: return AsDouble().ToString(System.Globalization.CultureInfo.InvariantCulture);
-                case StorageType.Integer: return AsInteger().ToString();
-                case StorageType.ElementId: return element.Document?.GetElement(AsElementId())?.Name ?? AsElementId().ToString();
-                default: return AsString();
-            }
-        }
-
         public bool Set(double value) => Store(StorageType.Double, value);
         public bool Set(int value) => Store(StorageType.Integer, value);
         public bool Set(string value) => Store(StorageType.String, value);
         public bool Set(ElementId value) => Store(StorageType.ElementId, value);
-
-        public bool SetValueString(string text)
-        {
-            if (StorageType == StorageType.Double && double.TryParse(text, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out double d))
-            {
-                return Set(d);
-            }
-            return StorageType == StorageType.Integer && int.TryParse(text, out int i) && Set(i);
-        }
 
         private bool Store(StorageType type, object newValue)
         {

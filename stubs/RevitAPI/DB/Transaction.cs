@@ -120,10 +120,6 @@ namespace Autodesk.Revit.DB
             }
         }
 
-        public TransactionStatus GetStatus() => status;
-        public bool HasStarted() => status != TransactionStatus.Uninitialized;
-        public bool HasEnded() => status == TransactionStatus.Committed || status == TransactionStatus.RolledBack;
-
         public FailureHandlingOptions GetFailureHandlingOptions() => failureOptions;
         public void SetFailureHandlingOptions(FailureHandlingOptions options) => failureOptions = options;
 
@@ -139,9 +135,5 @@ namespace Autodesk.Revit.DB
 
     public partial class FailureHandlingOptions : APIObject
     {
-        public bool ClearAfterRollback { get; private set; }
-        public bool DelayedMiniWarnings { get; private set; }
-        public FailureHandlingOptions SetClearAfterRollback(bool clearAfterRollback) { ClearAfterRollback = clearAfterRollback; return this; }
-        public FailureHandlingOptions SetDelayedMiniWarnings(bool delayed) { DelayedMiniWarnings = delayed; return this; }
     }
 }

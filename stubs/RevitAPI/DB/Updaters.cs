@@ -33,13 +33,7 @@ namespace Autodesk.Revit.DB
         Structure = 1,
         FloorsRoofsStructuralWalls = 2,
         DoorsOpeningsWindows = 3,
-        InteriorWalls = 4,
-        FreeStandingComponents = 5,
-        RoomsSpacesZones = 6,
         Annotations = 7,
-        MEPAccessoriesFittingsSegmentsWires = 8,
-        MEPFixtures = 9,
-        MEPSystems = 10,
         Views = 11,
         Rendering = 12,
     }
@@ -61,8 +55,6 @@ namespace Autodesk.Revit.DB
 
         internal Kind ChangeKind { get; }
         internal ElementId ParameterId { get; }
-
-        public static ChangeType ConcatenateChangeTypes(ChangeType a, ChangeType b) => new ChangeType(Kind.Any, null) { parts = new[] { a, b } };
 
         private ChangeType[] parts;
 
@@ -104,7 +96,6 @@ namespace Autodesk.Revit.DB
         public ICollection<ElementId> GetAddedElementIds() => Added.ToList();
         public ICollection<ElementId> GetModifiedElementIds() => Modified.ToList();
         public ICollection<ElementId> GetDeletedElementIds() => Deleted.ToList();
-        public bool IsChangeTriggered(ElementId id, ChangeType type) => triggered.TryGetValue(id, out List<ChangeType.Kind> kinds) && kinds.Any(k => type.Matches(k, null) || k == type.ChangeKind);
     }
 
     /// <summary>Registered updaters with their triggers; Commit asks it to run the ones that apply.</summary>
@@ -150,8 +141,6 @@ namespace Autodesk.Revit.DB
             Registration r = Find(id) ?? throw new Exceptions.ArgumentException("The updater is not registered.");
             r.Triggers.Add(Tuple.Create(document, filter, change));
         }
-
-        public static void RemoveAllTriggers(UpdaterId id) => Find(id)?.Triggers.Clear();
 
         /// <summary>Runs, in change-priority order, each updater with a trigger matching the transaction's changes.</summary>
         internal static void RunUpdaters(Document document, Transaction transaction)

@@ -14,7 +14,6 @@ namespace Autodesk.Revit.DB
         protected View() { }
 
         public ViewType ViewType => viewType;
-        public bool IsTemplate { get; internal set; }
         public int Scale { get; set; } = 100;
         public ElementId ViewTemplateId { get; set; } = ElementId.InvalidElementId;
 
@@ -54,7 +53,6 @@ namespace Autodesk.Revit.DB
         internal DuplicateTypeNamesHandlerArgs(Document document, IList<ElementId> typeIds) { Document = document; TypeIds = typeIds; }
         public Document Document { get; }
         internal IList<ElementId> TypeIds { get; }
-        public ICollection<ElementId> GetTypeIds() => TypeIds.ToList();
     }
 
     public partial interface IDuplicateTypeNamesHandler

@@ -10,8 +10,6 @@ namespace Autodesk.Revit.UI
     {
         Accepted = 0,
         Pending = 1,
-        Denied = 2,
-        TimedOut = 3,
     }
 
     public partial interface IExternalEventHandler
@@ -36,8 +34,6 @@ namespace Autodesk.Revit.UI
         private ExternalEvent(IExternalEventHandler handler) { this.handler = handler; }
 
         public static ExternalEvent Create(IExternalEventHandler handler) => new ExternalEvent(handler);
-
-        public bool IsPending => pending != 0;
 
         public ExternalEventRequest Raise()
         {

@@ -40,17 +40,13 @@ namespace Autodesk.Revit.UI
             panels.Add(panel);
             return panel;
         }
-
-        public List<RibbonPanel> GetRibbonPanels(string tabName) => Ribbon.Tabs.TryGetValue(tabName, out List<RibbonPanel> p) ? p.ToList() : new List<RibbonPanel>();
     }
 
     public enum ContextualHelpType
     {
         None = 0,
         Url = 1,
-        ContextId = 2,
         ChmFile = 3,
-        HelpTopic = 4,
     }
 
     public partial class ContextualHelp
@@ -88,7 +84,6 @@ namespace Autodesk.Revit.UI
 
         public string Name { get; }
         public string ToolTip { get; set; }
-        public string LongDescription { get; set; }
         internal ContextualHelp help;
         public void SetContextualHelp(ContextualHelp contextualHelp) => help = contextualHelp;
         internal abstract RibbonItem Make();
@@ -134,7 +129,6 @@ namespace Autodesk.Revit.UI
         public bool Enabled { get; set; } = true;
         internal ContextualHelp help;
         public void SetContextualHelp(ContextualHelp contextualHelp) => help = contextualHelp;
-        public ContextualHelp GetContextualHelp() => help;
     }
 
     public partial class RibbonButton : RibbonItem

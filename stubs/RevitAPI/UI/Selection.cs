@@ -12,11 +12,8 @@ namespace Autodesk.Revit.UI.Selection
     {
         Nothing = 0,
         Element = 1,
-        PointOnElement = 2,
         Edge = 3,
         Face = 4,
-        LinkedElement = 5,
-        Subelement = 6,
     }
 
     public partial interface ISelectionFilter
@@ -37,9 +34,6 @@ namespace Autodesk.Revit.UI.Selection
         private List<ElementId> selected = new List<ElementId>();
 
         internal Selection(UIDocument owner) { this.owner = owner; }
-
-        public ICollection<ElementId> GetElementIds() => selected.ToList();
-        public void SetElementIds(ICollection<ElementId> elementIds) => selected = elementIds.ToList();
 
         public Reference PickObject(ObjectType objectType) => PickObject(objectType, null, "");
         public Reference PickObject(ObjectType objectType, string statusPrompt) => PickObject(objectType, null, statusPrompt);

@@ -25,19 +25,12 @@ namespace Autodesk.Revit.UI
         Yes = 6,
         No = 7,
         Close = 8,
-        CommandLink1 = 1001,
-        CommandLink2 = 1002,
-        CommandLink3 = 1003,
-        CommandLink4 = 1004,
     }
 
     public enum TaskDialogIcon
     {
         TaskDialogIconNone = 0,
         TaskDialogIconWarning = 1,
-        TaskDialogIconError = 2,
-        TaskDialogIconInformation = 3,
-        TaskDialogIconShield = 4,
     }
 
     public partial class TaskDialog
@@ -51,8 +44,6 @@ namespace Autodesk.Revit.UI
         public bool TitleAutoPrefix { get; set; } = true;
         public string MainInstruction { get; set; }
         public string MainContent { get; set; }
-        public string FooterText { get; set; }
-        public string ExpandedContent { get; set; }
         public TaskDialogIcon MainIcon { get; set; }
         public TaskDialogCommonButtons CommonButtons { get; set; } = TaskDialogCommonButtons.Close;
         public TaskDialogResult DefaultButton { get; set; }

@@ -37,7 +37,6 @@ namespace Autodesk.Revit.UI
         public ExternalCommandData(UIApplication application) { Application = application; }
 
         public UIApplication Application { get; }
-        public IDictionary<string, string> JournalData { get; set; } = new Dictionary<string, string>();
         public View View => Application.ActiveUIDocument?.Document.ActiveView;
     }
 
@@ -131,8 +130,6 @@ namespace Autodesk.Revit.UI
                 ViewActivated?.Invoke(this, new Events.ViewActivatedEventArgs(Document, value, previous));
             }
         }
-
-        public View ActiveGraphicalView => ActiveView;
 
         private List<ElementId> OpenViews()
         {

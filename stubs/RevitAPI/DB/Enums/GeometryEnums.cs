@@ -18,7 +18,5 @@ namespace Autodesk.Revit.DB
     {
         Undefined = 0,
         Coarse = 1,
-        Medium = 2,
-        Fine = 3,
     }
 }

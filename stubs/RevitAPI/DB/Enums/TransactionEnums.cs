@@ -9,7 +9,6 @@ namespace Autodesk.Revit.DB
         Committed = 3,
         Pending = 4,
         Error = 5,
-        Proceed = 6,
     }
 
     public enum DuplicateTypeAction
@@ -25,9 +24,6 @@ namespace Autodesk.Revit.DB.Structure
     {
         NonStructural = 0,
         Beam = 1,
-        Brace = 2,
         Column = 3,
-        Footing = 4,
-        UnknownFraming = 5,
     }
 }
