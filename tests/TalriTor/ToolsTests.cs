@@ -42,6 +42,8 @@ namespace Tests.TalriTor
         public ToolsTests()
         {
             Directory.CreateDirectory(dir);
+            // The add-in's start makes its AppData folder (through the texture folder).
+            Directory.CreateDirectory(global::TalriTor.Common.Settings.Instance.TextureDir);
             App.lang = "en";
             uiApp = new UIApplication(app);
             controlled = new UIControlledApplication(app, new AddInId(Guid.NewGuid()));
