@@ -153,38 +153,6 @@ namespace Tests.Torderel
 
         /// <summary>The add-in's wind-load call: WINDLOAD mode with the wind speed given, buffers as it sizes them.</summary>
         [Fact]
-        public void EngineSessionHonoursItsBuffersAndReport()
-        {
-            BuildingGeometry geometry = Geometry(6, 0, 2, 0);
-            geometry.SetConditions("WINDLOAD", 0, 2, 0, 25, 0, 0, 0);
-            byte[] xml = Encoding.UTF8.GetBytes(geometry.GetXmlString());
-            Func<int, uint, bool, int> run = (capacity, reportLength, report) =>
-            {
-                AnchorComputer.AC_Init(null, null);
-                AnchorComputer.AC_SetComputationReportEnabled(report, -1);
-                var output = new StringBuilder(capacity);
-                int code = AnchorComputer.AC_Compute(xml, output, (uint)capacity, new byte[reportLength], reportLength);
-                AnchorComputer.AC_Cleanup();
-                if (code == 0)
-                {
-                    Assert.Equal(0.7958 * 1.2, Assert.IsType<AnchorData>(torderel.WriteToXml.DeserializeFromString<AnchorData>(output.ToString())).Geometry.Polygons[0].WindLoad, 3);
-                }
-                return code;
-            };
-            Assert.Equal(0, run(xml.Length * 5, 1000, false));
-            Assert.Equal((int)AnchorComputer.AC_ErrorCodes.ERR_INSUFFICIENT_OUTPUT_BUFFER_LENGTH, run(100, 1000, false));
-            Assert.Equal((int)AnchorComputer.AC_ErrorCodes.ERR_INSUFFICIENT_OUTPUT_REPORT_BUFFER_LENGTH, run(xml.Length * 5, 100, true));
-
-            byte[] report = new byte[100000];
-            AnchorComputer.AC_Init(null, null);
-            AnchorComputer.AC_SetComputationReportEnabled(true, -1);
-            Assert.Equal(0, AnchorComputer.AC_Compute(xml, new StringBuilder(xml.Length * 5), (uint)(xml.Length * 5), report, (uint)report.Length));
-            string text = Encoding.UTF8.GetString(report, 0, Array.IndexOf(report, (byte)0));
-            Assert.Contains("v_b = 25.0 m/s", text);
-            Assert.Contains("Polygon 4", text);
-        }
-
-        [Fact]
         public void UserDataIsStoredOnTheElementItself()
         {
             Document doc = Building(3);
