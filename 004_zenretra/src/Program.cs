@@ -37,7 +37,7 @@ namespace zenretra
             SetLanguage();
 
             //wait until the application is closed
-            var process = Process.GetProcesses().Where(x => x.ProcessName.ToLower() == args[1].ToLower()).FirstOrDefault();
+            var process = Process.GetProcessesByName(args[1]).FirstOrDefault();
             if (process != null)
             {
                 string message = string.Format(Localizations.Strings.UpdateCancel.Replace("\\n", "\n"), args[1]);
@@ -120,10 +120,7 @@ namespace zenretra
                             {
                                 continue;
                             }
-                            // Extraction goes to the raw extractPath argument, while the
-                            // containment check above used basePath, which falls back to the
-                            // current directory when that argument is empty.
-                            entry.Extract(extractPath, ExtractExistingFileAction.OverwriteSilently);
+                            entry.Extract(basePath, ExtractExistingFileAction.OverwriteSilently);
                         }
                     };
 

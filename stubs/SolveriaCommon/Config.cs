@@ -1,6 +1,6 @@
 // Stands in for the add-in core's native config (Config_*): one process-wide ini file with sections. Keys are
 // looked up in every section, case-insensitively; "lang" is also read as [Settings] Language (the key the updater
-// reads from the same config.ini). Missing keys give "". Setting a key writes the ini back.
+// reads from the same config.ini), and written as Language. Missing keys give "". Setting a key writes the ini back.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -70,7 +70,7 @@ namespace MelroBex
 							Lines.Add("[Settings]");
 							s = Lines.Count - 1;
 						}
-						Lines.Insert(s + 1, key + "=" + value);
+						Lines.Insert(s + 1, (string.Equals(key, "lang", StringComparison.OrdinalIgnoreCase) ? "Language" : key) + "=" + value);
 					}
 					if (Path.Length == 0)
 						return true;

@@ -78,7 +78,7 @@ namespace Tests.MelroBexTests
 			string loc = Scratch.Dir();
 			File.WriteAllText(Path.Combine(loc, "en.txt"), "# comment\nHello=Hello {0} and {1}\\nbye\nOnlyEn=English\n");
 			File.WriteAllText(Path.Combine(loc, "de.txt"), "Hello=Hallo {0}\\nund {1}\n");
-			Config.Init(Scratch.Ini("[Settings]\nlang=de\nLocalizationDirPath=" + loc + "\n"));
+			Config.Init(Scratch.Ini("[Settings]\nLanguage=de\nLocalizationDirPath=" + loc + "\n"));
 			LocalizationManager.ReloadLocalizations(false);
 			Assert.Equal("Hallo A\rund B", LocalizationManager.GetString("Hello", '\r', "A", "B"));
 			Assert.Equal("English", LocalizationManager.GetString("OnlyEn"));
@@ -95,12 +95,12 @@ namespace Tests.MelroBexTests
 		[Fact]
 		public void ShippedTablesHoldTheCodesTheAddinAsks()
 		{
-			Config.Init(Scratch.Ini("[Settings]\nlang=cs\n"));
+			Config.Init(Scratch.Ini("[Settings]\nLanguage=cs\n"));
 			LocalizationManager.ReloadLocalizations(false);
 			foreach (string code in new[] { "BtnAdd", "PanelCatalogues", "Var2", "name" })
 				Assert.NotEqual(code, LocalizationManager.GetString(code));
 			Assert.Equal("Soubor a.xml nebyl nalezen.", LocalizationManager.GetString("ErrFileNotFound", '\r', "a.xml"));
-			Config.Init(Scratch.Ini("[Settings]\nlang=en\n"));
+			Config.Init(Scratch.Ini("[Settings]\nLanguage=en\n"));
 			LocalizationManager.ReloadLocalizations(false);
 			Assert.Equal("File a.xml was not found.", LocalizationManager.GetString("ErrFileNotFound", '\r', "a.xml"));
 		}
@@ -309,7 +309,7 @@ namespace Tests.MelroBexTests
 		[Fact]
 		public void AddonServesTheCoreRoutesAndReportsAFailedSet()
 		{
-			using (var addon = new TestAddon(Scratch.Ini("[Settings]\nlang=en\n")))
+			using (var addon = new TestAddon(Scratch.Ini("[Settings]\nLanguage=en\n")))
 			{
 				addon.Start(24850);
 				string root = "http://127.0.0.1:" + addon.GetPort();

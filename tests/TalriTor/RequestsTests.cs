@@ -41,7 +41,7 @@ namespace Tests.TalriTor
             if (!File.Exists(ini))
                 File.WriteAllText(ini, "[Directories]\r\nProjectPath=/tmp\r\n");
             oldConfig = File.Exists(ConfigIni) ? File.ReadAllText(ConfigIni) : null;
-            File.WriteAllText(ConfigIni, "[Settings]\nlang=en\nbrand=Contoso\n");
+            File.WriteAllText(ConfigIni, "[Settings]\nLanguage=en\nbrand=Contoso\n");
             Ribbon.Tabs.Clear();
             Controlled = new UIControlledApplication(session, new AddInId(Guid.NewGuid()));
             AddIn = new global::TalriTor.App();
@@ -257,7 +257,7 @@ namespace Tests.TalriTor
             PushButton material = (PushButton)catalogues.GetItems().First(i => i.Name == "btnMaterial");
             try
             {
-                File.WriteAllText(f.ConfigIni, "[Settings]\nlang=cs\nbrand=Contoso\n");
+                File.WriteAllText(f.ConfigIni, "[Settings]\nLanguage=cs\nbrand=Contoso\n");
                 f.Call("POST", "status/reload-localizations", "", out HttpStatusCode code);
                 Assert.Equal(HttpStatusCode.OK, code);
                 Assert.Equal("Katalogy", catalogues.Title);
@@ -266,7 +266,7 @@ namespace Tests.TalriTor
             }
             finally
             {
-                File.WriteAllText(f.ConfigIni, "[Settings]\nlang=en\nbrand=Contoso\n");
+                File.WriteAllText(f.ConfigIni, "[Settings]\nLanguage=en\nbrand=Contoso\n");
                 f.Call("POST", "status/reload-localizations", "", out HttpStatusCode code);
             }
             Assert.Equal("Material\rcatalogue", material.ItemText);

@@ -141,7 +141,7 @@ namespace Tests.Updater
                     while (Process.GetProcessById(sleeper.Id).ProcessName != "sleep" && watch.ElapsedMilliseconds < 5000) Thread.Sleep(50);
                     string shown = RunMain(new[] { zip, "sleep", "en", target }, "No");
                     Assert.Contains("sleep", shown);
-                    Assert.Contains("Caution", shown);
+                    Assert.Contains("Upozornění", shown);
                 }
                 finally
                 {
@@ -158,14 +158,31 @@ namespace Tests.Updater
             string zip = Path.Combine(dir, "broken.zip");
             File.WriteAllText(zip, "not a zip");
             string cwd = Directory.GetCurrentDirectory();
-            File.WriteAllText(Path.Combine(dir, "config.ini"), "[Settings]\nLanguage=de\n");
+            File.WriteAllText(Path.Combine(dir, "config.ini"), "[Settings]\nLanguage=cs\n");
             Directory.SetCurrentDirectory(dir);
             try
             {
                 string culture;
                 string shown = RunMain(new[] { zip, "no-such-process", "en", Path.Combine(dir, "out") }, out culture);
-                Assert.StartsWith("Error|", shown);
-                Assert.Equal("de", culture);
+                Assert.StartsWith("Chyba|", shown);
+                Assert.Equal("cs", culture);
+            }
+            finally
+            {
+                Directory.SetCurrentDirectory(cwd);
+            }
+        }
+
+        [Fact]
+        public void EmptyExtractFolderMeansTheWorkingFolder()
+        {
+            string zip = MakeZip();
+            string cwd = Directory.GetCurrentDirectory();
+            Directory.SetCurrentDirectory(dir);
+            try
+            {
+                Assert.Null(RunMain(new[] { zip, "no-such-process", "en", "" }));
+                Assert.Equal("new", File.ReadAllText(Path.Combine(dir, "a.txt")));
             }
             finally
             {

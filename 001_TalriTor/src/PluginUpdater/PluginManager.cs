@@ -52,7 +52,12 @@ namespace TalriTor.PluginUpdater
             // Paths in the platform's separators: under Mono the updater started by a path with
             // backslashes does not find its config (and its native library map).
             string Native(string path) => path.Replace('\\', Path.DirectorySeparatorChar);
-            Process.Start(Native(Settings.Instance.UpdaterApp), $"\"{Native(zipFile)}\" \"{processName}\" {App.lang} \"{Native(bundleDir)}\"");
+            // Started in its own folder, where it reads the language from the add-in's config.ini.
+            string updater = Native(Settings.Instance.UpdaterApp);
+            Process.Start(new ProcessStartInfo(updater, $"\"{Native(zipFile)}\" \"{processName}\" {App.lang} \"{Native(bundleDir)}\"")
+            {
+                WorkingDirectory = Path.GetDirectoryName(updater)
+            });
         }
     }
 }
