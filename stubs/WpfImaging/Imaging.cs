@@ -20,9 +20,6 @@ namespace System.Windows.Media.Imaging
 {
     public abstract class BitmapSource : ImageSource
     {
-        public virtual int PixelWidth => Bitmap.Width;
-
-        public virtual int PixelHeight => Bitmap.Height;
     }
 
     internal sealed class GdiBitmapSource : BitmapSource

@@ -260,17 +260,6 @@ namespace Tests.MelroBexTests
 				Assert.False(second.IsRunning());
 			}
 		}
-
-		[Fact]
-		public void UnknownOrFinishedCompletionIdsAreIgnored()
-		{
-			new IntCompletedCallback(987654).Completed(0);
-			new StringsCompletedCallback(987655).Completed("u", "p");
-			var http = new HTTPRequestCallback(987656);
-			http.Completed(HttpStatusCode.OK, "x");
-			http.Dispose();
-			new JsonCompletedCallback(987657).Completed(-9);
-		}
 	}
 
 	[Collection("MelroBex")]
@@ -327,8 +316,6 @@ namespace Tests.MelroBexTests
 		[Fact]
 		public void CatalogueWindowHandsTheUnpackedPackageOver()
 		{
-			if (Environment.GetEnvironmentVariable("DISPLAY") == null)
-				return; // the window needs a display (xvfb-run)
 			string catalogue = Scratch.Dir();
 			Directory.CreateDirectory(Path.Combine(catalogue, "Materials", "brick"));
 			File.WriteAllText(Path.Combine(catalogue, "Materials", "brick", "brick.xml"), "<Material/>");

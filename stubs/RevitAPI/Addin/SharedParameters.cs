@@ -38,7 +38,6 @@ namespace Autodesk.Revit.DB
         internal DefinitionFile() { Groups = new DefinitionGroups(this); }
 
         public DefinitionGroups Groups { get; }
-        public string Filename => path;
 
         internal static DefinitionFile Read(string path)
         {

@@ -143,7 +143,6 @@ namespace Autodesk.Revit.DB.Events
         public Document GetDocument() => document;
         public ICollection<ElementId> GetAddedElementIds() => added;
         public ICollection<ElementId> GetModifiedElementIds() => modified;
-        public ICollection<ElementId> GetDeletedElementIds() => deleted;
         public IList<string> GetTransactionNames() => names;
     }
 }

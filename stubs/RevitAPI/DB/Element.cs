@@ -190,8 +190,6 @@ namespace Autodesk.Revit.DB
         public static ChangeType GetChangeTypeAny() => new ChangeType(ChangeType.Kind.Any, null);
         public static ChangeType GetChangeTypeElementAddition() => new ChangeType(ChangeType.Kind.Addition, null);
         public static ChangeType GetChangeTypeGeometry() => new ChangeType(ChangeType.Kind.Geometry, null);
-        public static ChangeType GetChangeTypeParameter(ElementId parameterId) => new ChangeType(ChangeType.Kind.Parameter, parameterId);
-        public static ChangeType GetChangeTypeParameter(Parameter parameter) => new ChangeType(ChangeType.Kind.Parameter, parameter.Id);
 
         public void Dispose() { }
 

@@ -34,7 +34,6 @@ namespace Autodesk.Revit.DB.ExtensibleStorage
     {
         internal FieldBuilder(Field field) { Field = field; }
         internal Field Field { get; }
-        public FieldBuilder SetDocumentation(string documentation) => this;
     }
 
     public partial class Schema : IDisposable
@@ -48,7 +47,6 @@ namespace Autodesk.Revit.DB.ExtensibleStorage
         public string SchemaName { get; internal set; }
         public AccessLevel ReadAccessLevel { get; internal set; } = AccessLevel.Public;
         public AccessLevel WriteAccessLevel { get; internal set; } = AccessLevel.Public;
-        public string VendorId { get; internal set; }
         public bool IsValidObject => true;
 
         public static Schema Lookup(Guid guid) => registry.TryGetValue(guid, out Schema s) ? s : null;
@@ -83,7 +81,6 @@ namespace Autodesk.Revit.DB.ExtensibleStorage
         public void SetSchemaName(string name) => schema.SchemaName = name;
         public void SetReadAccessLevel(AccessLevel level) => schema.ReadAccessLevel = level;
         public void SetWriteAccessLevel(AccessLevel level) => schema.WriteAccessLevel = level;
-        public void SetDocumentation(string documentation) { }
 
         public FieldBuilder AddSimpleField(string name, Type type) => Add(name, type, null);
         public FieldBuilder AddArrayField(string name, Type type) => Add(name, type, typeof(IList<>));

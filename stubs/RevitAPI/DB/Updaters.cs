@@ -10,7 +10,6 @@ namespace Autodesk.Revit.DB
     {
         public AddInId(Guid val) { Guid = val; }
         public Guid Guid { get; }
-        public Guid GetGUID() => Guid;
         public bool Equals(AddInId other) => other != null && other.Guid == Guid;
         public override bool Equals(object obj) => Equals(obj as AddInId);
         public override int GetHashCode() => Guid.GetHashCode();
@@ -21,7 +20,6 @@ namespace Autodesk.Revit.DB
         public UpdaterId(AddInId addInId, Guid updaterGuid) { AddInId = addInId; Guid = updaterGuid; }
         public AddInId AddInId { get; }
         public Guid Guid { get; }
-        public Guid GetGUID() => Guid;
         public bool Equals(UpdaterId other) => other != null && other.Guid == Guid && Equals(other.AddInId, AddInId);
         public override bool Equals(object obj) => Equals(obj as UpdaterId);
         public override int GetHashCode() => Guid.GetHashCode();

@@ -5,10 +5,6 @@ namespace Autodesk.Revit.DB
     {
         INVALID = -1,
         PG_DATA = -5000100,
-        PG_GEOMETRY = -5000107,
-        PG_STRUCTURE = -5000110,
-        PG_ADSK_MODEL_PROPERTIES = -5000137,
-        PG_IDENTITY_DATA = -5000103,
         // used by the add-in (003_TalriTor):
         PG_GREEN_BUILDING = -5000136,
         PG_STRUCTURAL_ANALYSIS = -5000115,
