@@ -136,6 +136,16 @@ namespace Tests.TalriTor
         }
 
         [Fact]
+        public void Material_with_a_surface_pattern_only_closes_the_pattern_project()
+        {
+            Write("source.rvt", @"{ ""kind"": ""project"", ""elements"": [ { ""class"": ""FillPatternElement"", ""id"": 11, ""name"": ""Hatch placeholder"" } ] }");
+            Write("material.xml", $"<Material><Name>Tile {id}</Name><SurfacePattern><Name>Tile hatch {id}</Name><Placeholder>Hatch placeholder</Placeholder><File>source.rvt</File></SurfacePattern></Material>");
+
+            Assert.Equal(0, Process(MelroBex.Addon.AddonCommand.KBimTool_Materials).Item1);
+            Assert.Equal(new[] { doc }, uiApp.Application.Documents.Cast<Document>());
+        }
+
+        [Fact]
         public void Packages_for_no_open_or_an_unhandled_catalogue_complete_with_an_error()
         {
             Assert.Equal((int)AddonError.Not_supported, Process(null).Item1);

@@ -137,6 +137,7 @@ namespace Tests.TalriTor
             string image = "ortho_" + Guid.NewGuid().ToString("N") + ".png";
             File.WriteAllText(svg, @"<svg xmlns=""http://www.w3.org/2000/svg"" xmlns:xlink=""http://www.w3.org/1999/xlink"" width=""100"" height=""100"" origin=""1000 2000"">
   <g id=""parcels"" line-style=""Parcel border"" color=""255,0,0"" pen=""3""><path id=""p1"" d=""M1000,2000 1010,2000 1010,2010 Z"" /></g>
+  <g id=""paths"" line-style=""Parcel border""><path id=""p2"" d=""M1020,2000 1030,2000 M1030,2010 1020,2010 1020,2020"" /></g>
   <g id=""numbers"" text-style=""Parcel number"" font-family=""Arial"" font-size=""2.5"" font-bold=""true"" color=""0,0,255""><text x=""1005"" y=""2005"">123/4</text></g>
   <g id=""ortho"" transform=""translate(1000 2000) scale(0.5 0.5)""><image xlink:href=""" + image + @""" width=""40"" height=""20"" /></g>
 </svg>");
@@ -164,7 +165,7 @@ namespace Tests.TalriTor
             Category border = doc.Settings.Categories.get_Item(BuiltInCategory.OST_Lines).SubCategories.get_Item("Parcel border");
             Assert.Equal(255, border.LineColor.Red);
             var lines = all.OfType<ModelLine>().ToList();
-            Assert.NotEmpty(lines);
+            Assert.Equal(6, lines.Count);
             Assert.All(lines, l => Assert.Equal("Parcel border", l.LineStyle.Name));
             Assert.Contains(lines, l => l.GeometryCurve.GetEndPoint(0).DistanceTo(new XYZ(10 / 0.3048, 10 / 0.3048, 0)) < 1e-6);
             TextNote note = all.OfType<TextNote>().Single();

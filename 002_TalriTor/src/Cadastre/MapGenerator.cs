@@ -56,9 +56,8 @@ namespace TalriTor.Cadastre
                 -angle);
 
 
-            // Keyed by style name. Add throws if two groups share a name, or if a group's text and
-            // line style names are equal, even though both Create methods return the existing
-            // style.
+            // Keyed by style name; groups sharing a style share its entry, as both Create methods
+            // return the existing style.
             var styles = new Dictionary<string, ElementId>();
             foreach (var group in svgMap.Groups)
             {
@@ -68,13 +67,13 @@ namespace TalriTor.Cadastre
                     ElementId textStyleId = CreateTextStyle(doc, group.TextStyle, group.FontSize, group.FontName, group.Color, group.IsBold, group.IsItalic);
                     // CreateTextStyle opens and commits its own transaction, so styles must be
                     // made here, before geometryTransaction starts; a nested Start would fail.
-                    styles.Add(group.TextStyle, textStyleId);
+                    styles[group.TextStyle] = textStyleId;
                 }
 
                 if (!String.IsNullOrEmpty(group.LineStyle))
                 {
                     ElementId lineStyleId = CreateLineStyle(doc, group.LineStyle, group.Color, group.Pen);
-                    styles.Add(group.LineStyle, lineStyleId);
+                    styles[group.LineStyle] = lineStyleId;
                 }
 
                 // The progress maximum counts paths and labels only; images and sub-paths do not
@@ -135,10 +134,8 @@ namespace TalriTor.Cadastre
                     //creating lines
                     foreach (OLD.Path p in group.Paths)
                     {
-                        // The parent path is drawn first, then each sub-path separately, so a path
-                        // with sub-paths gives several disjoint polylines.
-                        CreatePolyline(p, svgOrigin, transform, gid, labelV, createdElements, elevation);
-
+                        // Each sub-path is drawn separately, so a path with sub-paths gives several
+                        // disjoint polylines.
                         List<OLD.Path> subPaths = p.GetSubPaths().ToList();
                         if (subPaths.Count > 0)
                         {

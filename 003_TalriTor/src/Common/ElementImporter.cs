@@ -211,7 +211,7 @@ namespace TalriTor.Common
 
                 if (surfaceFillDoc != null)
                 {
-                    if (material.CutPattern != null && material.SurfacePattern.File != material.CutPattern.File)
+                    if (cutFillDoc == null || (material.CutPattern != null && material.SurfacePattern.File != material.CutPattern.File))
                     {
                         surfaceFillDoc.Close(false);
                     }
