@@ -149,8 +149,16 @@ namespace MelroBex
 						PropertiesFromJson(AttributesFromJson(new XElement("PropertySet"), set, "properties"), set["properties"] as JObject))));
 				if (source["ifc"] is JArray ifc && ifc.Count > 0)
 					root.Add(IfcFromJson(ifc));
+				// Only the sections the JSON names are replaced; the others (such as <Etics>) stay.
 				lock (doc)
-					doc.Root.ReplaceNodes(root.Elements());
+					foreach (string section in s_sections.Where(x => source[JsonName(x)] != null))
+					{
+						XElement e = root.Element(section);
+						if (e == null)
+							doc.Root.Element(section)?.Remove();
+						else
+							new Section(doc, section).Get(true).ReplaceWith(e);
+					}
 				return 0;
 			}
 			catch (Exception ex) when (ex is JsonException || ex is InvalidCastException || ex is ArgumentException)

@@ -217,6 +217,19 @@ namespace Tests.TalriTor
         }
 
         [Fact]
+        public void Set_user_data_replaces_only_the_sections_it_names()
+        {
+            HttpStatusCode code;
+            f.Call("PUT", "attributes/sandwich/10", "{\"user_data\":{\"properties\":{\"wind_load\":\"0\"}}}", out code);
+            Assert.Equal(HttpStatusCode.OK, code);
+            Assert.Equal("0", (string)f.Get("attributes/sandwich/10/user-data")["properties"]["wind_load"]);
+            // The anchor module's <Etics> section is not in the JSON and stays.
+            Assert.Contains("<Etics>", new torderel.Model.Revit.UserDataStorage(f.Doc).ReadData(f.Doc.GetElement(new ElementId(10))));
+            // Written back: the wind-load test reads wind_load = 1 on this type.
+            f.Call("PUT", "attributes/sandwich/10", "{\"user_data\":{\"properties\":{\"wind_load\":\"1\"}}}", out code);
+        }
+
+        [Fact]
         public void Project_settings_round_trip_through_the_project_information()
         {
             JObject read = f.Get("project-settings");

@@ -60,13 +60,20 @@ namespace Tests.TalriTor
             Directory.Delete(dir, true);
         }
 
-        /// <summary>Runs the next step on the open window it is meant for (dialogs are modal, so this comes from their loop).</summary>
+        /// <summary>Runs the next step on the open window it is meant for (dialogs are modal, so this comes from their loop).
+        /// A dialog the last step closed still runs its loop until its ShowDialog returns: nothing runs until then.</summary>
         private void Drive(object sender, EventArgs e)
         {
-            if (steps.Count == 0) return;
+            if (steps.Count == 0 || (acted != null && acted.Modal && !acted.Visible)) return;
             Form form = System.Windows.Forms.Application.OpenForms.Cast<Form>().LastOrDefault(f => f.Visible && steps.Peek().Item1(f));
-            if (form != null) steps.Dequeue().Item2(form);
+            if (form != null)
+            {
+                acted = form;
+                steps.Dequeue().Item2(form);
+            }
         }
+
+        private Form acted;
 
         private void Step<T>(Action<T> action) where T : Form => steps.Enqueue(Tuple.Create<Func<Form, bool>, Action<Form>>(f => f is T, f => action((T)f)));
 
