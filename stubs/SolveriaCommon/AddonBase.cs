@@ -157,10 +157,10 @@ namespace MelroBex
 					IntPtr userData = SolveriaUserData_Create();
 					try
 					{
-						if (write && SolveriaUserData_FromJson(userData, body) != 0)
-							rc = -5;
-						else
-							rc = write ? SetAttributeUserData(type, path[2], userData) : GetAttributeUserData(type, path[2], userData);
+						// A write starts from the stored user data, so the sections the JSON leaves out (such as <Etics>) stay.
+						rc = GetAttributeUserData(type, path[2], userData);
+						if (rc == 0 && write)
+							rc = SolveriaUserData_FromJson(userData, body) != 0 ? -5 : SetAttributeUserData(type, path[2], userData);
 						if (rc == 0 && !write)
 							json = SolveriaUserData_ToJson(userData);
 					}
