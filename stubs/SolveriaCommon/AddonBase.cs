@@ -28,19 +28,15 @@ namespace MelroBex
 		{
 			public BTVersion Version;
 			public AddonBaseCB_ProcessCompleted ProcessCompleted;
-			public AddonBaseCB_GetCredentialsForRealm GetCredentials;
 			public AddonBaseCB_ProcessFilesOfDirectory ProcessFiles;
-			public AddonBaseCB_HandleCustomUserMessage HandleCustomMessage;
-			public AddonBaseCB_Finished Finished;
 			public AddonBaseCB_InitProgressWindow InitProgressWindow;
 			public ProgressWindowHandler_HandleCommand ProgressCommand;
 			public AddonBaseCB_ShowApproval ShowApproval;
 			public AddonBaseCB_ShowAlert ShowAlert;
 			public AddonBaseCB_ShowWarning ShowWarning;
-			public AddonBaseCB_DoEvents DoEvents;
 			public IntPtr Window;
 			public string Software = "", Brand = "";
-			public bool HideOnClose, ProjectOpen, ProjectSettingsDirty;
+			public bool HideOnClose, ProjectOpen;
 			public readonly string Uid = Guid.NewGuid().ToString();
 
 			public StatusHandler_DoGetSelection GetSelection;
@@ -216,9 +212,8 @@ namespace MelroBex
 		{
 			return NewHandle(new AddonCore
 			{
-				Name = "Addon", Version = version, ProcessCompleted = processCompleted, GetCredentials = getCredentials, ProcessFiles = processFiles,
-				HandleCustomMessage = handleCustomMessage, Finished = finished, InitProgressWindow = initProgressWindow, ShowApproval = showApproval,
-				ShowAlert = showAlert, ShowWarning = showWarning, DoEvents = doEvents
+				Name = "Addon", Version = version, ProcessCompleted = processCompleted, ProcessFiles = processFiles,
+				InitProgressWindow = initProgressWindow, ShowApproval = showApproval, ShowAlert = showAlert, ShowWarning = showWarning
 			});
 		}
 
@@ -289,7 +284,7 @@ namespace MelroBex
 		/// <summary>No caller; the catalogue stand-in shows no selection.</summary>
 		public static void AddonBase_SelectionChanged(IntPtr addon, IntPtr data) => Addon(addon);
 
-		public static void AddonBase_ProjectSettingsChanged(IntPtr addon, bool possibly) => Addon(addon).ProjectSettingsDirty = true;
+		public static void AddonBase_ProjectSettingsChanged(IntPtr addon, bool possibly) => Addon(addon);
 
 		public static void AddonBase_ProjectOpened(IntPtr addon) => Addon(addon).ProjectOpen = true;
 

@@ -345,7 +345,6 @@ namespace Autodesk.Revit.DB
         public ElementId TaggedLocalElementId => taggedId;
         public ElementId OwnerViewId => ownerViewId;
         public XYZ TagHeadPosition { get; set; }
-        public bool HasLeader { get; set; }
         public LeaderEndCondition LeaderEndCondition { get; set; }
         public TagMode TagMode { get; internal set; }
         public TagOrientation TagOrientation { get; set; }
@@ -354,7 +353,7 @@ namespace Autodesk.Revit.DB
         internal static IndependentTag Create(Document document, View view, Element element, bool addLeader, TagMode mode, TagOrientation orientation, XYZ point)
         {
             BuiltInCategory tagCategory = mode == TagMode.TM_ADDBY_MULTICATEGORY ? BuiltInCategory.OST_MultiCategoryTags : BuiltInCategory.OST_GenericModel;
-            IndependentTag tag = document.AddElement(new IndependentTag { taggedId = element.Id, ownerViewId = view.Id, HasLeader = addLeader, TagMode = mode, TagOrientation = orientation, TagHeadPosition = point });
+            IndependentTag tag = document.AddElement(new IndependentTag { taggedId = element.Id, ownerViewId = view.Id, TagMode = mode, TagOrientation = orientation, TagHeadPosition = point });
             tag.categoryId = new ElementId(tagCategory);
             tag.typeId = document.GetDefaultFamilyTypeId(new ElementId(tagCategory));
             tag.location = new LocationPoint(tag, point);

@@ -1,6 +1,6 @@
 // Stand-in for Revit's failure handling as the add-in (001-003_TalriTor) uses it: a transaction's
-// failures preprocessor and the accessor it gets. The stand-in raises no failures of its own, so a
-// preprocessor sees the failures that were posted to the accessor (none unless a caller posts some).
+// failures preprocessor and the accessor it gets. The stand-in raises no failures, so a preprocessor
+// set on a transaction is never called.
 using System.Collections.Generic;
 using System.Linq;
 
@@ -75,8 +75,6 @@ namespace Autodesk.Revit.DB
 
     public partial class FailureHandlingOptions
     {
-        public IFailuresPreprocessor FailuresPreprocessor { get; private set; }
-
-        public FailureHandlingOptions SetFailuresPreprocessor(IFailuresPreprocessor preprocessor) { FailuresPreprocessor = preprocessor; return this; }
+        public FailureHandlingOptions SetFailuresPreprocessor(IFailuresPreprocessor preprocessor) => this;
     }
 }

@@ -1,5 +1,5 @@
 // Stand-in for Revit's printing as PrintMgr of the add-in (002_TalriTor) calls it: the document's
-// print manager, print setups and view sheet sets. Submitted views are recorded as printed.
+// print manager, print setups and view sheet sets. Submitting a view prints nothing.
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
@@ -46,16 +46,9 @@ namespace Autodesk.Revit.DB
         public string PrinterName { get; private set; } = "Stand-in printer";
         public PrintSetup PrintSetup { get; } = new PrintSetup();
 
-        /// <summary>The views submitted so far, in order (the stand-in's printer output).</summary>
-        public IList<View> Printed { get; } = new List<View>();
-
         public void SelectNewPrintDriver(string printerName) => PrinterName = printerName;
 
-        public bool SubmitPrint(View view)
-        {
-            Printed.Add(view);
-            return true;
-        }
+        public bool SubmitPrint(View view) => true;
     }
 
     public partial class Document

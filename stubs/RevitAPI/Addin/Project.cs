@@ -55,10 +55,7 @@ namespace Autodesk.Revit.DB
 
     public partial class ProjectPosition : APIObject
     {
-        public ProjectPosition(double eastWest, double northSouth, double elevation, double angle) { EastWest = eastWest; NorthSouth = northSouth; Elevation = elevation; Angle = angle; }
-        public double EastWest { get; set; }
-        public double NorthSouth { get; set; }
-        public double Elevation { get; set; }
+        public ProjectPosition(double eastWest, double northSouth, double elevation, double angle) { Angle = angle; }
         /// <summary>Angle from project north to true north (radians).</summary>
         public double Angle { get; set; }
     }

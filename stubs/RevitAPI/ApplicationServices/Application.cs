@@ -132,12 +132,12 @@ namespace Autodesk.Revit.DB.Events
     public partial class DocumentChangedEventArgs : RevitAPIEventArgs
     {
         private readonly Document document;
-        private readonly ICollection<ElementId> added, modified, deleted;
+        private readonly ICollection<ElementId> added, modified;
         private readonly IList<string> names;
 
-        internal DocumentChangedEventArgs(Document document, ICollection<ElementId> added, ICollection<ElementId> modified, ICollection<ElementId> deleted, IList<string> names)
+        internal DocumentChangedEventArgs(Document document, ICollection<ElementId> added, ICollection<ElementId> modified, IList<string> names)
         {
-            this.document = document; this.added = added; this.modified = modified; this.deleted = deleted; this.names = names;
+            this.document = document; this.added = added; this.modified = modified; this.names = names;
         }
 
         public Document GetDocument() => document;

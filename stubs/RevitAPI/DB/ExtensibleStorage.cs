@@ -45,8 +45,6 @@ namespace Autodesk.Revit.DB.ExtensibleStorage
 
         public Guid GUID { get; }
         public string SchemaName { get; internal set; }
-        public AccessLevel ReadAccessLevel { get; internal set; } = AccessLevel.Public;
-        public AccessLevel WriteAccessLevel { get; internal set; } = AccessLevel.Public;
         public bool IsValidObject => true;
 
         public static Schema Lookup(Guid guid) => registry.TryGetValue(guid, out Schema s) ? s : null;
@@ -79,8 +77,8 @@ namespace Autodesk.Revit.DB.ExtensibleStorage
         }
 
         public void SetSchemaName(string name) => schema.SchemaName = name;
-        public void SetReadAccessLevel(AccessLevel level) => schema.ReadAccessLevel = level;
-        public void SetWriteAccessLevel(AccessLevel level) => schema.WriteAccessLevel = level;
+        public void SetReadAccessLevel(AccessLevel level) { }
+        public void SetWriteAccessLevel(AccessLevel level) { }
 
         public FieldBuilder AddSimpleField(string name, Type type) => Add(name, type, null);
         public FieldBuilder AddArrayField(string name, Type type) => Add(name, type, typeof(IList<>));

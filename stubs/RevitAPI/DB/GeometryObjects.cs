@@ -66,8 +66,6 @@ namespace Autodesk.Revit.DB
             loops = new List<List<XYZ>> { Oriented(outer, true) };
             loops.AddRange(holes.Select(h => Oriented(h, false)));
             Origin = loops[0][0];
-            XVector = Math.Abs(FaceNormal.Z) > 0.9 ? XYZ.BasisX : XYZ.BasisZ.CrossProduct(FaceNormal).Normalize();
-            YVector = FaceNormal.CrossProduct(XVector);
         }
 
         private List<XYZ> Oriented(List<XYZ> pts, bool counterclockwise)
@@ -78,8 +76,6 @@ namespace Autodesk.Revit.DB
 
         public XYZ Origin { get; }
         public XYZ FaceNormal { get; }
-        public XYZ XVector { get; }
-        public XYZ YVector { get; }
 
         public override XYZ ComputeNormal(UV point) => FaceNormal;
         public override IList<CurveLoop> GetEdgesAsCurveLoops() => loops.Select(PolygonMath.LoopOf).ToList();

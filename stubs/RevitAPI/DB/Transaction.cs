@@ -85,7 +85,7 @@ namespace Autodesk.Revit.DB
             if (undo.Count > 0)
             {
                 document.IsModified = true;
-                document.Application?.RaiseDocumentChanged(new Events.DocumentChangedEventArgs(document, added.ToList(), modified.Keys.ToList(), deleted.ToList(), new List<string> { Name }));
+                document.Application?.RaiseDocumentChanged(new Events.DocumentChangedEventArgs(document, added.ToList(), modified.Keys.ToList(), new List<string> { Name }));
             }
             return status;
         }

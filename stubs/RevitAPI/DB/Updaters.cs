@@ -79,21 +79,19 @@ namespace Autodesk.Revit.DB
         private readonly Document document;
         private readonly Dictionary<ElementId, List<ChangeType.Kind>> triggered;
 
-        internal UpdaterData(Document document, List<ElementId> added, List<ElementId> modified, List<ElementId> deleted, Dictionary<ElementId, List<ChangeType.Kind>> triggered)
+        internal UpdaterData(Document document, List<ElementId> added, List<ElementId> modified, Dictionary<ElementId, List<ChangeType.Kind>> triggered)
         {
             this.document = document;
-            Added = added; Modified = modified; Deleted = deleted;
+            Added = added; Modified = modified;
             this.triggered = triggered;
         }
 
         private List<ElementId> Added { get; }
         private List<ElementId> Modified { get; }
-        private List<ElementId> Deleted { get; }
 
         public Document GetDocument() => document;
         public ICollection<ElementId> GetAddedElementIds() => Added.ToList();
         public ICollection<ElementId> GetModifiedElementIds() => Modified.ToList();
-        public ICollection<ElementId> GetDeletedElementIds() => Deleted.ToList();
     }
 
     /// <summary>Registered updaters with their triggers; Commit asks it to run the ones that apply.</summary>
@@ -103,7 +101,6 @@ namespace Autodesk.Revit.DB
         {
             public IUpdater Updater;
             public Document Document;
-            public bool Optional;
             public readonly List<Tuple<Document, ElementFilter, ChangeType>> Triggers = new List<Tuple<Document, ElementFilter, ChangeType>>();
         }
 
@@ -121,7 +118,7 @@ namespace Autodesk.Revit.DB
             {
                 throw new Exceptions.ArgumentException("The updater is already registered.");
             }
-            registrations.Add(new Registration { Updater = updater, Document = document, Optional = isOptional });
+            registrations.Add(new Registration { Updater = updater, Document = document });
         }
 
         public static bool IsUpdaterRegistered(UpdaterId id) => Find(id) != null;
@@ -130,7 +127,7 @@ namespace Autodesk.Revit.DB
         public static void UnregisterUpdater(UpdaterId id) => registrations.Remove(Find(id) ?? throw new Exceptions.ArgumentException("The updater is not registered."));
         public static void UnregisterUpdater(UpdaterId id, Document document) => UnregisterUpdater(id);
 
-        public static void SetIsUpdaterOptional(UpdaterId id, bool isOptional) => Find(id).Optional = isOptional;
+        public static void SetIsUpdaterOptional(UpdaterId id, bool isOptional) { }
 
         public static void AddTrigger(UpdaterId id, ElementFilter filter, ChangeType change) => AddTrigger(id, null, filter, change);
 
@@ -169,7 +166,7 @@ namespace Autodesk.Revit.DB
                 }
                 if (added.Count + modified.Count + deleted.Count > 0)
                 {
-                    r.Updater.Execute(new UpdaterData(document, added, modified, deleted, triggered));
+                    r.Updater.Execute(new UpdaterData(document, added, modified, triggered));
                 }
             }
         }

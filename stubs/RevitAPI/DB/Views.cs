@@ -43,16 +43,14 @@ namespace Autodesk.Revit.DB
 
     public partial class OverrideGraphicSettings : APIObject
     {
-        public Color ProjectionLineColor { get; private set; } = new Color(0, 0, 0);
-        public OverrideGraphicSettings SetProjectionLineColor(Color color) { ProjectionLineColor = color; return this; }
+        public OverrideGraphicSettings SetProjectionLineColor(Color color) => this;
         internal OverrideGraphicSettings Copy() => (OverrideGraphicSettings)MemberwiseClone();
     }
 
     public partial class DuplicateTypeNamesHandlerArgs
     {
-        internal DuplicateTypeNamesHandlerArgs(Document document, IList<ElementId> typeIds) { Document = document; TypeIds = typeIds; }
+        internal DuplicateTypeNamesHandlerArgs(Document document, IList<ElementId> typeIds) { Document = document; }
         public Document Document { get; }
-        internal IList<ElementId> TypeIds { get; }
     }
 
     public partial interface IDuplicateTypeNamesHandler

@@ -183,13 +183,9 @@ namespace Autodesk.Revit.UI.Events
         internal ViewActivatedEventArgs(Document document, View current, View previous)
         {
             Document = document;
-            CurrentActiveView = current;
-            PreviousActiveView = previous;
         }
 
         public Document Document { get; }
-        public View CurrentActiveView { get; }
-        public View PreviousActiveView { get; }
     }
 }
 
