@@ -25,7 +25,7 @@ namespace zenretra
         {
             // Expected order is file path, process name, language code and an optional extraction
             // folder.
-            if (args.Length < 2 || args.Length > 4)
+            if (args.Length < 3 || args.Length > 4)
             {
                 return;
             }

@@ -195,6 +195,7 @@ namespace Tests.Updater
         {
             string zip = MakeZip();
             Assert.Null(RunMain(new[] { zip }));
+            Assert.Null(RunMain(new[] { zip, "no-such-process" }));
             Assert.Null(RunMain(new[] { zip, "no-such-process", "en", Path.Combine(dir, "out"), "extra" }));
             Assert.True(File.Exists(zip));
             Assert.False(Directory.Exists(Path.Combine(dir, "out")));
