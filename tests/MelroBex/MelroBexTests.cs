@@ -183,6 +183,7 @@ namespace Tests.MelroBexTests
 			obj.FromJson(new JObject { ["object_type"] = "door" });
 			Assert.Same(ObjectType.Door, obj.ObjectType);
 			Assert.Equal("p1", (string)new WallAttributes { ContourPen = "p1" }.ToJson()["contour"]["pen"]);
+			Assert.Equal(2.0, (double)new BeamQuantities { EdgeSurfaceRight = 2 }.ToJson()["surface"]["edge_right"]);
 		}
 	}
 

@@ -52,7 +52,7 @@ namespace MelroBex.Handlers.Element
                 ["bottom"] = BottomSurface,
                 ["edge"] = EdgeSurface,
                 ["edge_left"] = EdgeSurfaceLeft,
-                ["edge_rigth"] = EdgeSurfaceRight
+                ["edge_right"] = EdgeSurfaceRight
             };
             json["length"] = new JObject()
             {
