@@ -33,8 +33,8 @@ namespace MelroBex
 		}
 		public static int GetOrDefault(Dictionary<string, string> d, string key, int defaultValue)
 		{
-			if (d.TryGetValue(key, out string value))
-				return Int32.Parse(value);
+			if (d.TryGetValue(key, out string value) && Int32.TryParse(value, out int number))
+				return number;
 			return defaultValue;
 		}
 	}
