@@ -184,9 +184,11 @@ namespace MelroBex.UserData
 		public void FromJson(JObject jObject)
 		{
 			CheckState();
-			// Compact text is passed to native code; the native result is ignored.
+			// Compact text is passed to native code; a rejected one throws, as in the constructors.
 			string strVal = jObject.ToString(Formatting.None);
-			SolveriaCommon.SolveriaUserData_FromJson(m_impl, strVal);
+			int res = SolveriaCommon.SolveriaUserData_FromJson(m_impl, strVal);
+			if (res != 0)
+				throw new Exception("Failed to parse user data with error: " + res);
 		}
 	}
 }
