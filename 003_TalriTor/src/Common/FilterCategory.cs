@@ -30,8 +30,9 @@ namespace TalriTor.Common
         public bool AllowElement(Element elem)
         {
             // A built-in category's element id equals its enum value, so comparing integers
-            // matches the category directly. Subcategories and every other category are rejected.
-            if (elem.Category.Id.IntegerValue == (int)this.category)
+            // matches the category directly. Subcategories, every other category and elements
+            // without a category are rejected.
+            if (elem.Category != null && elem.Category.Id.IntegerValue == (int)this.category)
             {
                 return true;
 
