@@ -38,10 +38,10 @@ namespace TalriTor
                         var type = element as ElementType;
                         return type.get_Parameter(param).AsString();
                     }
-                    if (element is FamilyInstance)
+                    if (element is FamilyInstance && param != BuiltInParameter.ALL_MODEL_INSTANCE_COMMENTS)
                     {
                         // Family instances keep these values on their symbol, so the instance's
-                        // own parameter is not used.
+                        // own parameter is not used; only the instance comments are its own.
                         return (element as FamilyInstance).Symbol.get_Parameter(param).AsString();
                     }
                     
