@@ -136,6 +136,15 @@ namespace Tests.TalriTor
         }
 
         [Fact]
+        public void Material_whose_catalogue_id_cannot_be_stored_says_so()
+        {
+            Write("material.xml", $"<Material><Name>Stone {id}</Name><Guid>stone-{id}</Guid></Material>");
+
+            Assert.Equal(0, Process(MelroBex.Addon.AddonCommand.KBimTool_Materials).Item1);
+            Assert.Equal(new[] { LocalizedStrings.Error }, boxes);
+        }
+
+        [Fact]
         public void Material_with_a_surface_pattern_only_closes_the_pattern_project()
         {
             Write("source.rvt", @"{ ""kind"": ""project"", ""elements"": [ { ""class"": ""FillPatternElement"", ""id"": 11, ""name"": ""Hatch placeholder"" } ] }");

@@ -114,8 +114,13 @@ namespace TalriTor.Addon
 
             InfoGenerator generator = new InfoGenerator();
             // The whole JSON is stored first, outside the transaction below. This keeps fields
-            // that have no Revit counterpart, so a later read returns them again.
-            generator.SaveSettingData( doc, jsonProperties.ToString( Newtonsoft.Json.Formatting.None ) );
+            // that have no Revit counterpart, so a later read returns them again. If it cannot be
+            // stored, nothing is changed and the failure is reported.
+            if ( !generator.SaveSettingData( doc, jsonProperties.ToString( Newtonsoft.Json.Formatting.None ) ) )
+            {
+                callback.Completed( -1 );
+                return;
+            }
 
             // Changes to ProjectInformation and SiteLocation need an open transaction.
             using ( Autodesk.Revit.DB.Transaction t = new Autodesk.Revit.DB.Transaction( doc ) )

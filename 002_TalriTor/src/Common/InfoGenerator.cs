@@ -26,7 +26,8 @@ namespace TalriTor.Common
         /// <summary>
         /// Tags the element with a catalogue guid, type and the current language in its own
         /// transaction, so it must not be called while another transaction is open. Any exception,
-        /// including a malformed guid or a null schema, is caught and nothing is saved.
+        /// including a malformed guid or a null schema, is caught, nothing is saved and the user is
+        /// shown its message.
         /// </summary>
         public void AddInfo(Element element, string guid, Document doc, string type)
         {
@@ -55,8 +56,8 @@ namespace TalriTor.Common
                     }
                 }
             }
-            catch
-            { }
+            catch (Exception ex)
+            { System.Windows.Forms.MessageBox.Show(ex.Message, LocalizedStrings.Error, System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Error); }
         }
 
         /// <summary>
@@ -311,9 +312,10 @@ namespace TalriTor.Common
         }
         
         /// <summary>
-        /// Stores the JSON on ProjectInformation. Exceptions are caught and ignored.
+        /// Stores the JSON on ProjectInformation. Returns false when an exception keeps it from
+        /// being stored.
         /// </summary>
-        public void SaveSettingData(Document doc, string jsonData)
+        public bool SaveSettingData(Document doc, string jsonData)
         {
             try
             {
@@ -336,7 +338,11 @@ namespace TalriTor.Common
                 }
             }
             catch
-            {}
+            {
+                return false;
+            }
+
+            return true;
         }
 
         /// <summary>

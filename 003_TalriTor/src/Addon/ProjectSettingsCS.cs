@@ -112,8 +112,13 @@ namespace TalriTor.Addon
 
             InfoGenerator infoGenerator = new InfoGenerator();
             // The raw JSON is stored before the transaction below is opened and outside it, so it
-            // stays stored even if the project fields fail to update.
-            infoGenerator.SaveSettingData(doc, jsonProperties.ToString(Newtonsoft.Json.Formatting.None));
+            // stays stored even if the project fields fail to update. When it cannot be stored,
+            // nothing is changed and the failure is reported.
+            if (!infoGenerator.SaveSettingData(doc, jsonProperties.ToString(Newtonsoft.Json.Formatting.None)))
+            {
+                callback.Completed(-1);
+                return;
+            }
 
             using (Transaction tran = new Transaction(doc))
             {

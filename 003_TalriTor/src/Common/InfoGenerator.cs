@@ -24,8 +24,7 @@ namespace TalriTor.Common
 
         /// <summary>
         /// Stamps the element with the catalogue guid, type and current App.lang. guid must parse
-        /// as a Guid. Every exception is swallowed, so a caller cannot tell whether anything was
-        /// stored.
+        /// as a Guid. On any exception nothing is stored and the user is shown its message.
         /// </summary>
         public void AddInfo(Element element, string guid, Document doc, string type)
         {
@@ -48,7 +47,7 @@ namespace TalriTor.Common
                     t.Commit();
                 }
             }
-            catch { }
+            catch (Exception e) { MessageBox.Show(e.Message, LocalizedStrings.Error, MessageBoxButtons.OK, MessageBoxIcon.Error); }
         }
         /// <summary>
         /// Returns the schema with the catalogue GUID, building it in its own transaction if it is
@@ -268,9 +267,10 @@ namespace TalriTor.Common
         }
         /// <summary>
         /// Replaces any earlier settings entity on ProjectInformation. The schema is fetched before
-        /// the transaction for the same reason as in AddInfo. Failures are swallowed.
+        /// the transaction for the same reason as in AddInfo. Returns false when nothing could be
+        /// stored.
         /// </summary>
-        public void SaveSettingData(Document doc, string jsonData)
+        public bool SaveSettingData(Document doc, string jsonData)
         {
             try
             {
@@ -287,7 +287,8 @@ namespace TalriTor.Common
                     t.Commit();
                 }
             }
-            catch { }
+            catch { return false; }
+            return true;
         }
 
         /// <summary>
