@@ -63,8 +63,8 @@ namespace TalriTor.DoorOrientation
         }
 
         /// <summary>
-        /// Each condition flips the result. For an unmirrored door, with doors created left and the
-        /// family listed as reversed, false→true→false gives RightOrientation.
+        /// Each condition flips the result. For an unmirrored door, with doors created SwingTop and
+        /// the family listed as reversed, false→true→false gives RightOrientation.
         /// </summary>
         private string GetOrientation(bool mirrored, Document doc, ElementId familyId)
         {

@@ -27,8 +27,8 @@ namespace TalriTor.FamilyCatalog
             var source = GetData(fileName);
 
             // The first line is the header. Each comma-separated name becomes a column key, and
-            // only the text before any '#' is shown as the header.
-            var columns = source.FirstOrDefault().Split(',');
+            // only the text before any '#' is shown as the header. An empty file gives one column.
+            var columns = (source.FirstOrDefault() ?? string.Empty).Split(',');
             foreach (var col in columns)
             {
                 familyTypesDgv.Columns.Add(col, col.Split('#')[0]);

@@ -105,7 +105,7 @@ namespace TalriTor.Catalogues.Commands
 
         public override string ButtonTitle => "Bill of Materials";
 
-        public override string ButtonTooltip => LocalizedStrings.BtnCatastreTooltip;
+        public override string ButtonTooltip => "";
 
         public override string ButtonHelpFile => null;
 
