@@ -18,8 +18,9 @@ namespace TalriTor.Common
 
         public bool AllowElement(Element elem)
         {
-            // Built-in category ids equal the integer value of their BuiltInCategory.
-            if (elem.Category.Id.IntegerValue == (int)category)
+            // Built-in category ids equal the integer value of their BuiltInCategory. Elements
+            // without a category are rejected.
+            if (elem.Category != null && elem.Category.Id.IntegerValue == (int)category)
                 return true;
             else
                 return false;
