@@ -80,6 +80,8 @@ namespace TalriTor
 
     static string updateZipFile;
 
+    static NativeWindow mainWindow;
+
     internal static void SetCurrentThreadCulture()
     {
       string languageCode = GetCultureName(lang);
@@ -98,15 +100,18 @@ namespace TalriTor
     }
 
     /// <summary>
-    /// Handle of the main Revit window
+    /// Handle of the main Revit window, wrapped once on first use
     /// </summary>
     public static IWin32Window MainWindow
     {
       get
       {
-        NativeWindow nWindow = new System.Windows.Forms.NativeWindow();
-        nWindow.AssignHandle(System.Diagnostics.Process.GetCurrentProcess().MainWindowHandle);
-        return nWindow;
+        if (null == mainWindow)
+        {
+          mainWindow = new System.Windows.Forms.NativeWindow();
+          mainWindow.AssignHandle(System.Diagnostics.Process.GetCurrentProcess().MainWindowHandle);
+        }
+        return mainWindow;
       }
     }
 
@@ -226,9 +231,9 @@ namespace TalriTor
       Autodesk.Revit.ApplicationServices.Application revitApp = sender as Autodesk.Revit.ApplicationServices.Application;
       if (null != revitApp)
       {
-        // Size is compared with zero here while the closing document is being handled, and the
-        // catalogue window is closed only then.
-        if (0 == revitApp.Documents.Size) {
+        // The closing document is still counted while it is being handled, so one left means none
+        // after it, and the catalogue window is closed only then.
+        if (1 >= revitApp.Documents.Size) {
           DisposeCatalogue();
         }
       }
@@ -257,8 +262,8 @@ namespace TalriTor
         Document doc = e.GetDocument();
 
         // Only edits to project information or site location count as project-detail changes;
-        // other element edits are ignored.
-        if (ids.Contains(doc.ProjectInformation.Id) || ids.Contains(doc.SiteLocation.Id))
+        // other element edits are ignored. Family documents have no project information.
+        if (!doc.IsFamilyDocument && (ids.Contains(doc.ProjectInformation.Id) || ids.Contains(doc.SiteLocation.Id)))
         {
           addon.ProjectSettingsChanged(false);
         }
@@ -275,7 +280,7 @@ namespace TalriTor
       
       // A newly activated project document becomes the active project and the addon is told it
       // opened.
-      if (null != addon && !e.Document.IsFamilyDocument && e.Document.GetHashCode() != activeProjectHash)
+      if (null != addon && null != e.Document && !e.Document.IsFamilyDocument && e.Document.GetHashCode() != activeProjectHash)
       {
         activeProjectHash = e.Document.GetHashCode();
         addon.ProjectOpened();
@@ -472,6 +477,9 @@ namespace TalriTor
 
       string revitIniPath = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + "\\Autodesk\\Revit\\" + revitVersion + "\\Revit.ini";
 
+      // Revit writes Revit.ini on its first start; until then the path is left for the next start.
+      if (!File.Exists(revitIniPath)) { return; }
+
       string fileText = File.ReadAllText(revitIniPath);
       // Leaves the file untouched if the texture path already appears anywhere in it, which keeps
       // repeated startups from adding it again.
@@ -484,10 +492,8 @@ namespace TalriTor
         Match oldMatch = System.Text.RegularExpressions.Regex.Match(fileText, "\\[Directories\\]*[^\\[\\]]+" + stringOld + "(.[^=\\n]+)");
         if (oldMatch.Success)
         {
-          string oldString = oldMatch.Groups[1].Value;
-          // Replace changes every occurrence of the old value in the file, not only the one inside
-          // the matched section.
-          fileText = fileText.Replace(oldString, texturePath + '|' + oldString);
+          // Only the matched value gets the new path, not the same text elsewhere in the file.
+          fileText = fileText.Insert(oldMatch.Groups[1].Index, texturePath + '|');
           
         }
         else
@@ -499,11 +505,13 @@ namespace TalriTor
       }
       else
       {
-        // Finds the directories section up to a line end and adds a new key line after it.
+        // Finds the directories section up to a line end and adds a new key line after it; without
+        // such a section, a new one is added at the end.
         Match oldMatch = System.Text.RegularExpressions.Regex.Match(fileText, "\\[Directories\\]*[^\\[\\]]+\\n");
         string oldString = oldMatch.Groups[0].Value;
         
-        fileText = fileText.Replace(oldString, oldString + stringOld + texturePath + "\n");
+        if (oldMatch.Success) { fileText = fileText.Replace(oldString, oldString + stringOld + texturePath + "\n"); }
+        else { fileText += "\n[Directories]\n" + stringOld + texturePath + "\n"; }
       }
 
       // Written back as UTF-16, the encoding in which the file is expected to be read by Revit.

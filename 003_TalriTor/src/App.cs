@@ -49,15 +49,20 @@ namespace TalriTor
 
         public static string UpdateZipFile { get; set; }
 
+        private static NativeWindow mainWindow;
+
         /// <summary>
-        /// Each call creates a new NativeWindow that wraps the Revit main window handle.
+        /// The NativeWindow that wraps the Revit main window handle, made on first use and kept.
         /// </summary>
         public static IWin32Window MainWindow
         {
             get
             {
-                var mainWindow = new NativeWindow();
-                mainWindow.AssignHandle(System.Diagnostics.Process.GetCurrentProcess().MainWindowHandle);
+                if (mainWindow == null)
+                {
+                    mainWindow = new NativeWindow();
+                    mainWindow.AssignHandle(System.Diagnostics.Process.GetCurrentProcess().MainWindowHandle);
+                }
                 return mainWindow;
             }
         }
@@ -105,8 +110,7 @@ namespace TalriTor
             this.appManager.SetFamilyButtons(familyToolPanel);
 
             LoadWindLoadLibrary();
-            // This reads Revit.ini and throws if the file is missing, which stops startup before
-            // the document events below get subscribed.
+            // This adds the texture folder to Revit.ini, once Revit has written that file.
             SetTexturesPath(Settings.Instance.TextureDir, a.ControlledApplication.VersionName);
             try
             {
@@ -364,6 +368,11 @@ namespace TalriTor
             // The path is built from the per-user Revit.ini of the running Revit version, for
             // example %AppData%\Autodesk\Revit\<VersionName>\Revit.ini.
             string sIniPath = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + @"\Autodesk\Revit\" + revitVersion + @"\Revit.ini";
+            if (!File.Exists(sIniPath))
+            {
+                // Revit has not written its Revit.ini yet (its first start); the next start adds the path.
+                return;
+            }
             string sIniContent = File.ReadAllText(sIniPath);
 
             // If the texture path appears anywhere in the file, nothing is written, which keeps
@@ -378,9 +387,8 @@ namespace TalriTor
                 Match mDirPath = Regex.Match(sIniContent, "\\[Directories\\]*[^\\[\\]]+" + pattern + "(.[^=\\n]+)");
                 if (mDirPath.Success)
                 {
-                    string oldDirPath = mDirPath.Groups[1].Value;
                     // The texture folder is put in front of the existing list, joined with "|".
-                    sIniContent = sIniContent.Replace(oldDirPath, texturePath + '|' + oldDirPath);
+                    sIniContent = sIniContent.Insert(mDirPath.Groups[1].Index, texturePath + '|');
                 }
                 else
                 {
@@ -392,8 +400,15 @@ namespace TalriTor
                 Match mDirSection = Regex.Match(sIniContent, "\\[Directories\\]*[^\\[\\]]+\\n");
                 string oldDirSection = mDirSection.Groups[0].Value;
                 // There is no render appearance key yet, so a new key line is added at the end of
-                // the first section matched.
-                sIniContent = sIniContent.Replace(oldDirSection, oldDirSection + (pattern + texturePath + '\n'));
+                // the first section matched, or in a new Directories section when there is none.
+                if (mDirSection.Success)
+                {
+                    sIniContent = sIniContent.Replace(oldDirSection, oldDirSection + (pattern + texturePath + '\n'));
+                }
+                else
+                {
+                    sIniContent += "\n[Directories]\n" + pattern + texturePath + '\n';
+                }
             }
             // The file is always written back as UTF-16.
             File.WriteAllText(sIniPath, sIniContent, Encoding.Unicode);

@@ -15,6 +15,32 @@ namespace Tests.TalriTor
     [Collection("Add-in windows")]
     public class StartTests
     {
+        [Theory]
+        [InlineData(null)]
+        [InlineData("[Graphics]\r\nAntialias=1\r\n")]
+        public void Startup_goes_on_without_a_revit_ini_or_its_directories_section(string iniText)
+        {
+            var session = new Application();
+            string ini = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "Autodesk", "Revit", session.VersionName, "Revit.ini");
+            Directory.CreateDirectory(Path.GetDirectoryName(ini));
+            if (iniText == null) File.Delete(ini); else File.WriteAllText(ini, iniText);
+            Ribbon.Tabs.Clear();
+            var controlled = new UIControlledApplication(session, new AddInId(Guid.NewGuid()));
+            var app = (IExternalApplication)Activator.CreateInstance(Type.GetType("TalriTor.App, TalriTor", true));
+            var revitEvent = typeof(global::TalriTor.Common.RevitEvent).GetField("self", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static);
+            revitEvent.SetValue(null, null);
+            try
+            {
+                Assert.Equal(Result.Succeeded, app.OnStartup(controlled));
+                Assert.Equal(iniText != null, File.Exists(ini) && File.ReadAllText(ini).Contains("[Directories]\nAdditionalRenderAppearancePaths="));
+            }
+            finally
+            {
+                app.OnShutdown(controlled);
+                revitEvent.SetValue(null, null);
+            }
+        }
+
         [Fact]
         public void StartupBuildsTheRibbonStartsTheServerRegistersUpdatersAndShutdownUndoesThem()
         {
