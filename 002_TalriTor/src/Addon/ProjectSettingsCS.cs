@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Text;
 
 using MelroBex;
@@ -77,7 +78,14 @@ namespace TalriTor.Addon
             // Revit addresses are multi-line. Line breaks become ";", so "Main St\nTown" is sent
             // as "Main St;Town".
             jAdditionalInfo[ "SITEFULLADDRESS" ] = doc.ProjectInformation.Address != null ? doc.ProjectInformation.Address.Replace( "\n", ";" ) : String.Empty;
-            jAdditionalInfo[ "CLIENT_GIVENNAME" ] = doc.ProjectInformation.ClientName;
+            // Stored name parts stay while they still make up the client name; otherwise the whole
+            // name is sent as the given name.
+            string[] nameParts = { "CLIENT_PREFIXTITLE", "CLIENT_GIVENNAME", "CLIENT_MIDDLENAME", "CLIENT_FAMILYNAME", "CLIENT_SUFFIXTITLE" };
+            if ( !jAdditionalInfo.ContainsKey( "CLIENT_GIVENNAME" ) || String.Join( " ", nameParts.Where( jAdditionalInfo.ContainsKey ).Select( p => jAdditionalInfo[ p ] ) ).Trim() != doc.ProjectInformation.ClientName )
+            {
+                Array.ForEach( nameParts, p => jAdditionalInfo.Remove( p ) );
+                jAdditionalInfo[ "CLIENT_GIVENNAME" ] = doc.ProjectInformation.ClientName;
+            }
 
             // Revit stores latitude and longitude in radians and the catalogue uses degrees. For
             // example, 0.8727 rad times 180/π gives about 50.0°. Failures here leave the keys out
@@ -124,14 +132,18 @@ namespace TalriTor.Addon
                 if ( jsonProperties.ContainsKey( "PROJECTNAME" ) )
                     doc.ProjectInformation.Name = jsonProperties[ "PROJECTNAME" ] != null ? jsonProperties[ "PROJECTNAME" ].ToString() : String.Empty;
                 if ( jsonProperties.ContainsKey( "SITEFULLADDRESS" ) )
-                    doc.ProjectInformation.Address = jsonProperties[ "SITEFULLADDRESS" ] != null ? jsonProperties[ "SITEFULLADDRESS" ].ToString().Replace( ";", "\r" ) : String.Empty;
+                    doc.ProjectInformation.Address = jsonProperties[ "SITEFULLADDRESS" ] != null ? jsonProperties[ "SITEFULLADDRESS" ].ToString().Replace( ";", "\n" ) : String.Empty;
 
                 // Degrees are converted back to radians, so 50.0° becomes about 0.8727 rad. A
-                // missing or non-numeric value is ignored and leaves the location unchanged.
+                // missing or non-numeric value is ignored and leaves its coordinate unchanged.
                 try
                 {
                     if ( jsonProperties.ContainsKey( "PLACE_LATITUDE" ) )
                         doc.SiteLocation.Latitude = (double)((double)jsonProperties[ "PLACE_LATITUDE" ] / 180.0 * Math.PI);
+                }
+                catch (Exception) { }
+                try
+                {
                     if ( jsonProperties.ContainsKey( "PLACE_LONGITUDE" ) )
                         doc.SiteLocation.Longitude = (double)((double)jsonProperties[ "PLACE_LONGITUDE" ] / 180.0 * Math.PI);
                 }

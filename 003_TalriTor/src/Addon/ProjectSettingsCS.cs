@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Text;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
@@ -78,7 +79,14 @@ namespace TalriTor.Addon
             // Address lines are joined with ";" for the catalogue; DoWriteSystemProperties turns
             // ";" back into "\n".
             jsonSettings["SITEFULLADDRESS"] = doc.ProjectInformation.Address != null ? doc.ProjectInformation.Address.Replace("\n", ";") : String.Empty;
-            jsonSettings["CLIENT_GIVENNAME"] = doc.ProjectInformation.ClientName;
+            // The stored name parts are kept while they still make up the client name; a name
+            // changed in the project is sent whole as the given name.
+            string[] nameParts = { "CLIENT_PREFIXTITLE", "CLIENT_GIVENNAME", "CLIENT_MIDDLENAME", "CLIENT_FAMILYNAME", "CLIENT_SUFFIXTITLE" };
+            if (!jsonSettings.ContainsKey("CLIENT_GIVENNAME") || String.Join(" ", nameParts.Where(jsonSettings.ContainsKey).Select(p => jsonSettings[p])).Trim() != doc.ProjectInformation.ClientName)
+            {
+                Array.ForEach(nameParts, p => jsonSettings.Remove(p));
+                jsonSettings["CLIENT_GIVENNAME"] = doc.ProjectInformation.ClientName;
+            }
             try
             {
                 // Revit stores the site location in radians; multiplying by 180/π gives decimal
@@ -133,10 +141,14 @@ namespace TalriTor.Addon
                     if (jsonProperties.ContainsKey("PLACE_LATITUDE"))
                     {
                         // Degrees back to radians: 50.0 × π / 180 ≈ 0.8727. A value that is not
-                        // numeric throws, and the catch then skips the remaining coordinate.
+                        // numeric throws, and the catch then leaves that coordinate as it is.
                         double value = (double)jsonProperties["PLACE_LATITUDE"];
                         doc.SiteLocation.Latitude = value / 180.0 * Math.PI; //deg -> rad
                     }
+                }
+                catch { }
+                try
+                {
                     if (jsonProperties.ContainsKey("PLACE_LONGITUDE"))
                     {
                         double value = (double)jsonProperties["PLACE_LONGITUDE"];
