@@ -146,6 +146,61 @@ namespace Tests.TalriTor
         }
 
         [Fact]
+        public void Jpg_texture_of_a_material_package_goes_to_the_texture_folder()
+        {
+            Write("material.xml", $"<Material><Name>Plaster {id}</Name></Material>");
+            Write("plaster" + id + ".jpg", "jpg");
+            try
+            {
+                Assert.Equal(0, Process(MelroBex.Addon.AddonCommand.KBimTool_Materials).Item1);
+                Assert.True(File.Exists(Settings.Instance.TextureDir + "plaster" + id + ".jpg"));
+            }
+            finally
+            {
+                File.Delete(Settings.Instance.TextureDir + "plaster" + id + ".jpg");
+                File.Delete(Settings.Instance.FilesDir + "plaster" + id + ".jpg");
+            }
+        }
+
+        [Fact]
+        public void Remembered_proxy_login_is_offered_next_time_but_its_password_not_stored_as_typed()
+        {
+            var settings = global::TalriTor.Properties.Settings.Default;
+            MethodInfo ask = typeof(RevitAddon).GetMethod("GetCredentialsForRealm", BindingFlags.Instance | BindingFlags.NonPublic);
+            MethodInfo newCompletable = typeof(MelroBex.Addon).Assembly.GetType("MelroBex.SolveriaCommon").GetMethod("NewCompletable", BindingFlags.Static | BindingFlags.NonPublic);
+            var logins = new List<string>();
+            int forms = 0;
+            EventHandler fill = (s, e) =>
+            {
+                foreach (var form in System.Windows.Forms.Application.OpenForms.OfType<global::TalriTor.Catalogues.Forms.ProxyLoginForm>().Where(f => f.DialogResult == DialogResult.None).ToList())
+                {
+                    forms++;
+                    form.Controls.OfType<TextBox>().First().Text = "eva";
+                    form.Controls.OfType<TextBox>().Last().Text = "secret" + id;
+                    form.Controls.OfType<CheckBox>().Single().Checked = true;
+                    form.DialogResult = DialogResult.OK;
+                }
+            };
+            System.Windows.Forms.Application.Idle += fill;
+            try
+            {
+                for (int attempt = 0; attempt < 2; attempt++)
+                    ask.Invoke(new RevitAddon(Path.Combine(dir, "config.ini")), new object[] { "http://proxy:3128", true, "", 0,
+                        new StringsCompletedCallback((int)newCompletable.Invoke(null, new object[] { new Action<int, string, string>((c, user, password) => logins.Add(user + ":" + password)) })) });
+
+                Assert.Equal(1, forms);
+                Assert.Equal(new[] { "eva:secret" + id, "eva:secret" + id }, logins);
+                Assert.DoesNotContain("secret", settings.ProxyPassword);
+            }
+            finally
+            {
+                System.Windows.Forms.Application.Idle -= fill;
+                settings.ProxyAddress = settings.ProxyUsername = settings.ProxyPassword = "";
+                settings.Save();
+            }
+        }
+
+        [Fact]
         public void Packages_for_no_open_or_an_unhandled_catalogue_complete_with_an_error()
         {
             Assert.Equal((int)AddonError.Not_supported, Process(null).Item1);

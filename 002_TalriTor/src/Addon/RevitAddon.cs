@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Security.Cryptography;
+using System.Text;
 using System.Windows.Forms;
 
 using MelroBex;
@@ -113,8 +115,8 @@ namespace TalriTor.Addon
 
         /// <summary>
         /// Copies every file in aPath into a target folder chosen by its name and returns the new
-        /// paths. Project-type files go to RvtDir, .txt and .rfa go to RfaDir, and everything else
-        /// goes to TextureDir.
+        /// paths. Project-type files and ortho images go to RvtDir, .txt and .rfa go to RfaDir, and
+        /// everything else goes to TextureDir.
         /// </summary>
         private IEnumerable<String> GetExtractedFiles( String aPath )
         {
@@ -130,23 +132,17 @@ namespace TalriTor.Addon
                     || currentFile.Name.EndsWith( ".xml" )
                     || currentFile.Name.EndsWith( ".svg" )
                     || currentFile.Name.EndsWith( ".dwg" )
-                    || ( currentFile.Name.StartsWith( "ortho_" ) && currentFile.Name.EndsWith( ".png" ) || currentFile.Name.EndsWith( ".jpg" ) ) )
+                    || ( currentFile.Name.StartsWith( "ortho_" ) && ( currentFile.Name.EndsWith( ".png" ) || currentFile.Name.EndsWith( ".jpg" ) ) ) )
                     newFilepath = RvtDir + currentFile.Name;
                 else if ( currentFile.Name.EndsWith( ".txt" ) || currentFile.Name.EndsWith( ".rfa" ) )
                     newFilepath = RfaDir + currentFile.Name;
                 else
                     newFilepath = TextureDir + currentFile.Name;
 
-                // Existing files are overwritten. A file that fails to copy is skipped silently
-                // and left out of the result, so callers may get fewer paths than were extracted.
-                try
-                {
-                    System.IO.File.Copy( file, newFilepath, true );
-                    result.Add( newFilepath );
-                }
-                catch (Exception)
-                {
-                }
+                // Existing files are overwritten. A file that fails to copy stops the import, and
+                // the caller reports the error.
+                System.IO.File.Copy( file, newFilepath, true );
+                result.Add( newFilepath );
             }
 
             return result;
@@ -167,11 +163,12 @@ namespace TalriTor.Addon
                     // passes null to the deserializer.
                     Material material = XmlParser.DeserializeElement<Material>( GetExtractedFiles( aPath ).Where( x => x.EndsWith( ".xml" ) ).FirstOrDefault() );
                     // Revit API calls must run in a valid Revit context, so the import is queued
-                    // through RevitEvent instead of being run directly. The delegate reads the
-                    // catalogue field when it executes.
+                    // through RevitEvent instead of being run directly. The delegate uses the
+                    // catalogue open when the package arrived.
+                    AddonCommand materialCatalogue = catalogue;
                     RevitEvent.Raise( delegate ( UIApplication app )
                     {
-                        if ( catalogue == AddonCommand.KBimTool_Materials )
+                        if ( materialCatalogue == AddonCommand.KBimTool_Materials )
                             elementHandler.ImportMaterial( app, material, callback );
                         else
                             elementHandler.ImportRALs( app, material, callback );
@@ -243,7 +240,7 @@ namespace TalriTor.Addon
                 && credenatialsAttemptFromSettings == 0 )
             {
                 credenatialsAttemptFromSettings++;
-                callback.Completed( Properties.Settings.Default.ProxyUsername, Properties.Settings.Default.ProxyPassword, 0 );
+                callback.Completed( Properties.Settings.Default.ProxyUsername, StoredProxyPassword(), 0 );
                 return;
             }
 
@@ -252,12 +249,12 @@ namespace TalriTor.Addon
             if ( dialogResult == DialogResult.OK )
             {
                 // With Remember ticked, the address and login are written to user settings so the
-                // automatic attempt can use them next time.
+                // automatic attempt can use them next time; the password encrypted for the user.
                 if ( form.Rememeber )
                 {
                     Properties.Settings.Default.ProxyAddress = address;
                     Properties.Settings.Default.ProxyUsername = form.Username;
-                    Properties.Settings.Default.ProxyPassword = form.Password;
+                    Properties.Settings.Default.ProxyPassword = Convert.ToBase64String( ProtectedData.Protect( Encoding.UTF8.GetBytes( form.Password ), null, DataProtectionScope.CurrentUser ) );
                     Properties.Settings.Default.Save();
                 }
                 callback.Completed( form.Username, form.Password, 0 );
@@ -266,6 +263,23 @@ namespace TalriTor.Addon
             {
                 // A cancelled dialog reports -1 so the caller stops asking.
                 callback.Completed( -1 );
+            }
+        }
+
+        /// <summary>
+        /// The saved proxy password decrypted for the current user. A password saved in plain text
+        /// by an earlier version is returned unchanged.
+        /// </summary>
+        private static String StoredProxyPassword()
+        {
+            String stored = Properties.Settings.Default.ProxyPassword;
+            try
+            {
+                return Encoding.UTF8.GetString( ProtectedData.Unprotect( Convert.FromBase64String( stored ), null, DataProtectionScope.CurrentUser ) );
+            }
+            catch (Exception)
+            {
+                return stored;
             }
         }
 

@@ -8,6 +8,8 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Security.Cryptography;
+using System.Text;
 using System.Windows.Forms;
 
 namespace TalriTor.Addon
@@ -78,7 +80,7 @@ namespace TalriTor.Addon
 
         /// <summary>
         /// Copies every file of an extracted package into one of three folders chosen by name:
-        /// project, drawing and image files go to RvtDir, .txt and .rfa files to RfaDir, and
+        /// project, drawing and ortho image files go to RvtDir, .txt and .rfa files to RfaDir, and
         /// anything else is treated as a texture.
         /// </summary>
         private IEnumerable<string> GetExtractedFiles(string aPath)
@@ -90,10 +92,10 @@ namespace TalriTor.Addon
             {
                 var finfo = new FileInfo(file);
                 string newPath;
-                // Plain .png files fall through to TextureDir; only .png files whose names start
-                // with "ortho_" count as drawings and go to RvtDir.
+                // Plain .png and .jpg files fall through to TextureDir; only images whose names
+                // start with "ortho_" count as drawings and go to RvtDir.
                 if (finfo.Name.EndsWith(".rvt") || finfo.Name.EndsWith(".xml") || finfo.Name.EndsWith(".svg") || finfo.Name.EndsWith(".dwg") ||
-                    (finfo.Name.StartsWith("ortho_") && finfo.Name.EndsWith(".png")) || finfo.Name.EndsWith(".jpg"))
+                    (finfo.Name.StartsWith("ortho_") && (finfo.Name.EndsWith(".png") || finfo.Name.EndsWith(".jpg"))))
                 {
                     // The directory and file name are concatenated with no separator, so RvtDir,
                     // RfaDir and TextureDir must already end with a path separator.
@@ -107,14 +109,9 @@ namespace TalriTor.Addon
                 {
                     newPath = TextureDir + finfo.Name;
                 }
-                // A file that cannot be copied is skipped silently and is left out of the returned
-                // list, so callers may get fewer files than the package holds, or none at all.
-                try
-                {
-                    File.Copy(file, newPath, true);
-                    extracted.Add(newPath);
-                }
-                catch { }
+                // A file that cannot be copied stops the import; the caller reports the error.
+                File.Copy(file, newPath, true);
+                extracted.Add(newPath);
             }
             return extracted;
         }
@@ -235,7 +232,7 @@ namespace TalriTor.Addon
             if (address == Properties.Settings.Default.ProxyAddress && !String.IsNullOrEmpty(Properties.Settings.Default.ProxyUsername) && !String.IsNullOrEmpty(Properties.Settings.Default.ProxyPassword) && credenatialsAttemptFromSettings == 0)
             {
                 credenatialsAttemptFromSettings++;
-                callback.Completed(Properties.Settings.Default.ProxyUsername, Properties.Settings.Default.ProxyPassword, (int)Authentization.OK);
+                callback.Completed(Properties.Settings.Default.ProxyUsername, StoredProxyPassword(), (int)Authentization.OK);
                 return;
             }
 
@@ -243,12 +240,13 @@ namespace TalriTor.Addon
             if (form.ShowDialog() == System.Windows.Forms.DialogResult.OK)
             {
                 // Username and password are saved to the user settings only when the user asks for
-                // it, and they replace any earlier saved proxy address.
+                // it, and they replace any earlier saved proxy address. The password is kept
+                // encrypted for the current user.
                 if (form.Rememeber)
                 {
                     Properties.Settings.Default.ProxyAddress = address;
                     Properties.Settings.Default.ProxyUsername = form.Username;
-                    Properties.Settings.Default.ProxyPassword = form.Password;
+                    Properties.Settings.Default.ProxyPassword = Convert.ToBase64String(ProtectedData.Protect(Encoding.UTF8.GetBytes(form.Password), null, DataProtectionScope.CurrentUser));
                     Properties.Settings.Default.Save();
                 }
                 callback.Completed(form.Username, form.Password, (int)Authentization.OK);
@@ -256,6 +254,23 @@ namespace TalriTor.Addon
             else
             {
                 callback.Completed((int)Authentization.Cancel);
+            }
+        }
+
+        /// <summary>
+        /// The saved proxy password, decrypted for the current user; a password saved in plain
+        /// text by an earlier version is returned as it is.
+        /// </summary>
+        private static string StoredProxyPassword()
+        {
+            string stored = Properties.Settings.Default.ProxyPassword;
+            try
+            {
+                return Encoding.UTF8.GetString(ProtectedData.Unprotect(Convert.FromBase64String(stored), null, DataProtectionScope.CurrentUser));
+            }
+            catch (Exception)
+            {
+                return stored;
             }
         }
 
