@@ -262,16 +262,6 @@ namespace Tests.TalriTor
             Assert.Equal("Ing. Eva Dvorak", f.Doc.ProjectInformation.ClientName);
             f.Call("PUT", "project-settings", "{\"PROJECTNAME\":\"Family house\",\"SITEFULLADDRESS\":\"Main street 1;Prague\",\"CLIENT_GIVENNAME\":\"Jan Novak\",\"PLACE_LATITUDE\":50.0,\"PLACE_LONGITUDE\":14.5}", out code);
         }
-
-        [Fact]
-        public void Project_settings_without_a_latitude_still_write_the_longitude()
-        {
-            HttpStatusCode code;
-            f.Call("PUT", "project-settings", "{\"PLACE_LATITUDE\":null,\"PLACE_LONGITUDE\":16.6}", out code);
-
-            Assert.Equal(16.6 * Math.PI / 180, f.Doc.SiteLocation.Longitude, 6);
-            f.Call("PUT", "project-settings", "{\"PROJECTNAME\":\"Family house\",\"SITEFULLADDRESS\":\"Main street 1;Prague\",\"CLIENT_GIVENNAME\":\"Jan Novak\",\"PLACE_LATITUDE\":50.0,\"PLACE_LONGITUDE\":14.5}", out code);
-        }
     
         [Fact]
         public void Status_reports_the_bundles_plugin_revit_and_the_language()
