@@ -583,10 +583,12 @@ namespace TalriTor.Common
             using (var webClient = new WebClient()
                    { Encoding = Encoding.UTF8})
             {
+                // The service account is read from config.ini, not kept in the code.
+                var config = new MelroBex.Config();
                 webClient.Headers.Add(HttpRequestHeader.ContentType, "application/json");
                 token = webClient.UploadString(apiUrl + "/accounts/login",
                     "POST",
-                    "{'username': 'catalog.user@mail.example', 'password': '<password>'}")
+                    $"{{'username': '{config.GetProperty("GoBimUsername")}', 'password': '{config.GetProperty("GoBimPassword")}'}}")
                     .Trim('"');
             }
 

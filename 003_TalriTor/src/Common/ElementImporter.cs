@@ -1518,8 +1518,10 @@ namespace TalriTor.Common
 
             using (WebClient client = new WebClient() { Encoding = Encoding.UTF8 })
             {
+                // The service account is read from config.ini, not kept in the code.
+                MelroBex.Config config = new MelroBex.Config();
                 client.Headers.Add(HttpRequestHeader.ContentType, "application/json");
-                token = client.UploadString(apiUrl + "/accounts/login", "POST", "{'username': 'importer@account.example', 'password': 'PASSWORD_PLACEHOLDER'}");
+                token = client.UploadString(apiUrl + "/accounts/login", "POST", $"{{'username': '{config.GetProperty("GoBimUsername")}', 'password': '{config.GetProperty("GoBimPassword")}'}}");
                 // The login response comes back as a JSON string literal, so its surrounding
                 // quotes are stripped before it is used as the token header.
                 token = token.Trim('"');
