@@ -213,7 +213,7 @@ namespace Tests.TalriTor
             Assert.Contains("0.9", f.Get("attributes/object/63")["user_data"].ToString());
             Element type = f.Doc.GetElement(new ElementId(11));
             Assert.Contains(rw, new torderel.Model.Revit.UserDataStorage(f.Doc).ReadData(type));
-            Assert.Contains(type.Parameters.Cast<Parameter>(), p => p.Definition.Name == rw && (p.AsString() ?? "").Contains("52"));
+            Assert.Contains(type.Parameters.Cast<Parameter>(), p => p.Definition.Name == " " + rw && (p.AsString() ?? "").Contains("52"));
         }
 
         [Fact]

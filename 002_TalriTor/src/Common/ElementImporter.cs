@@ -556,7 +556,7 @@ namespace TalriTor.Common
                             string description = prop.Description;
                             if (prop.Description == null) description = string.Empty;
 
-                            ParameterImporter.AddDefinitionToProject(targetDoc, importedElement.Category, prop.Name, prop.Guid,
+                            ParameterImporter.AddDefinitionToProject(targetDoc, importedElement.Category, name, prop.Guid,
                                 description, type, isInstance, group, false);
 
                             newParam = importedElement.get_Parameter(new Guid(prop.Guid));

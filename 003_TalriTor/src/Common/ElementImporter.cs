@@ -1464,12 +1464,10 @@ namespace TalriTor.Common
                                 description = string.Empty;
                             }
 
-                            // The definition is registered with prop.Name, not the space-prefixed
-                            // paramName, so paramName has no effect on the definition.
                             this.ParameterImporter.AddDefinitionToProject(
                                 targetDoc,
                                 importedElement.Category,
-                                prop.Name,
+                                paramName,
                                 prop.Guid,
                                 description,
                                 textType,
