@@ -136,6 +136,15 @@ namespace Tests.TalriTor
         }
 
         [Fact]
+        public void Material_whose_name_revit_refuses_shows_the_error_and_completes()
+        {
+            Write("material.xml", $"<Material><Name>Brick [{id}]</Name></Material>");
+
+            Assert.Equal(0, Process(MelroBex.Addon.AddonCommand.KBimTool_Materials).Item1);
+            Assert.Equal(new[] { LocalizedStrings.Error }, boxes);
+        }
+
+        [Fact]
         public void Material_with_a_surface_pattern_only_closes_the_pattern_project()
         {
             Write("source.rvt", @"{ ""kind"": ""project"", ""elements"": [ { ""class"": ""FillPatternElement"", ""id"": 11, ""name"": ""Hatch placeholder"" } ] }");
@@ -230,6 +239,22 @@ namespace Tests.TalriTor
             Assert.Equal(12.5, symbol.get_Parameter(BuiltInParameter.ALL_MODEL_COST).AsDouble());
             Assert.Equal(symbol.Id, uiApp.ActiveUIDocument.PlacementRequest);
             Assert.False(File.Exists(dwg) || File.Exists(xml) || File.Exists(Settings.Instance.FilesDir + "ETICS corner " + id + ".rfa"));
+        }
+
+        [Fact]
+        public void Detail_comments_become_the_type_comments_of_the_detail_family()
+        {
+            string template = Settings.Instance.ResourceVersionDir + Settings.Instance.DetailTemplateName;
+            Directory.CreateDirectory(Path.GetDirectoryName(template));
+            File.Copy(Path.Combine(SourceDir(), "..", "..", "003_TalriTor", "Resources", "2020", "BT_detail_template.rft"), template, true);
+            File.WriteAllText(Settings.Instance.FilesDir + "note" + id + ".dwg", "LAYER Insulation\n");
+            string xml = Write("detail.xml", $"<Detail><Name>Plinth {id}</Name><File>note{id}.dwg</File><Comments>Glued only</Comments></Detail>");
+
+            new ElementImportHandler().ImportDetail(uiApp, XmlParser.DeserializeElement<Detail>(xml), Callback((c, m) => { }));
+
+            Assert.Empty(dialogs);
+            Family family = new FilteredElementCollector(doc).OfClass(typeof(Family)).Cast<Family>().Single(f => f.Name == "Plinth " + id);
+            Assert.Equal("Glued only", doc.GetElement(family.GetFamilySymbolIds().Single()).get_Parameter(BuiltInParameter.ALL_MODEL_TYPE_COMMENTS).AsString());
         }
 
         [Fact]

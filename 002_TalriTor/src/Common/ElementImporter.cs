@@ -449,7 +449,7 @@ namespace TalriTor.Common
                 }
             }
 
-            return importedMaterial.Id;
+            return importedMaterial != null ? importedMaterial.Id : ElementId.InvalidElementId;
         }
 
         /// <summary>
@@ -848,7 +848,7 @@ namespace TalriTor.Common
             importedMat.get_Parameter(BuiltInParameter.ALL_MODEL_MODEL).Set(material.Model);
             importedMat.get_Parameter(BuiltInParameter.ALL_MODEL_URL).Set(material.Url);
             if(!string.IsNullOrEmpty(material.Cost))
-                importedMat.get_Parameter(BuiltInParameter.ALL_MODEL_COST).Set(material.Cost);
+                importedMat.get_Parameter(BuiltInParameter.ALL_MODEL_COST).Set(double.Parse(material.Cost, CultureInfo.InvariantCulture));
         }
 
         private Color GetRvtColor(System.Drawing.Color winColor)
@@ -874,7 +874,7 @@ namespace TalriTor.Common
             newSandwich.get_Parameter(BuiltInParameter.ALL_MODEL_MODEL).Set(sandwich.Model);
             newSandwich.get_Parameter(BuiltInParameter.ALL_MODEL_URL).Set(sandwich.Url);
             if (!string.IsNullOrEmpty(sandwich.Cost))
-                newSandwich.get_Parameter(BuiltInParameter.ALL_MODEL_COST).Set(sandwich.Cost);
+                newSandwich.get_Parameter(BuiltInParameter.ALL_MODEL_COST).Set(double.Parse(sandwich.Cost, CultureInfo.InvariantCulture));
         }
 
         /// <summary>
@@ -950,6 +950,8 @@ namespace TalriTor.Common
             }
             catch (Exception ex)
             {
+                // The transaction rolled back, so the family is not in the document.
+                importedFamily = null;
                 ShowErrorMsg(ex.Message);
             }
             finally
@@ -1309,11 +1311,11 @@ namespace TalriTor.Common
                             if (detail.Description != null)
                                 detailSymbol.get_Parameter(BuiltInParameter.ALL_MODEL_DESCRIPTION).Set(detail.Description);
                             if(detail.Comments != null)
-                                detailSymbol.get_Parameter(BuiltInParameter.ALL_MODEL_INSTANCE_COMMENTS).Set(detail.Comments);
+                                detailSymbol.get_Parameter(BuiltInParameter.ALL_MODEL_TYPE_COMMENTS).Set(detail.Comments);
                             if(detail.Model != null)
                                 detailSymbol.get_Parameter(BuiltInParameter.ALL_MODEL_MODEL).Set(detail.Model);
                             if (!string.IsNullOrEmpty(detail.Cost))
-                                detailSymbol.get_Parameter(BuiltInParameter.ALL_MODEL_COST).Set(detail.Cost);
+                                detailSymbol.get_Parameter(BuiltInParameter.ALL_MODEL_COST).Set(double.Parse(detail.Cost, CultureInfo.InvariantCulture));
                         }
                     }
                     loadFamilyTransaction.Commit();

@@ -226,7 +226,7 @@ namespace TalriTor.Common
                 }
             }
 
-            return importedMat.Id;
+            return importedMat != null ? importedMat.Id : ElementId.InvalidElementId;
         }
 
         /// <summary>
@@ -892,7 +892,7 @@ namespace TalriTor.Common
 
                             if (detail.Comments != null)
                             {
-                                detailSym.get_Parameter(BuiltInParameter.ALL_MODEL_INSTANCE_COMMENTS).Set(detail.Comments);
+                                detailSym.get_Parameter(BuiltInParameter.ALL_MODEL_TYPE_COMMENTS).Set(detail.Comments);
                             }
 
                             if (detail.Model != null)

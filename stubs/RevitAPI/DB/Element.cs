@@ -101,7 +101,7 @@ namespace Autodesk.Revit.DB
         {
             readOnly = false;
             storage = StorageType.None;
-            if (bip == BuiltInParameter.ALL_MODEL_INSTANCE_COMMENTS)
+            if (bip == BuiltInParameter.ALL_MODEL_INSTANCE_COMMENTS && !(this is ElementType))
             {
                 storage = StorageType.String;
             }

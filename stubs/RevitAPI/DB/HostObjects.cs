@@ -252,6 +252,10 @@ namespace Autodesk.Revit.DB
             {
                 throw new Exceptions.ArgumentException("The name is already in use.");
             }
+            if (name.IndexOfAny("\\:{}[]|;<>?`~".ToCharArray()) >= 0)
+            {
+                throw new Exceptions.ArgumentException("The name cannot include prohibited characters.");
+            }
             Material m = document.AddElement(new Material());
             m.categoryId = new ElementId(BuiltInCategory.OST_Materials);
             m.Name = name;
