@@ -291,6 +291,24 @@ namespace Tests.TalriTor
         }
 
         [Fact]
+        public void Layers_tag_command_puts_the_users_shared_parameter_file_back_when_the_layers_group_is_missing()
+        {
+            ShipResources();
+            string txt = Settings.Instance.ResourcesDir + "BT_shared_params.txt";
+            File.WriteAllText(txt, File.ReadAllText(txt).Replace("\tLayers", "\tOther"));
+            app.SharedParametersFilename = Path.Combine(dir, "user.txt");
+            try
+            {
+                Tag(Open("structures.rvt", Structures), 10);
+                Assert.Equal(Path.Combine(dir, "user.txt"), app.SharedParametersFilename);
+            }
+            finally
+            {
+                ShipResources();
+            }
+        }
+
+        [Fact]
         public void Structure_updater_rewrites_the_layers_and_the_tag_type_when_the_structure_changes()
         {
             ShipResources();

@@ -24,23 +24,32 @@ namespace TalriTor.Common
             defaultSharedFile = (string)uiApp.Application.SharedParametersFilename.Clone();
             this.uiApp.Application.SharedParametersFilename = Settings.Instance.CatalogSharedParamsTxt;
 
-            DefinitionFile sharedParameterFile = uiApp.Application.OpenSharedParameterFile();
+            try
+            {
+                DefinitionFile sharedParameterFile = uiApp.Application.OpenSharedParameterFile();
 
-            // set default definition group name
-            string defGroupName = paramGroupName == null ? Settings.Instance.ParamGroupProperty : paramGroupName;
+                // set default definition group name
+                string defGroupName = paramGroupName == null ? Settings.Instance.ParamGroupProperty : paramGroupName;
 
-            // look for the group
-            defGroup = sharedParameterFile.Groups[defGroupName];
+                // look for the group
+                defGroup = sharedParameterFile.Groups[defGroupName];
 
-            // if there are no group, its going to be created
-            if (defGroup == null)
-                defGroup = sharedParameterFile.Groups.Create(defGroupName);
+                // if there are no group, its going to be created
+                if (defGroup == null)
+                    defGroup = sharedParameterFile.Groups.Create(defGroupName);
 
-            // IFC parameters go into their own "IFC" group, which is created if missing.
-            ifcDefGroup = sharedParameterFile.Groups["IFC"];
+                // IFC parameters go into their own "IFC" group, which is created if missing.
+                ifcDefGroup = sharedParameterFile.Groups["IFC"];
 
-            if (ifcDefGroup == null)
-                ifcDefGroup = sharedParameterFile.Groups.Create("IFC");
+                if (ifcDefGroup == null)
+                    ifcDefGroup = sharedParameterFile.Groups.Create("IFC");
+            }
+            catch
+            {
+                // No Dispose follows a constructor that throws, so the user's path is put back here.
+                this.uiApp.Application.SharedParametersFilename = defaultSharedFile;
+                throw;
+            }
         }
 
         /// <summary>

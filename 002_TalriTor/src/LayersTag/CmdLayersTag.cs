@@ -109,48 +109,52 @@ namespace TalriTor.LayersTag
                 using (Transaction trans = new Transaction(doc))
                 {
                     trans.Start("SolveRia - Adding wall layer parameters");
-                    // From here on, any exception skips the restore at line 336 and the rollback
-                    // of the uncommitted transaction. The user's setting then stays pointed at the
-                    // add-in file.
+                    // The user's setting is put back in the finally block below, also when an
+                    // exception rolls the uncommitted transaction back.
                     app.SharedParametersFilename = txtPamFile;
-                    DefinitionFile defFile = app.OpenSharedParameterFile();
-                    if (defFile == null)
-                        throw new Exception(LocalizedStrings.ErrTxtParamNotFound);
-                    Category walls = doc.Settings.Categories.get_Item(BuiltInCategory.OST_Walls);
-                    Category floors = doc.Settings.Categories.get_Item(BuiltInCategory.OST_Floors);
-                    Category ceilings = doc.Settings.Categories.get_Item(BuiltInCategory.OST_Ceilings);
-                    Category roofs = doc.Settings.Categories.get_Item(BuiltInCategory.OST_Roofs);
-
-
-                    CategorySet categories = app.Create.NewCategorySet();
-                    categories.Insert(walls);
-                    categories.Insert(floors);
-                    categories.Insert(ceilings);
-                    categories.Insert(roofs);
-                    // A type binding puts every parameter on the wall, floor, ceiling and roof
-                    // types, not on single instances.
-                    Binding binding = app.Create.NewTypeBinding(categories);
-
-                    BindingMap bindingMap = new UIApplication(app).ActiveUIDocument.Document.ParameterBindings;
-                    DefinitionGroups definitionGroups = defFile.Groups;
-                    // The parameter file must contain a group named "Layers". Without it, First()
-                    // throws and the dialog below reports the error.
-                    DefinitionGroup definitionGroup = (from g in definitionGroups
-                                                       where g.Name == "Layers"
-                                                       select g).First();
-                    Definitions definitions = definitionGroup.Definitions;
-                    foreach (Definition definition in definitions)
+                    try
                     {
-                        ExternalDefinition extDef = definition as ExternalDefinition;
-                        if (extDef == null)
-                            throw new Exception(LocalizedStrings.ErrParamNotFound);
+                        DefinitionFile defFile = app.OpenSharedParameterFile();
+                        if (defFile == null)
+                            throw new Exception(LocalizedStrings.ErrTxtParamNotFound);
+                        Category walls = doc.Settings.Categories.get_Item(BuiltInCategory.OST_Walls);
+                        Category floors = doc.Settings.Categories.get_Item(BuiltInCategory.OST_Floors);
+                        Category ceilings = doc.Settings.Categories.get_Item(BuiltInCategory.OST_Ceilings);
+                        Category roofs = doc.Settings.Categories.get_Item(BuiltInCategory.OST_Roofs);
 
-                        // Insert returns false when a definition is already bound, so running the
-                        // command again is harmless.
-                        bindingMap.Insert(extDef, binding, BuiltInParameterGroup.PG_STRUCTURE);
+
+                        CategorySet categories = app.Create.NewCategorySet();
+                        categories.Insert(walls);
+                        categories.Insert(floors);
+                        categories.Insert(ceilings);
+                        categories.Insert(roofs);
+                        // A type binding puts every parameter on the wall, floor, ceiling and roof
+                        // types, not on single instances.
+                        Binding binding = app.Create.NewTypeBinding(categories);
+
+                        BindingMap bindingMap = new UIApplication(app).ActiveUIDocument.Document.ParameterBindings;
+                        DefinitionGroups definitionGroups = defFile.Groups;
+                        // The parameter file must contain a group named "Layers". Without it, First()
+                        // throws and the dialog below reports the error.
+                        DefinitionGroup definitionGroup = (from g in definitionGroups
+                                                           where g.Name == "Layers"
+                                                           select g).First();
+                        Definitions definitions = definitionGroup.Definitions;
+                        foreach (Definition definition in definitions)
+                        {
+                            ExternalDefinition extDef = definition as ExternalDefinition;
+                            if (extDef == null)
+                                throw new Exception(LocalizedStrings.ErrParamNotFound);
+
+                            // Insert returns false when a definition is already bound, so running the
+                            // command again is harmless.
+                            bindingMap.Insert(extDef, binding, BuiltInParameterGroup.PG_STRUCTURE);
+                        }
                     }
-
-                    app.SharedParametersFilename = originalParamFile;
+                    finally
+                    {
+                        app.SharedParametersFilename = originalParamFile;
+                    }
                     trans.Commit();
                 }
             }

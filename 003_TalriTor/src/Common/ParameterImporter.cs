@@ -23,19 +23,28 @@ namespace TalriTor.Common
             // The current file name is saved before it is overwritten below.
             this.defaultSharedFile = (string)uiApp.Application.SharedParametersFilename.Clone();
             this.uiApp.Application.SharedParametersFilename = Settings.Instance.CatalogSharedParamsTxt;
-            DefinitionFile sharedParameterFile = uiApp.Application.OpenSharedParameterFile();
-            // A null group name falls back to the localised property group. Missing groups are
-            // created in the catalogue file, which writes to that file.
-            string paramGroupNameFinal = paramGroupName == null ? Settings.Instance.ParamGroupProperty : paramGroupName;
-            defGroup = sharedParameterFile.Groups[paramGroupNameFinal];
-            if (defGroup == null)
+            try
             {
-                defGroup = sharedParameterFile.Groups.Create(paramGroupNameFinal);
+                DefinitionFile sharedParameterFile = uiApp.Application.OpenSharedParameterFile();
+                // A null group name falls back to the localised property group. Missing groups are
+                // created in the catalogue file, which writes to that file.
+                string paramGroupNameFinal = paramGroupName == null ? Settings.Instance.ParamGroupProperty : paramGroupName;
+                defGroup = sharedParameterFile.Groups[paramGroupNameFinal];
+                if (defGroup == null)
+                {
+                    defGroup = sharedParameterFile.Groups.Create(paramGroupNameFinal);
+                }
+                ifcDefGroup = sharedParameterFile.Groups["IFC"];
+                if (ifcDefGroup == null)
+                {
+                    ifcDefGroup = sharedParameterFile.Groups.Create("IFC");
+                }
             }
-            ifcDefGroup = sharedParameterFile.Groups["IFC"];
-            if (ifcDefGroup == null)
+            catch
             {
-                ifcDefGroup = sharedParameterFile.Groups.Create("IFC");
+                // No Dispose follows a constructor that throws, so the previous file is put back here.
+                this.uiApp.Application.SharedParametersFilename = this.defaultSharedFile;
+                throw;
             }
         }
 

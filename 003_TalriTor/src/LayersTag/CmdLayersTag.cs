@@ -122,39 +122,42 @@ namespace TalriTor.LayersTag
                 {
                     trans.Start("SolveRia - Adding wall layer parameters");
                     app.SharedParametersFilename = txtFile;
-                    var defFile = app.OpenSharedParameterFile();
-
-                    // When this throws, the swapped filename is not restored, because the restore
-                    // below is skipped.
-                    if (defFile == null) throw new Exception(LocalizedStrings.ErrTxtParamNotFound);
-
-                    Category catWalls = doc.Settings.Categories.get_Item(BuiltInCategory.OST_Walls);
-                    Category catFloors = doc.Settings.Categories.get_Item(BuiltInCategory.OST_Floors);
-                    Category catRoofs = doc.Settings.Categories.get_Item(BuiltInCategory.OST_Roofs);
-                    Category catCeiling = doc.Settings.Categories.get_Item(BuiltInCategory.OST_Ceilings);
-                    var set = app.Create.NewCategorySet();
-                    set.Insert(catWalls);
-                    set.Insert(catFloors);
-                    set.Insert(catRoofs);
-                    set.Insert(catCeiling);
-                    Autodesk.Revit.DB.Binding instanceBinding = app.Create.NewTypeBinding(set);
-
-                    var uiApp = new UIApplication(app);
-                    var map = uiApp.ActiveUIDocument.Document.ParameterBindings;
-
-                    // First throws if the file has no group named "Layers".
-                    var defs = defFile.Groups.First(g => g.Name == "Layers").Definitions;
-                    foreach (var d in defs)
+                    try
                     {
-                        var extdef = d as ExternalDefinition;
-                        if (extdef == null)
-                            throw new Exception(LocalizedStrings.ErrParamNotFound);
-                        // Insert returns false without throwing for a definition that is already
-                        // bound, so running the command again is harmless.
-                        map.Insert(extdef, instanceBinding, BuiltInParameterGroup.PG_STRUCTURAL_ANALYSIS);
-                    }
+                        var defFile = app.OpenSharedParameterFile();
 
-                    app.SharedParametersFilename = old;
+                        if (defFile == null) throw new Exception(LocalizedStrings.ErrTxtParamNotFound);
+
+                        Category catWalls = doc.Settings.Categories.get_Item(BuiltInCategory.OST_Walls);
+                        Category catFloors = doc.Settings.Categories.get_Item(BuiltInCategory.OST_Floors);
+                        Category catRoofs = doc.Settings.Categories.get_Item(BuiltInCategory.OST_Roofs);
+                        Category catCeiling = doc.Settings.Categories.get_Item(BuiltInCategory.OST_Ceilings);
+                        var set = app.Create.NewCategorySet();
+                        set.Insert(catWalls);
+                        set.Insert(catFloors);
+                        set.Insert(catRoofs);
+                        set.Insert(catCeiling);
+                        Autodesk.Revit.DB.Binding instanceBinding = app.Create.NewTypeBinding(set);
+
+                        var uiApp = new UIApplication(app);
+                        var map = uiApp.ActiveUIDocument.Document.ParameterBindings;
+
+                        // First throws if the file has no group named "Layers".
+                        var defs = defFile.Groups.First(g => g.Name == "Layers").Definitions;
+                        foreach (var d in defs)
+                        {
+                            var extdef = d as ExternalDefinition;
+                            if (extdef == null)
+                                throw new Exception(LocalizedStrings.ErrParamNotFound);
+                            // Insert returns false without throwing for a definition that is already
+                            // bound, so running the command again is harmless.
+                            map.Insert(extdef, instanceBinding, BuiltInParameterGroup.PG_STRUCTURAL_ANALYSIS);
+                        }
+                    }
+                    finally
+                    {
+                        app.SharedParametersFilename = old;
+                    }
 
                     trans.Commit();
                 }
