@@ -309,6 +309,18 @@ namespace Tests.TalriTor
         }
 
         [Fact]
+        public void Layer_selection_form_lists_a_layer_without_material_and_the_core_boundaries_interior_side_first()
+        {
+            Document doc = Open("structures.rvt", Structures);
+            using (var form = new LayerSelectionForm((HostObjAttributes)doc.GetElement(new ElementId(5)), doc, new ElementId(4)))
+            {
+                form.Show();
+                Assert.Equal(new[] { "Vnitřní hranice nosné části", "<" + LocalizedStrings.ByCategory + ">", "Brick", "Plaster", "Vnější hranice nosné části" },
+                    Find<ListView>(form, "lvLayers").Items.Cast<ListViewItem>().Select(i => i.Text));
+            }
+        }
+
+        [Fact]
         public void Structure_updater_rewrites_the_layers_and_the_tag_type_when_the_structure_changes()
         {
             ShipResources();

@@ -63,16 +63,16 @@ namespace TalriTor.Common
                 if (index == lastCoreIndex)
                 {
                     // Nosná konstrukce meze
-                    ListViewItem outerBound = new ListViewItem("Vnější hranice nosné části");
-                    outerBound.BackColor = System.Drawing.Color.Gray;
-                    outerBound.ForeColor = System.Drawing.Color.White;
-                    outerBound.SubItems.Add("-1");
-                    lvLayers.Items.Add(outerBound);
+                    ListViewItem innerBound = new ListViewItem("Vnitřní hranice nosné části");
+                    innerBound.BackColor = System.Drawing.Color.Gray;
+                    innerBound.ForeColor = System.Drawing.Color.White;
+                    innerBound.SubItems.Add("-1");
+                    lvLayers.Items.Add(innerBound);
                 }
 
-                ListViewItem item = new ListViewItem(material.Name);
+                ListViewItem item = new ListViewItem(material != null ? material.Name : $"<{LocalizedStrings.ByCategory}>");
                 item.SubItems.Add(index.ToString());
-                item.SubItems.Add(material.get_Parameter(BuiltInParameter.ALL_MODEL_MANUFACTURER).AsString());
+                item.SubItems.Add(material?.get_Parameter(BuiltInParameter.ALL_MODEL_MANUFACTURER).AsString());
                 item.SubItems.Add(String.Format("{0:0.0}", Utils.ConvertToMillimeters(layers[index].Width)));
                 item.SubItems.Add(layers[index].Function.ToString());               
                 lvLayers.Items.Add(item);
@@ -80,11 +80,11 @@ namespace TalriTor.Common
                 if (index == firstCoreIndex)
                 {
                     // Nosná konstrukce meze
-                    ListViewItem innerBound = new ListViewItem("Vnitřní hranice nosné části");
-                    innerBound.BackColor = System.Drawing.Color.Gray;
-                    innerBound.ForeColor = System.Drawing.Color.White;
-                    innerBound.SubItems.Add("-1");
-                    lvLayers.Items.Add(innerBound);
+                    ListViewItem outerBound = new ListViewItem("Vnější hranice nosné části");
+                    outerBound.BackColor = System.Drawing.Color.Gray;
+                    outerBound.ForeColor = System.Drawing.Color.White;
+                    outerBound.SubItems.Add("-1");
+                    lvLayers.Items.Add(outerBound);
                 }
             }
         }

@@ -55,12 +55,12 @@ namespace TalriTor.Common
             {
                 Material mat = doc.GetElement(layers[i].MaterialId) as Material;
 
-                //zobrazit zvyraznenou vnejsi hranici nosne casti
+                //zobrazit zvyraznenou vnitrni hranici nosne casti
                 if (i == lastLayerIndex)
                 {
                     // Boundary rows bracket the core: given the descending order, this one goes
                     // above the last core layer and the other below the first.
-                    ListViewItem cf = new ListViewItem("Vnější hranice nosné části");
+                    ListViewItem cf = new ListViewItem("Vnitřní hranice nosné části");
                     cf.BackColor = System.Drawing.Color.Gray;
                     cf.ForeColor = System.Drawing.Color.White;
                     cf.SubItems.Add("-1");
@@ -77,10 +77,10 @@ namespace TalriTor.Common
                 item.SubItems.Add(layers[i].Function.ToString());
                 lvLayers.Items.Add(item);
 
-                //zobrazit zvyraznenou vnitrni hranici nosne casti
+                //zobrazit zvyraznenou vnejsi hranici nosne casti
                 if (i == firstLayerIndex)
                 {
-                    ListViewItem cf = new ListViewItem("Vnitřní hranice nosné části");
+                    ListViewItem cf = new ListViewItem("Vnější hranice nosné části");
                     cf.BackColor = System.Drawing.Color.Gray;
                     cf.ForeColor = System.Drawing.Color.White;
                     cf.SubItems.Add("-1");
