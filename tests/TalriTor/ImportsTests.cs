@@ -135,10 +135,12 @@ namespace Tests.TalriTor
             Assert.Equal("A7", material.LookupParameter("Fire class " + id).AsString());
         }
 
-        [Fact]
-        public void Material_whose_catalogue_id_cannot_be_stored_says_so()
+        [Theory]
+        [InlineData("<Name>Stone {0}</Name><Guid>stone-{0}</Guid>")] // its catalogue id cannot be stored
+        [InlineData("<Name>Brick [{0}]</Name>")] // a name Revit refuses
+        public void Material_that_cannot_be_created_or_tagged_shows_the_error_and_completes(string content)
         {
-            Write("material.xml", $"<Material><Name>Stone {id}</Name><Guid>stone-{id}</Guid></Material>");
+            Write("material.xml", "<Material>" + string.Format(content, id) + "</Material>");
 
             Assert.Equal(0, Process(MelroBex.Addon.AddonCommand.KBimTool_Materials).Item1);
             Assert.Equal(new[] { LocalizedStrings.Error }, boxes);
@@ -294,6 +296,22 @@ namespace Tests.TalriTor
             Assert.Equal(12.5, symbol.get_Parameter(BuiltInParameter.ALL_MODEL_COST).AsDouble());
             Assert.Equal(symbol.Id, uiApp.ActiveUIDocument.PlacementRequest);
             Assert.False(File.Exists(dwg) || File.Exists(xml) || File.Exists(Settings.Instance.FilesDir + "ETICS corner " + id + ".rfa"));
+        }
+
+        [Fact]
+        public void Detail_comments_become_the_type_comments_of_the_detail_family()
+        {
+            string template = Settings.Instance.ResourceVersionDir + Settings.Instance.DetailTemplateName;
+            Directory.CreateDirectory(Path.GetDirectoryName(template));
+            File.Copy(Path.Combine(SourceDir(), "..", "..", "003_TalriTor", "Resources", "2020", "BT_detail_template.rft"), template, true);
+            File.WriteAllText(Settings.Instance.FilesDir + "note" + id + ".dwg", "LAYER Insulation\n");
+            string xml = Write("detail.xml", $"<Detail><Name>Plinth {id}</Name><File>note{id}.dwg</File><Comments>Glued only</Comments></Detail>");
+
+            new ElementImportHandler().ImportDetail(uiApp, XmlParser.DeserializeElement<Detail>(xml), Callback((c, m) => { }));
+
+            Assert.Empty(dialogs);
+            Family family = new FilteredElementCollector(doc).OfClass(typeof(Family)).Cast<Family>().Single(f => f.Name == "Plinth " + id);
+            Assert.Equal("Glued only", doc.GetElement(family.GetFamilySymbolIds().Single()).get_Parameter(BuiltInParameter.ALL_MODEL_TYPE_COMMENTS).AsString());
         }
 
         [Fact]

@@ -291,6 +291,36 @@ namespace Tests.TalriTor
         }
 
         [Fact]
+        public void Layers_tag_command_puts_the_users_shared_parameter_file_back_when_the_layers_group_is_missing()
+        {
+            ShipResources();
+            string txt = Settings.Instance.ResourcesDir + "BT_shared_params.txt";
+            File.WriteAllText(txt, File.ReadAllText(txt).Replace("\tLayers", "\tOther"));
+            app.SharedParametersFilename = Path.Combine(dir, "user.txt");
+            try
+            {
+                Tag(Open("structures.rvt", Structures), 10);
+                Assert.Equal(Path.Combine(dir, "user.txt"), app.SharedParametersFilename);
+            }
+            finally
+            {
+                ShipResources();
+            }
+        }
+
+        [Fact]
+        public void Layer_selection_form_lists_a_layer_without_material_and_the_core_boundaries_interior_side_first()
+        {
+            Document doc = Open("structures.rvt", Structures);
+            using (var form = new LayerSelectionForm((HostObjAttributes)doc.GetElement(new ElementId(5)), doc, new ElementId(4)))
+            {
+                form.Show();
+                Assert.Equal(new[] { "Vnitřní hranice nosné části", "<" + LocalizedStrings.ByCategory + ">", "Brick", "Plaster", "Vnější hranice nosné části" },
+                    Find<ListView>(form, "lvLayers").Items.Cast<ListViewItem>().Select(i => i.Text));
+            }
+        }
+
+        [Fact]
         public void Structure_updater_rewrites_the_layers_and_the_tag_type_when_the_structure_changes()
         {
             ShipResources();

@@ -449,7 +449,7 @@ namespace TalriTor.Common
                 }
             }
 
-            return importedMaterial.Id;
+            return importedMaterial != null ? importedMaterial.Id : ElementId.InvalidElementId;
         }
 
         /// <summary>
@@ -556,7 +556,7 @@ namespace TalriTor.Common
                             string description = prop.Description;
                             if (prop.Description == null) description = string.Empty;
 
-                            ParameterImporter.AddDefinitionToProject(targetDoc, importedElement.Category, prop.Name, prop.Guid,
+                            ParameterImporter.AddDefinitionToProject(targetDoc, importedElement.Category, name, prop.Guid,
                                 description, type, isInstance, group, false);
 
                             newParam = importedElement.get_Parameter(new Guid(prop.Guid));
@@ -583,10 +583,12 @@ namespace TalriTor.Common
             using (var webClient = new WebClient()
                    { Encoding = Encoding.UTF8})
             {
+                // The service account is read from config.ini, not kept in the code.
+                var config = new MelroBex.Config();
                 webClient.Headers.Add(HttpRequestHeader.ContentType, "application/json");
                 token = webClient.UploadString(apiUrl + "/accounts/login",
                     "POST",
-                    "{'username': 'catalog.user@mail.example', 'password': '<password>'}")
+                    $"{{'username': '{config.GetProperty("GoBimUsername")}', 'password': '{config.GetProperty("GoBimPassword")}'}}")
                     .Trim('"');
             }
 
@@ -846,7 +848,7 @@ namespace TalriTor.Common
             importedMat.get_Parameter(BuiltInParameter.ALL_MODEL_MODEL).Set(material.Model);
             importedMat.get_Parameter(BuiltInParameter.ALL_MODEL_URL).Set(material.Url);
             if(!string.IsNullOrEmpty(material.Cost))
-                importedMat.get_Parameter(BuiltInParameter.ALL_MODEL_COST).Set(material.Cost);
+                importedMat.get_Parameter(BuiltInParameter.ALL_MODEL_COST).Set(double.Parse(material.Cost, CultureInfo.InvariantCulture));
         }
 
         private Color GetRvtColor(System.Drawing.Color winColor)
@@ -872,7 +874,7 @@ namespace TalriTor.Common
             newSandwich.get_Parameter(BuiltInParameter.ALL_MODEL_MODEL).Set(sandwich.Model);
             newSandwich.get_Parameter(BuiltInParameter.ALL_MODEL_URL).Set(sandwich.Url);
             if (!string.IsNullOrEmpty(sandwich.Cost))
-                newSandwich.get_Parameter(BuiltInParameter.ALL_MODEL_COST).Set(sandwich.Cost);
+                newSandwich.get_Parameter(BuiltInParameter.ALL_MODEL_COST).Set(double.Parse(sandwich.Cost, CultureInfo.InvariantCulture));
         }
 
         /// <summary>
@@ -948,6 +950,8 @@ namespace TalriTor.Common
             }
             catch (Exception ex)
             {
+                // The transaction rolled back, so the family is not in the document.
+                importedFamily = null;
                 ShowErrorMsg(ex.Message);
             }
             finally
@@ -1307,11 +1311,11 @@ namespace TalriTor.Common
                             if (detail.Description != null)
                                 detailSymbol.get_Parameter(BuiltInParameter.ALL_MODEL_DESCRIPTION).Set(detail.Description);
                             if(detail.Comments != null)
-                                detailSymbol.get_Parameter(BuiltInParameter.ALL_MODEL_INSTANCE_COMMENTS).Set(detail.Comments);
+                                detailSymbol.get_Parameter(BuiltInParameter.ALL_MODEL_TYPE_COMMENTS).Set(detail.Comments);
                             if(detail.Model != null)
                                 detailSymbol.get_Parameter(BuiltInParameter.ALL_MODEL_MODEL).Set(detail.Model);
                             if (!string.IsNullOrEmpty(detail.Cost))
-                                detailSymbol.get_Parameter(BuiltInParameter.ALL_MODEL_COST).Set(detail.Cost);
+                                detailSymbol.get_Parameter(BuiltInParameter.ALL_MODEL_COST).Set(double.Parse(detail.Cost, CultureInfo.InvariantCulture));
                         }
                     }
                     loadFamilyTransaction.Commit();

@@ -226,7 +226,7 @@ namespace TalriTor.Common
                 }
             }
 
-            return importedMat.Id;
+            return importedMat != null ? importedMat.Id : ElementId.InvalidElementId;
         }
 
         /// <summary>
@@ -892,7 +892,7 @@ namespace TalriTor.Common
 
                             if (detail.Comments != null)
                             {
-                                detailSym.get_Parameter(BuiltInParameter.ALL_MODEL_INSTANCE_COMMENTS).Set(detail.Comments);
+                                detailSym.get_Parameter(BuiltInParameter.ALL_MODEL_TYPE_COMMENTS).Set(detail.Comments);
                             }
 
                             if (detail.Model != null)
@@ -1464,12 +1464,10 @@ namespace TalriTor.Common
                                 description = string.Empty;
                             }
 
-                            // The definition is registered with prop.Name, not the space-prefixed
-                            // paramName, so paramName has no effect on the definition.
                             this.ParameterImporter.AddDefinitionToProject(
                                 targetDoc,
                                 importedElement.Category,
-                                prop.Name,
+                                paramName,
                                 prop.Guid,
                                 description,
                                 textType,
@@ -1518,8 +1516,10 @@ namespace TalriTor.Common
 
             using (WebClient client = new WebClient() { Encoding = Encoding.UTF8 })
             {
+                // The service account is read from config.ini, not kept in the code.
+                MelroBex.Config config = new MelroBex.Config();
                 client.Headers.Add(HttpRequestHeader.ContentType, "application/json");
-                token = client.UploadString(apiUrl + "/accounts/login", "POST", "{'username': 'importer@account.example', 'password': 'PASSWORD_PLACEHOLDER'}");
+                token = client.UploadString(apiUrl + "/accounts/login", "POST", $"{{'username': '{config.GetProperty("GoBimUsername")}', 'password': '{config.GetProperty("GoBimPassword")}'}}");
                 // The login response comes back as a JSON string literal, so its surrounding
                 // quotes are stripped before it is used as the token header.
                 token = token.Trim('"');
