@@ -107,6 +107,17 @@ namespace Tests.Torderel
             Assert.All(Compute(geometry).Geometry.Polygons, x => Assert.Equal(10, x.AnchorDensity));
         }
 
+        [Fact]
+        public void NrkOfTheUserIsTakenOnlyWhenPositiveAndBelowTheInSituForce()
+        {
+            SandwichAnchorViewModel sandwich = Sandwich();
+            sandwich.NrkUser = 0.3;
+            sandwich.NrkUser = 0.5;
+            Assert.Equal(0.5, Geometry(6, 1, 2, 0, sandwich).AnchorData.SandwichDefinitions[0].Nrk);
+            sandwich.NrkUser = -0.3;
+            Assert.Equal(0.6, Geometry(6, 1, 2, 0, sandwich).AnchorData.SandwichDefinitions[0].Nrk);
+        }
+
         [Theory]
         [InlineData(6, 3, 4, 0, 30.0, 10)]       // category IV: z = 6 m is below z_min 10 m
         [InlineData(6, 0, 0, -4000, 22.5, 10)]   // terrain 4 m below zero: z = 10 m

@@ -60,12 +60,12 @@ namespace torderel.ViewModel
             get { return nrkUser; }
             set
             {
-                // Takes effect on the selected anchor at once. Zero restores InSituForce.
+                // Takes effect on the selected anchor at once. Zero or less restores InSituForce.
                 nrkUser = value;
 
                 if (SelectedAnchor != null)
                 {
-                    if (nrkUser != 0 && nrkUser < SelectedAnchor.InSituForce)
+                    if (nrkUser > 0 && nrkUser < SelectedAnchor.InSituForce)
                     {
                         SelectedAnchor.Nrk = nrkUser;
                     }
