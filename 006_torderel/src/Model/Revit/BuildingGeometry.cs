@@ -169,7 +169,7 @@ namespace torderel.Model.Revit
                                     // origin is at exactly zero distance from the wall face
                                     // origin. Each of its loops then becomes a separate outline
                                     // polygon, built from curve start points.
-                                    if (normald.IsAlmostEqualTo(normal))
+                                    if (normald.IsAlmostEqualTo(normal) && ggg is PlanarFace && face is PlanarFace)
                                     {
                                         var planarFace = ggg as PlanarFace;
                                         double d2 = planarFace.Origin.DistanceTo((face as PlanarFace).Origin);
@@ -205,7 +205,7 @@ namespace torderel.Model.Revit
                                     // way contributes its loops as holes in the wall's main
                                     // polygon.
                                     XYZ normal2 = normald.Negate();
-                                    if (normal2.IsAlmostEqualTo(normal))
+                                    if (normal2.IsAlmostEqualTo(normal) && ggg is PlanarFace && face is PlanarFace)
                                     {
                                         var planarFace = ggg as PlanarFace;
                                         double d2 = planarFace.Origin.DistanceTo((face as PlanarFace).Origin);
@@ -498,8 +498,8 @@ namespace torderel.Model.Revit
         }
 
         /// <summary>
-        /// Places the families without progress, colour ranking, symbol activation or the area
-        /// step. Null families are dropped before placement, and xmlData is not read.
+        /// Places the families without progress, colour ranking or the area step. Null families are
+        /// dropped before placement, and xmlData is not read.
         /// </summary>
         public void CreateAndPlaceEticsObjects(string xmlData)
         {
@@ -525,6 +525,11 @@ namespace torderel.Model.Revit
                     {
 
                         var fs = doc.GetElement(fsid) as FamilySymbol;
+                        if (!fs.IsActive)
+                        {
+                            fs.Activate();
+                            doc.Regenerate();
+                        }
                         FamilyInstance instance = doc.Create.NewFamilyInstance(new XYZ(), fs, StructuralType.NonStructural);
                         instances.Add(instance);
                     }
@@ -711,6 +716,7 @@ namespace torderel.Model.Revit
             }
             catch (Exception ex)
             {
+                family = null;
                 MessageBox.Show(ex.Message);
             }
             finally
