@@ -178,5 +178,78 @@ namespace Tests.TalriTor
             var terrain = all.OfType<Autodesk.Revit.DB.Architecture.TopographySurface>().Single();
             Assert.Equal(302 / 0.3048, terrain.GetPoints()[2].Z, 6);
         }
+
+        /// <summary>Imports a map of the given groups ("{image}" names an ortho image put in the files folder) into a new project holding the given elements.</summary>
+        private Document ImportMap(string groups, string elements = "")
+        {
+            string project = Path.Combine(dir, "project.rvt");
+            File.WriteAllText(project, @"{ ""kind"": ""project"", ""elements"": [ " + elements + @"
+  { ""class"": ""ViewFamilyType"", ""id"": 3, ""name"": ""Floor Plan"", ""viewFamily"": ""FloorPlan"" }, { ""class"": ""TextNoteType"", ""id"": 4, ""name"": ""2.5mm Arial"" } ] }");
+            string svg = Path.Combine(dir, "map.svg");
+            string image = "ortho_" + Guid.NewGuid().ToString("N") + ".png";
+            File.WriteAllText(svg, @"<svg xmlns=""http://www.w3.org/2000/svg"" xmlns:xlink=""http://www.w3.org/1999/xlink"" width=""100"" height=""100"" origin=""1000 2000"">" + groups.Replace("{image}", image) + "</svg>");
+            File.WriteAllBytes(Settings.Instance.FilesDir + image, new byte[] { 137, 80, 78, 71 });
+            App.lang = "en";
+            App.mainApp = new App();
+            var uiApp = new UIApplication(new Application());
+            Document doc = uiApp.Application.OpenDocumentFile(project);
+            var callback = new Callback();
+            try
+            {
+                new ElementImportHandler().ImportCadastre(uiApp, svg, null, new string[0], callback);
+            }
+            finally
+            {
+                File.Delete(Settings.Instance.FilesDir + image);
+            }
+            Assert.Equal(0, callback.Code);
+            return doc;
+        }
+
+        private static Element Ortho(Document doc) => new FilteredElementCollector(doc).ToElements().Single(e => e.get_Parameter(BuiltInParameter.IMPORT_EXPORT_SCALE_X) != null);
+
+        [Fact]
+        public void Map_lines_lie_on_a_work_plane_made_on_the_new_plans_level()
+        {
+            Document doc = ImportMap(@"<g line-style=""Border"" color=""0,0,0""><path d=""M1000,2000 1010,2000"" /></g>");
+
+            View map = new FilteredElementCollector(doc).OfClass(typeof(ViewPlan)).Cast<View>().Single();
+            Assert.Equal(map.SketchPlane.Id, new FilteredElementCollector(doc).OfClass(typeof(ModelLine)).Cast<ModelLine>().Single().SketchPlane.Id);
+            Assert.Equal(map.GenLevel.Elevation, map.SketchPlane.GetPlane().Origin.Z);
+        }
+
+        [Fact]
+        public void Map_group_with_a_text_and_a_line_style_of_one_name_gets_both()
+        {
+            Document doc = ImportMap(@"<g line-style=""Parcel"" text-style=""Parcel"" font-size=""2.5"" color=""0,0,0""><path d=""M1000,2000 1010,2000"" /><text x=""1005"" y=""2005"">1</text></g>");
+
+            var all = new FilteredElementCollector(doc).ToElements();
+            Assert.Equal("Parcel", doc.GetElement(all.OfType<TextNote>().Single().GetTypeId()).Name);
+            Assert.IsType<GraphicsStyle>(all.OfType<ModelLine>().Single().LineStyle);
+        }
+
+        [Fact]
+        public void Ortho_image_without_a_scale_keeps_its_size()
+        {
+            Document doc = ImportMap(@"<g transform=""translate(1000 2000)""><image xlink:href=""{image}"" width=""40"" height=""20"" /></g>");
+
+            Assert.Equal(40 / 0.3048, Ortho(doc).get_Parameter(BuiltInParameter.IMPORT_EXPORT_SCALE_X).AsDouble(), 6);
+        }
+
+        [Fact]
+        public void Ortho_image_turned_by_a_negative_angle_is_turned()
+        {
+            Document doc = ImportMap(@"<g transform=""translate(1000 2000) scale(1 1) rotate(-30)""><image xlink:href=""{image}"" width=""40"" height=""20"" /></g>");
+
+            Assert.Equal(Math.PI / 6, ((LocationPoint)Ortho(doc).Location).Rotation, 6);
+        }
+
+        [Fact]
+        public void Ortho_image_is_turned_by_the_angle_to_true_north_like_the_lines()
+        {
+            Document doc = ImportMap(@"<g transform=""translate(1000 2000) scale(1 1)""><image xlink:href=""{image}"" width=""40"" height=""20"" /></g>", @"{ ""class"": ""ProjectLocation"", ""id"": 5, ""angle"": 0.5 },");
+
+            Assert.Equal(-0.5, ((LocationPoint)Ortho(doc).Location).Rotation, 6);
+        }
     }
 }

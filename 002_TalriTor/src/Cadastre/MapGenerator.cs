@@ -57,8 +57,10 @@ namespace TalriTor.Cadastre
 
 
             // Keyed by style name; groups sharing a style share its entry, as both Create methods
-            // return the existing style.
+            // return the existing style. Text and line styles are kept apart, so a text style and a
+            // line style of the same name do not replace each other.
             var styles = new Dictionary<string, ElementId>();
+            var lineStyles = new Dictionary<string, ElementId>();
             foreach (var group in svgMap.Groups)
             {
                 if (!String.IsNullOrEmpty(group.TextStyle))
@@ -73,7 +75,7 @@ namespace TalriTor.Cadastre
                 if (!String.IsNullOrEmpty(group.LineStyle))
                 {
                     ElementId lineStyleId = CreateLineStyle(doc, group.LineStyle, group.Color, group.Pen);
-                    styles[group.LineStyle] = lineStyleId;
+                    lineStyles[group.LineStyle] = lineStyleId;
                 }
 
                 // The progress maximum counts paths and labels only; images and sub-paths do not
@@ -128,8 +130,8 @@ namespace TalriTor.Cadastre
 
                     //get Id of line style if it was created
                     ElementId gid = null;
-                    if (group.LineStyle != null && styles.ContainsKey(group.LineStyle))
-                        gid = styles[group.LineStyle];
+                    if (group.LineStyle != null && lineStyles.ContainsKey(group.LineStyle))
+                        gid = lineStyles[group.LineStyle];
 
                     //creating lines
                     foreach (OLD.Path p in group.Paths)
@@ -275,6 +277,9 @@ namespace TalriTor.Cadastre
                 // keeps the default color.
                 if (color1.Length == 3)
                     newSubcategory.LineColor = new Autodesk.Revit.DB.Color(Convert.ToByte(color1[0]), Convert.ToByte(color1[1]), Convert.ToByte(color1[2]));
+                // A group without a pen keeps the default line weight.
+                if (pen > 0)
+                    newSubcategory.SetLineWeight(pen, GraphicsStyleType.Projection);
                 transaction.Commit();
             }
             finally { transaction.Dispose(); }
@@ -356,7 +361,10 @@ namespace TalriTor.Cadastre
                 return null;
 
             Line line = Line.CreateBound(p, q);
-            // The curve is drawn on the view's sketch plane, so it lies at that view's level.
+            // The curve is drawn on the view's sketch plane, so it lies at that view's level; a new
+            // plan has none until one is made on its level.
+            if (view.SketchPlane == null)
+                view.SketchPlane = SketchPlane.Create(doc, view.GenLevel.Id);
             ModelLine ml = doc.Create.NewModelCurve(line, view.SketchPlane) as ModelLine;
             if (lineStyle != null)
                 ml.LineStyle = doc.GetElement(lineStyle);
@@ -451,10 +459,10 @@ namespace TalriTor.Cadastre
             if (translation == null)
                 translation = new OLD.Point();
             double rotation = group.GetRotation(); //Rotation is in radians
-            double scaleX = 0;
-            double scaleY = 0;
+            double scaleX = 1;
+            double scaleY = 1;
             OLD.Point scale = group.GetScale();
-            // Without a scale() both factors stay 0, so the image's scale parameters are set to 0.
+            // Without a scale() both factors stay 1, so the image keeps its own width and height.
             if (scale != null)
             {
                 scaleX = scale.X;
@@ -482,14 +490,14 @@ namespace TalriTor.Cadastre
                 // Abs drops a negative scale, so mirrored images are placed unmirrored.
                 imageInstance.get_Parameter(BuiltInParameter.IMPORT_EXPORT_SCALE_X).Set(Math.Abs(Utils.CovertMetersToInches(image.Width * scaleX)));
                 imageInstance.get_Parameter(BuiltInParameter.IMPORT_EXPORT_SCALE_Y).Set(Math.Abs(Utils.CovertMetersToInches(image.Height * scaleY)));
-                if (Math.Abs(rotation) > 0)
+                if (Math.Abs(rotation + angle) > 0)
                 {
                     XYZ posOrigin = position;
                     XYZ posEnd = new XYZ(posOrigin.X, posOrigin.Y, posOrigin.Z + 10);
                     Line axis = Line.CreateBound(posOrigin, posEnd);
-                    // The axis is a vertical line through the insertion point; the angle is
-                    // negated like the project angle.
-                    imageInstance.Location.Rotate(axis, -rotation);
+                    // The axis is a vertical line through the insertion point; the group's angle is
+                    // negated and the project angle taken off, as for the lines.
+                    imageInstance.Location.Rotate(axis, -rotation - angle);
                 }
             }
         }

@@ -27,19 +27,16 @@ namespace Autodesk.Revit.DB
     public partial class View
     {
         internal ElementId genLevelId = ElementId.InvalidElementId;
+        internal ElementId sketchPlaneId = ElementId.InvalidElementId;
         internal readonly HashSet<int> hiddenCategories = new HashSet<int>();
 
         public Level GenLevel => Document.GetElement(genLevelId) as Level;
 
-        /// <summary>The horizontal plane of the view's level (plans) or the ground plane.</summary>
+        /// <summary>The view's work plane; as in Revit, a new plan has none until one is set.</summary>
         public SketchPlane SketchPlane
         {
-            get
-            {
-                double z = GenLevel?.Elevation ?? 0;
-                SketchPlane existing = Document.AllElements.OfType<SketchPlane>().FirstOrDefault(s => s.GetPlane() != null && Math.Abs(s.GetPlane().Origin.Z - z) < 1e-9 && s.GetPlane().Normal.IsAlmostEqualTo(XYZ.BasisZ));
-                return existing ?? SketchPlane.Create(Document, Plane.CreateByNormalAndOrigin(XYZ.BasisZ, new XYZ(0, 0, z)));
-            }
+            get => Document.GetElement(sketchPlaneId) as SketchPlane;
+            set { ElementId old = sketchPlaneId; Document.Touch(this, () => sketchPlaneId = old); sketchPlaneId = value?.Id ?? ElementId.InvalidElementId; }
         }
 
         public void SetCategoryHidden(ElementId categoryId, bool hide)
@@ -256,7 +253,7 @@ namespace Autodesk.Revit.DB
         public virtual bool Rotate(Line axis, double angle)
         {
             Transform t = Transform.CreateRotationAtPoint(axis.Direction, angle, axis.Origin);
-            if (this is LocationPoint lp) { lp.Point = t.OfPoint(lp.Point); return true; }
+            if (this is LocationPoint lp) { lp.Point = t.OfPoint(lp.Point); lp.Rotation += angle * axis.Direction.Z; return true; }
             if (this is LocationCurve lc) { lc.Curve = lc.Curve.CreateTransformed(t); return true; }
             return false;
         }
@@ -278,6 +275,12 @@ namespace Autodesk.Revit.DB
 
     public partial class Category
     {
+        internal int lineWeight = 1;
+
+        /// <summary>The pen (1-16) of the category's lines; the stand-in keeps one for projection and cut.</summary>
+        public int? GetLineWeight(GraphicsStyleType graphicsStyleType) => lineWeight;
+        public void SetLineWeight(int lineWeight, GraphicsStyleType graphicsStyleType) => this.lineWeight = lineWeight;
+
         public GraphicsStyle GetGraphicsStyle(GraphicsStyleType graphicsStyleType)
         {
             GraphicsStyle style = Document.AllElements.OfType<GraphicsStyle>().FirstOrDefault(g => g.GraphicsStyleCategory?.Id == Id && g.GraphicsStyleType == graphicsStyleType);

@@ -158,6 +158,9 @@ namespace Autodesk.Revit.DB
             return sp;
         }
 
+        /// <summary>A horizontal plane at the level's elevation.</summary>
+        public static SketchPlane Create(Document document, ElementId levelId) => Create(document, Plane.CreateByNormalAndOrigin(XYZ.BasisZ, new XYZ(0, 0, ((Level)document.GetElement(levelId)).Elevation)));
+
         public Plane GetPlane() => plane;
     }
 

@@ -15,10 +15,9 @@ namespace TalriTor.Catalogues.Commands.Cadastre.Objects.Abstract
             double rotation = 0;
             if (!String.IsNullOrEmpty(Transform))
             {
-                // The pattern has no sign, so a negative angle such as rotate(-30) matches nothing
-                // and the result is 0. Only the first number is read; any rotation center is
-                // ignored. Degrees become radians, e.g. 90 → π/2.
-                var regexRotate = System.Text.RegularExpressions.Regex.Match(Transform, @"rotate\(([0-9.]+)");
+                // The angle may be signed, such as rotate(-30). Only the first number is read; any
+                // rotation center is ignored. Degrees become radians, e.g. 90 → π/2.
+                var regexRotate = System.Text.RegularExpressions.Regex.Match(Transform, @"rotate\(([-+]?[0-9.]+)");
                 if (regexRotate.Success)
                 {
                     try
@@ -67,7 +66,7 @@ namespace TalriTor.Catalogues.Commands.Cadastre.Objects.Abstract
             if (!String.IsNullOrEmpty(Transform))
             {
                 // A single-value scale(2) does not match, so the result is null and the image
-                // scale falls to 0.
+                // keeps a scale of 1.
                 var regexTranslate = System.Text.RegularExpressions.Regex.Match(Transform, @"scale\(\s*([-+]?[0-9]*\.?[0-9]+)\s+([-+]?[0-9]*\.?[0-9]+)\s*\)");
                 if (regexTranslate.Success)
                 {
