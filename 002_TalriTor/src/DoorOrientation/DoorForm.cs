@@ -116,7 +116,7 @@ namespace TalriTor.DoorOrientation
             // Only door families are offered: -2000023 is the built-in category id compared here,
             // and families whose id already appears in the list are left out so one family is not
             // listed twice.
-            var ls = new FilteredElementCollector(doc).OfClass(typeof(Family)).Cast<Family>().Where(x => x.FamilyCategory.Id.IntegerValue == -2000023 && lvElements.FindItemWithText(x.Id.ToString()) == null);
+            var ls = new FilteredElementCollector(doc).OfClass(typeof(Family)).Cast<Family>().Where(x => x.FamilyCategory.Id.IntegerValue == -2000023 && !lvElements.Items.Cast<ListViewItem>().Any(i => i.Text == x.Id.ToString()));
             ElementForm elf = new ElementForm(ls);
            DialogResult ret= elf.ShowDialog();
             if (ret == DialogResult.OK) {
