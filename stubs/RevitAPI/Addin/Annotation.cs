@@ -277,8 +277,7 @@ namespace Autodesk.Revit.DB
     {
         internal int lineWeight = 1;
 
-        /// <summary>The pen (1-16) of the category's lines; the stand-in keeps one for projection and cut.</summary>
-        public int? GetLineWeight(GraphicsStyleType graphicsStyleType) => lineWeight;
+        /// <summary>Sets the pen (1-16) of the category's lines; the stand-in keeps one for projection and cut.</summary>
         public void SetLineWeight(int lineWeight, GraphicsStyleType graphicsStyleType) => this.lineWeight = lineWeight;
 
         public GraphicsStyle GetGraphicsStyle(GraphicsStyleType graphicsStyleType)
