@@ -129,20 +129,48 @@ namespace Tests.TalriTor
         [Fact]
         public void Cadastre_package_draws_the_map_view_and_the_terrain()
         {
-            string project = Path.Combine(dir, "project.rvt");
-            File.WriteAllText(project, @"{ ""kind"": ""project"", ""elements"": [
-  { ""class"": ""ViewFamilyType"", ""id"": 3, ""name"": ""Floor Plan"", ""viewFamily"": ""FloorPlan"" },
-  { ""class"": ""TextNoteType"", ""id"": 4, ""name"": ""2.5mm Arial"" } ] }");
-            string svg = Path.Combine(dir, "map.svg");
-            string image = "ortho_" + Guid.NewGuid().ToString("N") + ".png";
-            File.WriteAllText(svg, @"<svg xmlns=""http://www.w3.org/2000/svg"" xmlns:xlink=""http://www.w3.org/1999/xlink"" width=""100"" height=""100"" origin=""1000 2000"">
+            Document doc = ImportMap(@"
   <g id=""parcels"" line-style=""Parcel border"" color=""255,0,0"" pen=""3""><path id=""p1"" d=""M1000,2000 1010,2000 1010,2010 Z"" /></g>
   <g id=""paths"" line-style=""Parcel border""><path id=""p2"" d=""M1020,2000 1030,2000 M1030,2010 1020,2010 1020,2020"" /></g>
   <g id=""numbers"" text-style=""Parcel number"" font-family=""Arial"" font-size=""2.5"" font-bold=""true"" color=""0,0,255""><text x=""1005"" y=""2005"">123/4</text></g>
-  <g id=""ortho"" transform=""translate(1000 2000) scale(0.5 0.5)""><image xlink:href=""" + image + @""" width=""40"" height=""20"" /></g>
-</svg>");
-            string txt = Path.Combine(dir, "terrain.txt");
-            File.WriteAllText(txt, "0,0,300\n10,0,301\n0,10,302\n");
+  <g id=""ortho"" transform=""translate(1000 2000) scale(0.5 0.5)""><image xlink:href=""{image}"" width=""40"" height=""20"" /></g>
+", terrain: "0,0,300\n10,0,301\n0,10,302\n");
+
+            var all = new FilteredElementCollector(doc).ToElements();
+            View map = doc.ActiveView;
+            Assert.StartsWith("BT_", map.Name);
+            Category border = doc.Settings.Categories.get_Item(BuiltInCategory.OST_Lines).SubCategories.get_Item("Parcel border");
+            Assert.Equal(255, border.LineColor.Red);
+            var lines = all.OfType<ModelLine>().ToList();
+            Assert.Equal(6, lines.Count);
+            Assert.All(lines, l => Assert.Equal("Parcel border", l.LineStyle.Name));
+            // A new plan has no work plane: one is made on its level for the lines.
+            Assert.All(lines, l => Assert.Equal(map.SketchPlane.Id, l.SketchPlane.Id));
+            Assert.Equal(map.GenLevel.Elevation, map.SketchPlane.GetPlane().Origin.Z);
+            Assert.Contains(lines, l => l.GeometryCurve.GetEndPoint(0).DistanceTo(new XYZ(10 / 0.3048, 10 / 0.3048, 0)) < 1e-6);
+            TextNote note = all.OfType<TextNote>().Single();
+            Assert.Equal("123/4", note.Text);
+            var style = (TextNoteType)doc.GetElement(note.GetTypeId());
+            Assert.Equal("Parcel number", style.Name);
+            Assert.Equal(1, style.get_Parameter(BuiltInParameter.TEXT_BOLD).AsInteger());
+            var ortho = all.Single(e => e.get_Parameter(BuiltInParameter.IMPORT_EXPORT_SCALE_X) != null);
+            Assert.Equal(20 / 0.3048, ortho.get_Parameter(BuiltInParameter.IMPORT_EXPORT_SCALE_X).AsDouble(), 6);
+            var terrain = all.OfType<Autodesk.Revit.DB.Architecture.TopographySurface>().Single();
+            Assert.Equal(302 / 0.3048, terrain.GetPoints()[2].Z, 6);
+        }
+
+        /// <summary>Imports a map of the given groups ("{image}" names an ortho image put in the files folder) and the
+        /// terrain points, if any, into a new project holding the given elements.</summary>
+        private Document ImportMap(string groups, string elements = "", string terrain = null)
+        {
+            string project = Path.Combine(dir, "project.rvt");
+            File.WriteAllText(project, @"{ ""kind"": ""project"", ""elements"": [ " + elements + @"
+  { ""class"": ""ViewFamilyType"", ""id"": 3, ""name"": ""Floor Plan"", ""viewFamily"": ""FloorPlan"" }, { ""class"": ""TextNoteType"", ""id"": 4, ""name"": ""2.5mm Arial"" } ] }");
+            string svg = Path.Combine(dir, "map.svg");
+            string image = "ortho_" + Guid.NewGuid().ToString("N") + ".png";
+            File.WriteAllText(svg, @"<svg xmlns=""http://www.w3.org/2000/svg"" xmlns:xlink=""http://www.w3.org/1999/xlink"" width=""100"" height=""100"" origin=""1000 2000"">" + groups.Replace("{image}", image) + "</svg>");
+            string txt = terrain == null ? null : Path.Combine(dir, "terrain.txt");
+            if (txt != null) File.WriteAllText(txt, terrain);
             File.WriteAllBytes(Settings.Instance.FilesDir + image, new byte[] { 137, 80, 78, 71 });
             App.lang = "en";
             App.mainApp = new App();
@@ -157,65 +185,8 @@ namespace Tests.TalriTor
             {
                 File.Delete(Settings.Instance.FilesDir + image);
             }
-
-            Assert.Equal(0, callback.Code);
-            var all = new FilteredElementCollector(doc).ToElements();
-            View map = uiApp.ActiveUIDocument.ActiveView;
-            Assert.StartsWith("BT_", map.Name);
-            Category border = doc.Settings.Categories.get_Item(BuiltInCategory.OST_Lines).SubCategories.get_Item("Parcel border");
-            Assert.Equal(255, border.LineColor.Red);
-            var lines = all.OfType<ModelLine>().ToList();
-            Assert.Equal(6, lines.Count);
-            Assert.All(lines, l => Assert.Equal("Parcel border", l.LineStyle.Name));
-            Assert.Contains(lines, l => l.GeometryCurve.GetEndPoint(0).DistanceTo(new XYZ(10 / 0.3048, 10 / 0.3048, 0)) < 1e-6);
-            TextNote note = all.OfType<TextNote>().Single();
-            Assert.Equal("123/4", note.Text);
-            var style = (TextNoteType)doc.GetElement(note.GetTypeId());
-            Assert.Equal("Parcel number", style.Name);
-            Assert.Equal(1, style.get_Parameter(BuiltInParameter.TEXT_BOLD).AsInteger());
-            var ortho = all.Single(e => e.get_Parameter(BuiltInParameter.IMPORT_EXPORT_SCALE_X) != null);
-            Assert.Equal(20 / 0.3048, ortho.get_Parameter(BuiltInParameter.IMPORT_EXPORT_SCALE_X).AsDouble(), 6);
-            var terrain = all.OfType<Autodesk.Revit.DB.Architecture.TopographySurface>().Single();
-            Assert.Equal(302 / 0.3048, terrain.GetPoints()[2].Z, 6);
-        }
-
-        /// <summary>Imports a map of the given groups ("{image}" names an ortho image put in the files folder) into a new project holding the given elements.</summary>
-        private Document ImportMap(string groups, string elements = "")
-        {
-            string project = Path.Combine(dir, "project.rvt");
-            File.WriteAllText(project, @"{ ""kind"": ""project"", ""elements"": [ " + elements + @"
-  { ""class"": ""ViewFamilyType"", ""id"": 3, ""name"": ""Floor Plan"", ""viewFamily"": ""FloorPlan"" }, { ""class"": ""TextNoteType"", ""id"": 4, ""name"": ""2.5mm Arial"" } ] }");
-            string svg = Path.Combine(dir, "map.svg");
-            string image = "ortho_" + Guid.NewGuid().ToString("N") + ".png";
-            File.WriteAllText(svg, @"<svg xmlns=""http://www.w3.org/2000/svg"" xmlns:xlink=""http://www.w3.org/1999/xlink"" width=""100"" height=""100"" origin=""1000 2000"">" + groups.Replace("{image}", image) + "</svg>");
-            File.WriteAllBytes(Settings.Instance.FilesDir + image, new byte[] { 137, 80, 78, 71 });
-            App.lang = "en";
-            App.mainApp = new App();
-            var uiApp = new UIApplication(new Application());
-            Document doc = uiApp.Application.OpenDocumentFile(project);
-            var callback = new Callback();
-            try
-            {
-                new ElementImportHandler().ImportCadastre(uiApp, svg, null, new string[0], callback);
-            }
-            finally
-            {
-                File.Delete(Settings.Instance.FilesDir + image);
-            }
             Assert.Equal(0, callback.Code);
             return doc;
-        }
-
-        private static Element Ortho(Document doc) => new FilteredElementCollector(doc).ToElements().Single(e => e.get_Parameter(BuiltInParameter.IMPORT_EXPORT_SCALE_X) != null);
-
-        [Fact]
-        public void Map_lines_lie_on_a_work_plane_made_on_the_new_plans_level()
-        {
-            Document doc = ImportMap(@"<g line-style=""Border"" color=""0,0,0""><path d=""M1000,2000 1010,2000"" /></g>");
-
-            View map = new FilteredElementCollector(doc).OfClass(typeof(ViewPlan)).Cast<View>().Single();
-            Assert.Equal(map.SketchPlane.Id, new FilteredElementCollector(doc).OfClass(typeof(ModelLine)).Cast<ModelLine>().Single().SketchPlane.Id);
-            Assert.Equal(map.GenLevel.Elevation, map.SketchPlane.GetPlane().Origin.Z);
         }
 
         [Fact]
@@ -228,28 +199,17 @@ namespace Tests.TalriTor
             Assert.IsType<GraphicsStyle>(all.OfType<ModelLine>().Single().LineStyle);
         }
 
-        [Fact]
-        public void Ortho_image_without_a_scale_keeps_its_size()
+        [Theory]
+        [InlineData("", "", 0.0)]                                 // no scale: its own size
+        [InlineData("scale(1 1) rotate(-30)", "", Math.PI / 6)]   // a negative angle turns it
+        [InlineData("scale(1 1)", @"{ ""class"": ""ProjectLocation"", ""id"": 5, ""angle"": 0.5 },", -0.5)] // turned to true north like the lines
+        public void Ortho_image_keeps_its_size_without_a_scale_and_turns_by_its_and_the_projects_angle(string transform, string elements, double rotation)
         {
-            Document doc = ImportMap(@"<g transform=""translate(1000 2000)""><image xlink:href=""{image}"" width=""40"" height=""20"" /></g>");
+            Document doc = ImportMap(@"<g transform=""translate(1000 2000) " + transform + @"""><image xlink:href=""{image}"" width=""40"" height=""20"" /></g>", elements);
 
-            Assert.Equal(40 / 0.3048, Ortho(doc).get_Parameter(BuiltInParameter.IMPORT_EXPORT_SCALE_X).AsDouble(), 6);
-        }
-
-        [Fact]
-        public void Ortho_image_turned_by_a_negative_angle_is_turned()
-        {
-            Document doc = ImportMap(@"<g transform=""translate(1000 2000) scale(1 1) rotate(-30)""><image xlink:href=""{image}"" width=""40"" height=""20"" /></g>");
-
-            Assert.Equal(Math.PI / 6, ((LocationPoint)Ortho(doc).Location).Rotation, 6);
-        }
-
-        [Fact]
-        public void Ortho_image_is_turned_by_the_angle_to_true_north_like_the_lines()
-        {
-            Document doc = ImportMap(@"<g transform=""translate(1000 2000) scale(1 1)""><image xlink:href=""{image}"" width=""40"" height=""20"" /></g>", @"{ ""class"": ""ProjectLocation"", ""id"": 5, ""angle"": 0.5 },");
-
-            Assert.Equal(-0.5, ((LocationPoint)Ortho(doc).Location).Rotation, 6);
+            Element ortho = new FilteredElementCollector(doc).ToElements().Single(e => e.get_Parameter(BuiltInParameter.IMPORT_EXPORT_SCALE_X) != null);
+            Assert.Equal(40 / 0.3048, ortho.get_Parameter(BuiltInParameter.IMPORT_EXPORT_SCALE_X).AsDouble(), 6);
+            Assert.Equal(rotation, ((LocationPoint)ortho.Location).Rotation, 6);
         }
     }
 }
