@@ -282,7 +282,7 @@ namespace Tests.TalriTor
             File.Copy(Path.Combine(SourceDir(), "..", "..", "003_TalriTor", "Resources", "2020", "BT_detail_template.rft"), template, true);
             string dwg = Settings.Instance.FilesDir + "detail" + id + ".dwg";
             File.WriteAllText(dwg, "LAYER Insulation\nLAYER Anchors\n");
-            string xml = Write("detail.xml", $"<Detail><Name>ETICS corner {id}</Name><File>detail{id}.dwg</File><Manufacturer>Acme</Manufacturer><Cost>12.5</Cost></Detail>");
+            string xml = Write("detail.xml", $"<Detail><Name>ETICS corner {id}</Name><File>detail{id}.dwg</File><Manufacturer>Acme</Manufacturer><Cost>12.5</Cost><Comments>Glued only</Comments></Detail>");
             int? code = null;
 
             new ElementImportHandler().ImportDetail(uiApp, XmlParser.DeserializeElement<Detail>(xml), Callback((c, m) => code = c));
@@ -294,24 +294,9 @@ namespace Tests.TalriTor
             var symbol = (FamilySymbol)doc.GetElement(family.GetFamilySymbolIds().Single());
             Assert.Equal("Acme", symbol.get_Parameter(BuiltInParameter.ALL_MODEL_MANUFACTURER).AsString());
             Assert.Equal(12.5, symbol.get_Parameter(BuiltInParameter.ALL_MODEL_COST).AsDouble());
+            Assert.Equal("Glued only", symbol.get_Parameter(BuiltInParameter.ALL_MODEL_TYPE_COMMENTS).AsString());
             Assert.Equal(symbol.Id, uiApp.ActiveUIDocument.PlacementRequest);
             Assert.False(File.Exists(dwg) || File.Exists(xml) || File.Exists(Settings.Instance.FilesDir + "ETICS corner " + id + ".rfa"));
-        }
-
-        [Fact]
-        public void Detail_comments_become_the_type_comments_of_the_detail_family()
-        {
-            string template = Settings.Instance.ResourceVersionDir + Settings.Instance.DetailTemplateName;
-            Directory.CreateDirectory(Path.GetDirectoryName(template));
-            File.Copy(Path.Combine(SourceDir(), "..", "..", "003_TalriTor", "Resources", "2020", "BT_detail_template.rft"), template, true);
-            File.WriteAllText(Settings.Instance.FilesDir + "note" + id + ".dwg", "LAYER Insulation\n");
-            string xml = Write("detail.xml", $"<Detail><Name>Plinth {id}</Name><File>note{id}.dwg</File><Comments>Glued only</Comments></Detail>");
-
-            new ElementImportHandler().ImportDetail(uiApp, XmlParser.DeserializeElement<Detail>(xml), Callback((c, m) => { }));
-
-            Assert.Empty(dialogs);
-            Family family = new FilteredElementCollector(doc).OfClass(typeof(Family)).Cast<Family>().Single(f => f.Name == "Plinth " + id);
-            Assert.Equal("Glued only", doc.GetElement(family.GetFamilySymbolIds().Single()).get_Parameter(BuiltInParameter.ALL_MODEL_TYPE_COMMENTS).AsString());
         }
 
         [Fact]
