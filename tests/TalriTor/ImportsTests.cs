@@ -279,7 +279,7 @@ namespace Tests.TalriTor
         {
             string template = Settings.Instance.ResourceVersionDir + Settings.Instance.DetailTemplateName;
             Directory.CreateDirectory(Path.GetDirectoryName(template));
-            File.Copy(Path.Combine(SourceDir(), "..", "..", "003_TalriTor", "Resources", "2020", "BT_detail_template.rft"), template, true);
+            File.Copy(Path.Combine(SourceDir(), "..", "..", "TalriTor", "Resources", "2020", "BT_detail_template.rft"), template, true);
             string dwg = Settings.Instance.FilesDir + "detail" + id + ".dwg";
             File.WriteAllText(dwg, "LAYER Insulation\nLAYER Anchors\n");
             string xml = Write("detail.xml", $"<Detail><Name>ETICS corner {id}</Name><File>detail{id}.dwg</File><Manufacturer>Acme</Manufacturer><Cost>12.5</Cost><Comments>Glued only</Comments></Detail>");

@@ -226,8 +226,8 @@ namespace Tests.TalriTor
         private static void ShipResources()
         {
             string source = AppDomain.CurrentDomain.BaseDirectory;
-            while (!Directory.Exists(Path.Combine(source, "003_TalriTor"))) source = Path.GetDirectoryName(source.TrimEnd('/'));
-            source = Path.Combine(source, "003_TalriTor", "Resources");
+            while (!Directory.Exists(Path.Combine(source, "TalriTor", "Resources"))) source = Path.GetDirectoryName(source.TrimEnd('/'));
+            source = Path.Combine(source, "TalriTor", "Resources");
             Directory.CreateDirectory(Settings.Instance.ResourceVersionDir);
             File.Copy(Path.Combine(source, "BT_shared_params.txt"), Settings.Instance.ResourcesDir + "BT_shared_params.txt", true);
             File.Copy(Path.Combine(source, "2020", "BT_Popisek_skladby.rfa"), Settings.Instance.ResourceVersionDir + "BT_Popisek_skladby.rfa", true);

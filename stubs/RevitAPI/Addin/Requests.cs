@@ -1,5 +1,5 @@
 // Stand-in for the geometry and computed parameters of Revit's floors and roofs that the add-in's
-// element requests (003_TalriTor Addon/Element) read: a floor or roof is its plan outline (the top
+// element requests (TalriTor Addon/Element) read: a floor or roof is its plan outline (the top
 // face, "outline" in the stand-in file, "holes" optional) extruded down by its type's thickness;
 // openings hosted by it cut rectangular holes (their two corner points in plan). Area, volume,
 // perimeter and thickness parameters are computed from that.

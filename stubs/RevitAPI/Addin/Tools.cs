@@ -1,4 +1,4 @@
-// Stand-in for what the add-in's project and family tools (003_TalriTor door orientation, layers tag,
+// Stand-in for what the add-in's project and family tools (TalriTor door orientation, layers tag,
 // window sill, unit converter) read and write beyond the rest of the stand-in: the door/window height
 // and sill parameters, a tag's type parameter, and their stand-in file fields: FamilyInstance
 // "mirrored"; IndependentTag "tagged" "view" "head"; Dimension "references" [ids] "below" and, with

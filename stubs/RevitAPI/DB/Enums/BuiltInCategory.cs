@@ -16,7 +16,7 @@ namespace Autodesk.Revit.DB
         OST_Views = -2000279,
         OST_Levels = -2000240,
         OST_Lines = -2000051,
-        // used by the add-in (003_TalriTor):
+        // used by the add-in (TalriTor):
         OST_MultiCategoryTags = -2005020,
         OST_DetailComponents = -2002000,
         OST_DwgLinks = -2009027,

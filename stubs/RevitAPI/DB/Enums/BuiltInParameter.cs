@@ -19,7 +19,7 @@ namespace Autodesk.Revit.DB
         ALL_MODEL_URL = -1010108,
         ALL_MODEL_COST = -1001205,
         LEVEL_ELEV = -1007000,
-        // used by the add-in (003_TalriTor):
+        // used by the add-in (TalriTor):
         SYMBOL_ID_PARAM = -1002050,
         ROOF_ATTR_THICKNESS_PARAM = -1002002,
         FLOOR_ATTR_THICKNESS_PARAM = -1007006,
