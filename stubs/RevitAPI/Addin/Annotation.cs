@@ -1,4 +1,4 @@
-// Stand-in for the views, annotation and drafting elements the add-in (001-003_TalriTor) makes and
+// Stand-in for the views, annotation and drafting elements the add-in (TalriTor) makes and
 // reads: plan views and their family types, text notes and styles, line styles (graphics styles of
 // Lines subcategories), model lines, groups' types, tags, dimensions, imported images and DWGs,
 // topography surfaces, and element rotation. In-memory elements of the stand-in's documents.

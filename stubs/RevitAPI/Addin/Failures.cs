@@ -1,4 +1,4 @@
-// Stand-in for Revit's failure handling as the add-in (001-003_TalriTor) uses it: a transaction's
+// Stand-in for Revit's failure handling as the add-in (TalriTor) uses it: a transaction's
 // failures preprocessor and the accessor it gets. The stand-in raises no failures, so a preprocessor
 // set on a transaction is never called.
 using System.Collections.Generic;

@@ -1,4 +1,4 @@
-// Stand-in for the host element types the add-in (001-003_TalriTor) reads and makes: floors, roofs
+// Stand-in for the host element types the add-in (TalriTor) reads and makes: floors, roofs
 // and ceilings with their types, type duplication, the inserts of a host, a compound structure's
 // shells, wrapping and validity check, and mirrored family instances.
 using System.Collections.Generic;

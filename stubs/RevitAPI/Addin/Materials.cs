@@ -1,4 +1,4 @@
-// Stand-in for the parts of Revit's material API the add-in (001-003_TalriTor) calls: a material's
+// Stand-in for the parts of Revit's material API the add-in (TalriTor) calls: a material's
 // appearance, fill patterns, colours and thermal/structural property sets, the asset elements
 // (AppearanceAssetElement, FillPatternElement, LinePatternElement, PropertySetElement) and the
 // thermal and structural assets. Plain in-memory values over the stand-in's elements.

@@ -1,4 +1,4 @@
-// Stand-in for Revit's printing as PrintMgr of the add-in (002_TalriTor) calls it: the document's
+// Stand-in for Revit's printing as PrintMgr of the add-in (TalriTor) calls it: the document's
 // print manager, print setups and view sheet sets. Submitting a view prints nothing.
 using System.Collections;
 using System.Collections.Generic;

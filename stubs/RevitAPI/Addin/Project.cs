@@ -1,4 +1,4 @@
-// Stand-in for the project-wide data the add-in (001-003_TalriTor) reads and writes: project
+// Stand-in for the project-wide data the add-in (TalriTor) reads and writes: project
 // information, site location, the project's location/position (angle to true north), display
 // units, UI placement requests, the multi-class filter, and the fields of the add-in's element
 // classes in the stand-in file ("projectInfo": name/address/client, "site": latitude/longitude,

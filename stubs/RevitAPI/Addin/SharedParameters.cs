@@ -1,4 +1,4 @@
-// Stand-in for Revit's shared parameter file as the add-in (001-003_TalriTor) uses it:
+// Stand-in for Revit's shared parameter file as the add-in (TalriTor) uses it:
 // Application.SharedParametersFilename / OpenSharedParameterFile and the groups and definitions of
 // the file. The file is Revit's tab-separated text format (*META, *GROUP, *PARAM lines); groups and
 // definitions created through the API are written back to it at once.
