@@ -31,8 +31,7 @@ namespace zenretra
             }
 
 
-            var handle = GetConsoleWindow();
-            ShowWindow(handle, SW_HIDE);
+            ShowWindow(GetConsoleWindow(), SW_HIDE);
 
             SetLanguage();
 
@@ -75,7 +74,6 @@ namespace zenretra
         private static void Update(string[] args)
         {
             string filePath = args[0];
-            string applicationName = args[1];
             string langCode = args[2];
             try
             {
