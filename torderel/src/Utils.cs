@@ -19,9 +19,9 @@ namespace torderel
         }
 
         /// <summary>
-        /// Metres to internal units (feet), despite the name.
+        /// Metres to internal units (feet).
         /// </summary>
-        public static double ToInches(double meters)
+        public static double ToFeet(double meters)
         {
             return meters / METERS_PER_FOOT;
         }

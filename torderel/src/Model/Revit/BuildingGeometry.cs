@@ -876,7 +876,7 @@ namespace torderel.Model.Revit
         /// </summary>
         private XYZ GetXYZ(Entity.Point point)
         {
-            return new Autodesk.Revit.DB.XYZ(Utils.ToInches(point.X), Utils.ToInches(point.Y), Utils.ToInches(point.Z));
+            return new Autodesk.Revit.DB.XYZ(Utils.ToFeet(point.X), Utils.ToFeet(point.Y), Utils.ToFeet(point.Z));
         }
 
         /// <summary>
