@@ -91,11 +91,11 @@ namespace torderel.Model.Revit
         /// Rebuilds Geometry from scratch. Every element must be a HostObject, and only its first
         /// exterior side face is read. Each outer loop with its openings becomes one polygon.
         /// </summary>
-        public void LoadFaces(IEnumerable<Autodesk.Revit.DB.Element> references)
+        public void LoadFaces(IEnumerable<Autodesk.Revit.DB.Element> elements)
         {
             etics.Geometry = new Geometry();
             etics.Geometry.Polygons = new List<Polygon>();
-            foreach (Autodesk.Revit.DB.Element element in references)
+            foreach (Autodesk.Revit.DB.Element element in elements)
             {
                 Autodesk.Revit.DB.HostObject hostElement = element as Autodesk.Revit.DB.HostObject;
                 IList<Autodesk.Revit.DB.Reference> sideFaces = HostObjectUtils.GetSideFaces(hostElement, ShellLayerType.Exterior);
@@ -106,8 +106,8 @@ namespace torderel.Model.Revit
                 IList<CurveLoop> curveLoopList = face.GetEdgesAsCurveLoops();
                 // SortCurveLoops groups each outer loop with the loops inside it, and each group
                 // becomes one polygon.
-                IList<IList<CurveLoop>> xyzAndCurveListList = ExporterIFCUtils.SortCurveLoops(curveLoopList);
-                foreach (IList<CurveLoop> xyzAndCurveList2 in xyzAndCurveListList)
+                IList<IList<CurveLoop>> loopGroups = ExporterIFCUtils.SortCurveLoops(curveLoopList);
+                foreach (IList<CurveLoop> loopGroup in loopGroups)
                 {
                     Entity.Polygon polygon = new Entity.Polygon();
                     polygon.Id = etics.Geometry.Polygons.Count + 1;
@@ -116,11 +116,11 @@ namespace torderel.Model.Revit
                     polygon.SandwichDefinitionId = computeAnchors ? hostElement.GetTypeId().IntegerValue : DEFAULT_SANDWICH_ID;
                     polygon.Polylines = new List<Entity.Polyline>();
                     polygon.Normal = GetPoint(normal);
-                    foreach (CurveLoop curveLoop2 in xyzAndCurveList2)
+                    foreach (CurveLoop curveLoop in loopGroup)
                     {
                         // A loop that runs counterclockwise about the face normal is the outer
                         // boundary. A clockwise loop is an opening.
-                        bool isCounterclockwise = curveLoop2.IsCounterclockwise(normal);
+                        bool isCounterclockwise = curveLoop.IsCounterclockwise(normal);
                         Entity.Polyline polyline = null;
                         if (isCounterclockwise)
                         {
@@ -131,14 +131,13 @@ namespace torderel.Model.Revit
                             polyline = new Entity.Hole();
                         }
 
-                        foreach (Autodesk.Revit.DB.Curve curve in curveLoop2)
+                        foreach (Autodesk.Revit.DB.Curve curve in curveLoop)
                         {
                             // Only the end point of each curve is stored. Because the loop is
                             // closed, these end points cover every vertex, starting at the end of
                             // the first curve. Arcs become straight chords when the polygon is
                             // rebuilt from these points.
-                            XYZ ep = curve.GetEndPoint(1);
-                            polyline.Add(GetPoint(ep));
+                            polyline.Add(GetPoint(curve.GetEndPoint(1)));
                         }
                         polygon.Polylines.Add(polyline);
                     }
@@ -162,37 +161,35 @@ namespace torderel.Model.Revit
                             Solid solid = go as Solid;
                             if (solid != null)
                             {
-                                foreach (Face ggg in solid.Faces)
+                                foreach (Face neighbourFace in solid.Faces)
                                 {
-                                    XYZ normald = ggg.ComputeNormal(new UV(0, 0));
+                                    XYZ neighbourNormal = neighbourFace.ComputeNormal(new UV(0, 0));
                                     // A neighbour face with the same normal counts only when its
                                     // origin is at exactly zero distance from the wall face
                                     // origin. Each of its loops then becomes a separate outline
                                     // polygon, built from curve start points.
-                                    if (normald.IsAlmostEqualTo(normal) && ggg is PlanarFace && face is PlanarFace)
+                                    if (neighbourNormal.IsAlmostEqualTo(normal) && neighbourFace is PlanarFace && face is PlanarFace)
                                     {
-                                        var planarFace = ggg as PlanarFace;
-                                        double d2 = planarFace.Origin.DistanceTo((face as PlanarFace).Origin);
-                                        if (d2 == 0d)
+                                        var planarFace = neighbourFace as PlanarFace;
+                                        if (planarFace.Origin.DistanceTo((face as PlanarFace).Origin) == 0d)
                                         {
-                                            IList<CurveLoop> curveLoopList2 = ggg.GetEdgesAsCurveLoops();
-                                            IList<IList<CurveLoop>> xyzAndCurveListList2 = ExporterIFCUtils.SortCurveLoops(curveLoopList2);
-                                            foreach (IList<CurveLoop> xyzAndCurveList4 in xyzAndCurveListList2)
+                                            IList<CurveLoop> neighbourLoops = neighbourFace.GetEdgesAsCurveLoops();
+                                            IList<IList<CurveLoop>> neighbourLoopGroups = ExporterIFCUtils.SortCurveLoops(neighbourLoops);
+                                            foreach (IList<CurveLoop> neighbourLoopGroup in neighbourLoopGroups)
                                             {
-                                                foreach (CurveLoop curveLoop in xyzAndCurveList4)
+                                                foreach (CurveLoop curveLoop in neighbourLoopGroup)
                                                 {
-                                                    Entity.Polygon polygon2 = new Entity.Polygon();
-                                                    polygon2.Id = etics.Geometry.Polygons.Count + 1;
-                                                    polygon2.SandwichDefinitionId = computeAnchors ? hostElement.GetTypeId().IntegerValue : DEFAULT_SANDWICH_ID;
+                                                    Entity.Polygon polygon = new Entity.Polygon();
+                                                    polygon.Id = etics.Geometry.Polygons.Count + 1;
+                                                    polygon.SandwichDefinitionId = computeAnchors ? hostElement.GetTypeId().IntegerValue : DEFAULT_SANDWICH_ID;
                                                     Entity.Polyline polyline = new Entity.Outline();
-                                                    polygon2.Normal = GetPoint(normald);
+                                                    polygon.Normal = GetPoint(neighbourNormal);
                                                     foreach (Autodesk.Revit.DB.Curve curve in curveLoop)
                                                     {
-                                                        XYZ ep = curve.GetEndPoint(0);
-                                                        polyline.Add(GetPoint(ep));
+                                                        polyline.Add(GetPoint(curve.GetEndPoint(0)));
                                                     }
-                                                    polygon2.Polylines.Add(polyline);
-                                                    etics.Geometry.Polygons.Add(polygon2);
+                                                    polygon.Polylines.Add(polyline);
+                                                    etics.Geometry.Polygons.Add(polygon);
 
                                                 }
                                             }
@@ -204,25 +201,22 @@ namespace torderel.Model.Revit
                                     // A neighbour face at the same origin but facing the opposite
                                     // way contributes its loops as holes in the wall's main
                                     // polygon.
-                                    XYZ normal2 = normald.Negate();
-                                    if (normal2.IsAlmostEqualTo(normal) && ggg is PlanarFace && face is PlanarFace)
+                                    if (neighbourNormal.Negate().IsAlmostEqualTo(normal) && neighbourFace is PlanarFace && face is PlanarFace)
                                     {
-                                        var planarFace = ggg as PlanarFace;
-                                        double d2 = planarFace.Origin.DistanceTo((face as PlanarFace).Origin);
-                                        if (d2 == 0d)
+                                        var planarFace = neighbourFace as PlanarFace;
+                                        if (planarFace.Origin.DistanceTo((face as PlanarFace).Origin) == 0d)
                                         {
-                                            IList<CurveLoop> curveLoopList2 = ggg.GetEdgesAsCurveLoops();
-                                            IList<IList<CurveLoop>> xyzAndCurveListList2 = ExporterIFCUtils.SortCurveLoops(curveLoopList2);
-                                            foreach (IList<CurveLoop> xyzAndCurveList4 in xyzAndCurveListList2)
+                                            IList<CurveLoop> neighbourLoops = neighbourFace.GetEdgesAsCurveLoops();
+                                            IList<IList<CurveLoop>> neighbourLoopGroups = ExporterIFCUtils.SortCurveLoops(neighbourLoops);
+                                            foreach (IList<CurveLoop> neighbourLoopGroup in neighbourLoopGroups)
                                             {
-                                                foreach (CurveLoop curveLoop in xyzAndCurveList4)
+                                                foreach (CurveLoop curveLoop in neighbourLoopGroup)
                                                 {
                                                     Entity.Polyline polyline = new Entity.Hole();
 
                                                     foreach (Autodesk.Revit.DB.Curve curve in curveLoop)
                                                     {
-                                                        XYZ ep = curve.GetEndPoint(0);
-                                                        polyline.Add(GetPoint(ep));
+                                                        polyline.Add(GetPoint(curve.GetEndPoint(0)));
                                                     }
                                                     if(mainPolygon != null)
                                                     {
@@ -311,7 +305,7 @@ namespace torderel.Model.Revit
         private IEnumerable<Autodesk.Revit.DB.HostObject> GetWallNeighbours(Autodesk.Revit.DB.HostObject wall)
         {
             {
-                Autodesk.Revit.DB.LocationCurve lc = ((Autodesk.Revit.DB.Element)wall).Location as Autodesk.Revit.DB.LocationCurve;
+                Autodesk.Revit.DB.LocationCurve lc = wall.Location as Autodesk.Revit.DB.LocationCurve;
                 for (int j = 0; j <= 1; ++j)
                 {
                     Autodesk.Revit.DB.ElementArray eArr = lc.get_ElementsAtJoin(j);
@@ -320,7 +314,7 @@ namespace torderel.Model.Revit
                         for (int i = 0; i < eArr.Size; ++i)
                         {
                             Autodesk.Revit.DB.Element e = eArr[i];
-                            if (e is Autodesk.Revit.DB.Wall && ((Autodesk.Revit.DB.Element)e).Id != ((Autodesk.Revit.DB.Element)wall).Id)
+                            if (e is Autodesk.Revit.DB.Wall && e.Id != wall.Id)
                             {
                                 yield return e as Autodesk.Revit.DB.Wall;
                             }
