@@ -22,7 +22,7 @@ namespace torderel.Model.Revit
     public class BuildingGeometry
     {
         /// <summary>
-        /// This is the depth of every extrusion, in internal units. Model text height is twice this
+        /// This is the depth of every extrusion, in internal units. Model text depth is twice this
         /// value, and material volume divided by it gives area.
         /// </summary>
         private const double EXTRUSION = 0.0026246719160105;
@@ -438,8 +438,7 @@ namespace torderel.Model.Revit
                                 fs.Activate();
                                 doc.Regenerate();
                             }
-                            FamilyInstance instance = doc.Create.NewFamilyInstance(new XYZ(), fs, StructuralType.NonStructural);
-                            instances.Add(instance);
+                            instances.Add(doc.Create.NewFamilyInstance(new XYZ(), fs, StructuralType.NonStructural));
                         }
                     }
                 }
@@ -524,8 +523,7 @@ namespace torderel.Model.Revit
                             fs.Activate();
                             doc.Regenerate();
                         }
-                        FamilyInstance instance = doc.Create.NewFamilyInstance(new XYZ(), fs, StructuralType.NonStructural);
-                        instances.Add(instance);
+                        instances.Add(doc.Create.NewFamilyInstance(new XYZ(), fs, StructuralType.NonStructural));
                     }
                 }
                 transaction.Commit();
@@ -557,10 +555,8 @@ namespace torderel.Model.Revit
                 fdoc = app.NewFamilyDocument(templateFamilyPath);
 
 
-                Autodesk.Revit.DB.View fview = fdoc.ActiveView;
-
                 Autodesk.Revit.Creation.Application creapp = app.Create;
-                Autodesk.Revit.Creation.FamilyItemFactory ff = fdoc.FamilyCreate;
+                Autodesk.Revit.Creation.FamilyItemFactory factory = fdoc.FamilyCreate;
 
                 Extrusion extrusion;
 
@@ -622,7 +618,7 @@ namespace torderel.Model.Revit
                         plane = Autodesk.Revit.DB.Plane.CreateByOriginAndBasis(plane.Origin, plane.YVec, plane.XVec.Negate());
                     }
 
-                    Autodesk.Revit.DB.SketchPlane yOfExtrusion = Autodesk.Revit.DB.SketchPlane.Create(fdoc, plane);
+                    Autodesk.Revit.DB.SketchPlane sketchPlane = Autodesk.Revit.DB.SketchPlane.Create(fdoc, plane);
 
                     if (computeAnchors)
                     {
@@ -630,10 +626,10 @@ namespace torderel.Model.Revit
                         // A sandwich definition with the polygon's SandwichDefinitionId must
                         // exist, because FirstOrDefault would otherwise give null here. Call
                         // LoadSandwichDefinitions first.
-                        ModelText modelText = ff.NewModelText(string.Format(value, polygon.AnchorDensity, etics.SandwichDefinitions.Where(x => x.Id == polygon.SandwichDefinitionId).FirstOrDefault().AnchorName), null, yOfExtrusion, new XYZ(0, 0, 0), HorizontalAlign.Center, EXTRUSION * 2);
+                        ModelText modelText = factory.NewModelText(string.Format(value, polygon.AnchorDensity, etics.SandwichDefinitions.Where(x => x.Id == polygon.SandwichDefinitionId).FirstOrDefault().AnchorName), null, sketchPlane, new XYZ(0, 0, 0), HorizontalAlign.Center, EXTRUSION * 2);
 
                         modelText.Subcategory = fdoc.Settings.Categories.get_Item(BuiltInCategory.OST_GenericModel).SubCategories.get_Item(ETICS_CATEGORY_TAG);
-                        extrusion = ff.NewExtrusion(true, curveArrArray, yOfExtrusion, EXTRUSION);
+                        extrusion = factory.NewExtrusion(true, curveArrArray, sketchPlane, EXTRUSION);
                         // These offsets centre the extrusion on the face plane, with half the
                         // depth on each side.
                         extrusion.StartOffset = -EXTRUSION / 2;
@@ -644,7 +640,7 @@ namespace torderel.Model.Revit
                         // example "ETICS_6" for a density of 6.
                         ElementId materialId = Utils.FindElementIdByName<Autodesk.Revit.DB.Material>(fdoc, string.Format("ETICS_{0}", polygon.AnchorDensity));
 
-                        ((Autodesk.Revit.DB.Element)extrusion).get_Parameter(BuiltInParameter.MATERIAL_ID_PARAM).Set(materialId);
+                        extrusion.get_Parameter(BuiltInParameter.MATERIAL_ID_PARAM).Set(materialId);
                     }
                     else
                     {
@@ -652,9 +648,9 @@ namespace torderel.Model.Revit
                         // a minus sign. For example, 0.4567 and 0.3 print as " 0.457 kN/m²" and
                         // "-0.3 kN/m²", with the decimal separator of the current culture.
                         string windValueText = " {0} kN/m²\n-{1} kN/m²";
-                        ModelText modelText = ff.NewModelText(string.Format(windValueText, Math.Round(polygon.WindLoad, WIND_LOAD_DIGITS), Math.Round(polygon.WindLoadPush, WIND_LOAD_DIGITS)), null, yOfExtrusion, new XYZ(0, 0, 0), HorizontalAlign.Center, EXTRUSION * 2);
+                        ModelText modelText = factory.NewModelText(string.Format(windValueText, Math.Round(polygon.WindLoad, WIND_LOAD_DIGITS), Math.Round(polygon.WindLoadPush, WIND_LOAD_DIGITS)), null, sketchPlane, new XYZ(0, 0, 0), HorizontalAlign.Center, EXTRUSION * 2);
                         modelText.Subcategory = fdoc.Settings.Categories.get_Item(BuiltInCategory.OST_GenericModel).SubCategories.get_Item(ETICS_CATEGORY_TAG);
-                        extrusion = ff.NewExtrusion(true, curveArrArray, yOfExtrusion, EXTRUSION);
+                        extrusion = factory.NewExtrusion(true, curveArrArray, sketchPlane, EXTRUSION);
                         extrusion.StartOffset = -EXTRUSION / 2;
                         extrusion.EndOffset = EXTRUSION / 2;
                         extrusion.Subcategory = fdoc.Settings.Categories.get_Item(BuiltInCategory.OST_GenericModel).SubCategories.get_Item(ETICS_CATEGORY);
@@ -662,7 +658,7 @@ namespace torderel.Model.Revit
                         ElementId materialId = Utils.FindElementIdByName<Autodesk.Revit.DB.Material>(fdoc, string.Format("LOAD_{0:00}", polygon.LoadNumber));
                         if (materialId != null)
                         {
-                            ((Autodesk.Revit.DB.Element)extrusion).get_Parameter(BuiltInParameter.MATERIAL_ID_PARAM).Set(materialId);
+                            extrusion.get_Parameter(BuiltInParameter.MATERIAL_ID_PARAM).Set(materialId);
                         }
                         else
                         {
@@ -682,8 +678,7 @@ namespace torderel.Model.Revit
                 {
                     trans.Start("Load Family");
 
-                    bool loadSuccess = targetDoc.LoadFamily(tempPath, out family);
-                    if (!loadSuccess)
+                    if (!targetDoc.LoadFamily(tempPath, out family))
                     {
                         throw new Exception("Cannot load anchor family");
                     }
@@ -701,8 +696,8 @@ namespace torderel.Model.Revit
 
                             // The extrusion is EXTRUSION deep, so its volume divided by that depth
                             // is the area of its profile with the holes excluded.
-                            double volume = fs.GetMaterialVolume(Utils.FindElementIdByName<Autodesk.Revit.DB.Material>(targetDoc, string.Format("ETICS_{0}", polygon.AnchorDensity)))/EXTRUSION;
-                            fs.LookupParameter(GetAreaParamName()).Set(volume); 
+                            double area = fs.GetMaterialVolume(Utils.FindElementIdByName<Autodesk.Revit.DB.Material>(targetDoc, string.Format("ETICS_{0}", polygon.AnchorDensity)))/EXTRUSION;
+                            fs.LookupParameter(GetAreaParamName()).Set(area); 
                         }
                     }
                     trans.Commit();
@@ -752,9 +747,9 @@ namespace torderel.Model.Revit
             {
                 Autodesk.Revit.DB.CurveLoop cl = GetCurveLoopFromCurveArray(curveArray, creapp);
                 Autodesk.Revit.DB.Plane plane = cl.GetPlane();
-                Autodesk.Revit.DB.SketchPlane yOfExtrusion = Autodesk.Revit.DB.SketchPlane.Create(doc, plane);
+                Autodesk.Revit.DB.SketchPlane sketchPlane = Autodesk.Revit.DB.SketchPlane.Create(doc, plane);
 
-                Autodesk.Revit.DB.ModelCurveArray modelCurveArray = credoc.NewModelCurveArray(curveArray, yOfExtrusion);
+                Autodesk.Revit.DB.ModelCurveArray modelCurveArray = credoc.NewModelCurveArray(curveArray, sketchPlane);
 
 
 
@@ -768,7 +763,7 @@ namespace torderel.Model.Revit
                     modelCurveIds.Add(modelCurve.Id);
                 }
 
-                Autodesk.Revit.DB.Group newGroup = credoc.NewGroup(modelCurveIds);
+                credoc.NewGroup(modelCurveIds);
             }
         }
 
@@ -876,9 +871,9 @@ namespace torderel.Model.Revit
         /// <summary>
         /// Returns an empty string when no definition has this id.
         /// </summary>
-        private string GetAnchorNameById(int sadwichId)
+        private string GetAnchorNameById(int sandwichId)
         {
-            var item = etics.SandwichDefinitions.Where(x => x.Id == sadwichId).FirstOrDefault();
+            var item = etics.SandwichDefinitions.Where(x => x.Id == sandwichId).FirstOrDefault();
             if (item != null)
             {
                 return item.AnchorName;
