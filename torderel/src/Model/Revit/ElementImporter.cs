@@ -13,7 +13,7 @@ namespace torderel.Model.Revit
     /// </summary>
     public class ElementImporter
     {
-        protected string SCHEDULE_NAME = "Kotvení ETICS";
+        protected string scheduleName = "Kotvení ETICS";
 
         public ElementImporter()
         {
@@ -22,25 +22,24 @@ namespace torderel.Model.Revit
             switch (App.Lang)
             {
                 case "cs":
-                    SCHEDULE_NAME = "Kotvení ETICS";
+                    scheduleName = "Kotvení ETICS";
                     break;
                 case "es":
-                    SCHEDULE_NAME = "Anclajes SATE";
+                    scheduleName = "Anclajes SATE";
                     break;
                 case "de":
-                    SCHEDULE_NAME = "WDVS Verankerung";
+                    scheduleName = "WDVS Verankerung";
                     break;
                 default:
-                    SCHEDULE_NAME = "ETICS Anchors";
+                    scheduleName = "ETICS Anchors";
                     break;
             }
         }
 
         public void CopySchedule(Autodesk.Revit.ApplicationServices.Application app, Document targetDoc, UIDocument uidoc)
         {
-            var sched = GetSchedule(targetDoc);
             // A schedule with this name is left as is, and the template is never opened.
-            if (sched is not null)
+            if (GetSchedule(targetDoc) is not null)
             {
                 return;
             }
@@ -54,26 +53,24 @@ namespace torderel.Model.Revit
 
                 if (schedule is not null)
                 {
-                    var id = CopyElement(doc, targetDoc, schedule.Id);
-                    var ele = targetDoc.GetElement(id) as ViewSchedule;
+                    var copiedSchedule = targetDoc.GetElement(CopyElement(doc, targetDoc, schedule.Id)) as ViewSchedule;
 
 
                     // Briefly makes the copied schedule the active view, then returns the user to
                     // the view that was active before.
-                    uidoc.ActiveView = ele;
+                    uidoc.ActiveView = copiedSchedule;
                     uidoc.RefreshActiveView();
-                    uidoc.RequestViewChange(ele);
+                    uidoc.RequestViewChange(copiedSchedule);
                     uidoc.ActiveView = originView;
                     uidoc.RefreshActiveView();
                     uidoc.RequestViewChange(originView);
 
-                    uidoc.GetOpenUIViews();
-                    var idoc = uidoc.GetOpenUIViews()
-                                .Where(x => x.ViewId == ele.Id)
+                    var uiView = uidoc.GetOpenUIViews()
+                                .Where(x => x.ViewId == copiedSchedule.Id)
                                 .FirstOrDefault();
-                    if (idoc != null)
+                    if (uiView != null)
                     {
-                        idoc.Close();
+                        uiView.Close();
                     }
                 }
             }
@@ -94,10 +91,10 @@ namespace torderel.Model.Revit
         {
             // Matches the exact name only. If several schedules share it, the first one found is
             // used.
-            return new FilteredElementCollector(doc).OfClass(typeof(ViewSchedule)).Where(x => x.Name == SCHEDULE_NAME).FirstOrDefault();
+            return new FilteredElementCollector(doc).OfClass(typeof(ViewSchedule)).Where(x => x.Name == scheduleName).FirstOrDefault();
         }
 
-        private ElementId CopyElement(Document sourceDoc, Document targetDoc, ElementId element)
+        private ElementId CopyElement(Document sourceDoc, Document targetDoc, ElementId elementId)
         {
             ElementId newId = ElementId.InvalidElementId;
             using (Transaction t = new Transaction(targetDoc))
@@ -106,7 +103,7 @@ namespace torderel.Model.Revit
                 var transferOptions = new CopyPasteOptions();
                 // Where type names already exist in the target, the target's types are kept.
                 transferOptions.SetDuplicateTypeNamesHandler(new TransferHandler());
-                newId = ElementTransformUtils.CopyElements(sourceDoc, new ElementId[] { element }, targetDoc, null, transferOptions).FirstOrDefault();
+                newId = ElementTransformUtils.CopyElements(sourceDoc, new ElementId[] { elementId }, targetDoc, null, transferOptions).FirstOrDefault();
                 t.Commit();
             }
             return newId;
