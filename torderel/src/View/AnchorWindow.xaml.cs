@@ -82,8 +82,7 @@ namespace torderel.View
             double result;
             // Parsing uses en-US rules, so '.' is the decimal point whatever the system culture.
             // Text ending in '.', such as "12.", is not pushed yet, so typing can continue.
-            bool success = double.TryParse(textBox.Text, NumberStyles.Number, CultureInfo.CreateSpecificCulture("en-US"), out result);
-            if (success && !textBox.Text.EndsWith("."))
+            if (double.TryParse(textBox.Text, NumberStyles.Number, CultureInfo.CreateSpecificCulture("en-US"), out result) && !textBox.Text.EndsWith("."))
             {
                 // DataContext must be an AnchorViewModel. The box name decides which property
                 // receives the value.

@@ -18,8 +18,7 @@ namespace torderel.View
 
             if (lang != null)
             {
-                Brush brush = new SolidColorBrush(Color.FromRgb(93, 215, 212)); // MODRÁ
-                progressBar.Foreground = brush;
+                progressBar.Foreground = new SolidColorBrush(Color.FromRgb(93, 215, 212)); // MODRÁ
 
                 // dlouho jsem chtěl vygumovat obrázek, takže jsem tě proto nastavil stejný na 0,
                 // aby tu borderline nebyla
@@ -30,8 +29,7 @@ namespace torderel.View
             }
             else
             {
-                Uri uri = new Uri(AnchorSettings.Instance.ProgressImage);
-                img.Source = BitmapFrame.Create(uri);
+                img.Source = BitmapFrame.Create(new Uri(AnchorSettings.Instance.ProgressImage));
             }
             
             progressBar.IsIndeterminate = false;
