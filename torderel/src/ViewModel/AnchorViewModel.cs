@@ -84,8 +84,7 @@ namespace torderel.ViewModel
                         buildingGeometry.LoadSandwichDefinitions(Sandwiches);
                         buildingGeometry.CreateAndPlaceEticsObjects(progress);
 
-                        var importer = new ElementImporter();
-                        importer.CopySchedule(Application, Document, UIDocument);
+                        new ElementImporter().CopySchedule(Application, Document, UIDocument);
                     }
                     catch (Exception e)
                     {

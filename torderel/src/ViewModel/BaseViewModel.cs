@@ -42,8 +42,7 @@ namespace torderel.ViewModel
         protected void RaisePropertyChangedEvent(string propertyName)
         {
             // Does nothing when there are no subscribers.
-            PropertyChangedEventHandler propertyChanged = this.PropertyChanged;
-            propertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
+            this.PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
         }
 
         /// <summary>
