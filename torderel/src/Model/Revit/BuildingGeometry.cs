@@ -280,20 +280,20 @@ namespace torderel.Model.Revit
             var dataSandwiches = etics.SandwichDefinitions;
             foreach (SandwichAnchorViewModel viewModel in sandwiches)
             {
-                SandwichDefinition element = new SandwichDefinition();
-                element.Id = viewModel.Id;
-                element.Name = viewModel.SandwichName;
-                element.InsulationType = viewModel.Insulation;
-                element.UnderlayType = viewModel.Substrate;
-                element.AnchorName = viewModel.SelectedAnchor.Name;
-                element.MontageType = viewModel.SelectedAnchor.Montage;
-                element.Rpanel = viewModel.SelectedAnchor.Rpanel;
-                element.Rjoint = viewModel.SelectedAnchor.Rjoint;
-                element.Nrk = viewModel.SelectedAnchor.Nrk;
-                element.SystemKlasse = viewModel.SelectedAnchor.SystemKlasse;
-                element.EticsDensity = viewModel.SelectedAnchor.EticsDensity;
-                element.AnchorSchema = viewModel.SelectedAnchor.Schema;
-                dataSandwiches.Add(element);
+                SandwichDefinition definition = new SandwichDefinition();
+                definition.Id = viewModel.Id;
+                definition.Name = viewModel.SandwichName;
+                definition.InsulationType = viewModel.Insulation;
+                definition.UnderlayType = viewModel.Substrate;
+                definition.AnchorName = viewModel.SelectedAnchor.Name;
+                definition.MontageType = viewModel.SelectedAnchor.Montage;
+                definition.Rpanel = viewModel.SelectedAnchor.Rpanel;
+                definition.Rjoint = viewModel.SelectedAnchor.Rjoint;
+                definition.Nrk = viewModel.SelectedAnchor.Nrk;
+                definition.SystemKlasse = viewModel.SelectedAnchor.SystemKlasse;
+                definition.EticsDensity = viewModel.SelectedAnchor.EticsDensity;
+                definition.AnchorSchema = viewModel.SelectedAnchor.Schema;
+                dataSandwiches.Add(definition);
             }
         }
 
