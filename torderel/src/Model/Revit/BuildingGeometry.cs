@@ -22,7 +22,7 @@ namespace torderel.Model.Revit
     public class BuildingGeometry
     {
         /// <summary>
-        /// This is the depth of every extrusion, in internal units. Model text height is twice this
+        /// This is the depth of every extrusion, in internal units. Model text depth is twice this
         /// value, and material volume divided by it gives area.
         /// </summary>
         private const double EXTRUSION = 0.0026246719160105;
@@ -91,11 +91,11 @@ namespace torderel.Model.Revit
         /// Rebuilds Geometry from scratch. Every element must be a HostObject, and only its first
         /// exterior side face is read. Each outer loop with its openings becomes one polygon.
         /// </summary>
-        public void LoadFaces(IEnumerable<Autodesk.Revit.DB.Element> references)
+        public void LoadFaces(IEnumerable<Autodesk.Revit.DB.Element> elements)
         {
             etics.Geometry = new Geometry();
             etics.Geometry.Polygons = new List<Polygon>();
-            foreach (Autodesk.Revit.DB.Element element in references)
+            foreach (Autodesk.Revit.DB.Element element in elements)
             {
                 Autodesk.Revit.DB.HostObject hostElement = element as Autodesk.Revit.DB.HostObject;
                 IList<Autodesk.Revit.DB.Reference> sideFaces = HostObjectUtils.GetSideFaces(hostElement, ShellLayerType.Exterior);
@@ -106,8 +106,8 @@ namespace torderel.Model.Revit
                 IList<CurveLoop> curveLoopList = face.GetEdgesAsCurveLoops();
                 // SortCurveLoops groups each outer loop with the loops inside it, and each group
                 // becomes one polygon.
-                IList<IList<CurveLoop>> xyzAndCurveListList = ExporterIFCUtils.SortCurveLoops(curveLoopList);
-                foreach (IList<CurveLoop> xyzAndCurveList2 in xyzAndCurveListList)
+                IList<IList<CurveLoop>> loopGroups = ExporterIFCUtils.SortCurveLoops(curveLoopList);
+                foreach (IList<CurveLoop> loopGroup in loopGroups)
                 {
                     Entity.Polygon polygon = new Entity.Polygon();
                     polygon.Id = etics.Geometry.Polygons.Count + 1;
@@ -116,11 +116,11 @@ namespace torderel.Model.Revit
                     polygon.SandwichDefinitionId = computeAnchors ? hostElement.GetTypeId().IntegerValue : DEFAULT_SANDWICH_ID;
                     polygon.Polylines = new List<Entity.Polyline>();
                     polygon.Normal = GetPoint(normal);
-                    foreach (CurveLoop curveLoop2 in xyzAndCurveList2)
+                    foreach (CurveLoop curveLoop in loopGroup)
                     {
                         // A loop that runs counterclockwise about the face normal is the outer
                         // boundary. A clockwise loop is an opening.
-                        bool isCounterclockwise = curveLoop2.IsCounterclockwise(normal);
+                        bool isCounterclockwise = curveLoop.IsCounterclockwise(normal);
                         Entity.Polyline polyline = null;
                         if (isCounterclockwise)
                         {
@@ -131,14 +131,13 @@ namespace torderel.Model.Revit
                             polyline = new Entity.Hole();
                         }
 
-                        foreach (Autodesk.Revit.DB.Curve curve in curveLoop2)
+                        foreach (Autodesk.Revit.DB.Curve curve in curveLoop)
                         {
                             // Only the end point of each curve is stored. Because the loop is
                             // closed, these end points cover every vertex, starting at the end of
                             // the first curve. Arcs become straight chords when the polygon is
                             // rebuilt from these points.
-                            XYZ ep = curve.GetEndPoint(1);
-                            polyline.Add(GetPoint(ep));
+                            polyline.Add(GetPoint(curve.GetEndPoint(1)));
                         }
                         polygon.Polylines.Add(polyline);
                     }
@@ -162,37 +161,35 @@ namespace torderel.Model.Revit
                             Solid solid = go as Solid;
                             if (solid != null)
                             {
-                                foreach (Face ggg in solid.Faces)
+                                foreach (Face neighbourFace in solid.Faces)
                                 {
-                                    XYZ normald = ggg.ComputeNormal(new UV(0, 0));
+                                    XYZ neighbourNormal = neighbourFace.ComputeNormal(new UV(0, 0));
                                     // A neighbour face with the same normal counts only when its
                                     // origin is at exactly zero distance from the wall face
                                     // origin. Each of its loops then becomes a separate outline
                                     // polygon, built from curve start points.
-                                    if (normald.IsAlmostEqualTo(normal) && ggg is PlanarFace && face is PlanarFace)
+                                    if (neighbourNormal.IsAlmostEqualTo(normal) && neighbourFace is PlanarFace && face is PlanarFace)
                                     {
-                                        var planarFace = ggg as PlanarFace;
-                                        double d2 = planarFace.Origin.DistanceTo((face as PlanarFace).Origin);
-                                        if (d2 == 0d)
+                                        var planarFace = neighbourFace as PlanarFace;
+                                        if (planarFace.Origin.DistanceTo((face as PlanarFace).Origin) == 0d)
                                         {
-                                            IList<CurveLoop> curveLoopList2 = ggg.GetEdgesAsCurveLoops();
-                                            IList<IList<CurveLoop>> xyzAndCurveListList2 = ExporterIFCUtils.SortCurveLoops(curveLoopList2);
-                                            foreach (IList<CurveLoop> xyzAndCurveList4 in xyzAndCurveListList2)
+                                            IList<CurveLoop> neighbourLoops = neighbourFace.GetEdgesAsCurveLoops();
+                                            IList<IList<CurveLoop>> neighbourLoopGroups = ExporterIFCUtils.SortCurveLoops(neighbourLoops);
+                                            foreach (IList<CurveLoop> neighbourLoopGroup in neighbourLoopGroups)
                                             {
-                                                foreach (CurveLoop curveLoop in xyzAndCurveList4)
+                                                foreach (CurveLoop curveLoop in neighbourLoopGroup)
                                                 {
-                                                    Entity.Polygon polygon2 = new Entity.Polygon();
-                                                    polygon2.Id = etics.Geometry.Polygons.Count + 1;
-                                                    polygon2.SandwichDefinitionId = computeAnchors ? hostElement.GetTypeId().IntegerValue : DEFAULT_SANDWICH_ID;
+                                                    Entity.Polygon polygon = new Entity.Polygon();
+                                                    polygon.Id = etics.Geometry.Polygons.Count + 1;
+                                                    polygon.SandwichDefinitionId = computeAnchors ? hostElement.GetTypeId().IntegerValue : DEFAULT_SANDWICH_ID;
                                                     Entity.Polyline polyline = new Entity.Outline();
-                                                    polygon2.Normal = GetPoint(normald);
+                                                    polygon.Normal = GetPoint(neighbourNormal);
                                                     foreach (Autodesk.Revit.DB.Curve curve in curveLoop)
                                                     {
-                                                        XYZ ep = curve.GetEndPoint(0);
-                                                        polyline.Add(GetPoint(ep));
+                                                        polyline.Add(GetPoint(curve.GetEndPoint(0)));
                                                     }
-                                                    polygon2.Polylines.Add(polyline);
-                                                    etics.Geometry.Polygons.Add(polygon2);
+                                                    polygon.Polylines.Add(polyline);
+                                                    etics.Geometry.Polygons.Add(polygon);
 
                                                 }
                                             }
@@ -204,25 +201,22 @@ namespace torderel.Model.Revit
                                     // A neighbour face at the same origin but facing the opposite
                                     // way contributes its loops as holes in the wall's main
                                     // polygon.
-                                    XYZ normal2 = normald.Negate();
-                                    if (normal2.IsAlmostEqualTo(normal) && ggg is PlanarFace && face is PlanarFace)
+                                    if (neighbourNormal.Negate().IsAlmostEqualTo(normal) && neighbourFace is PlanarFace && face is PlanarFace)
                                     {
-                                        var planarFace = ggg as PlanarFace;
-                                        double d2 = planarFace.Origin.DistanceTo((face as PlanarFace).Origin);
-                                        if (d2 == 0d)
+                                        var planarFace = neighbourFace as PlanarFace;
+                                        if (planarFace.Origin.DistanceTo((face as PlanarFace).Origin) == 0d)
                                         {
-                                            IList<CurveLoop> curveLoopList2 = ggg.GetEdgesAsCurveLoops();
-                                            IList<IList<CurveLoop>> xyzAndCurveListList2 = ExporterIFCUtils.SortCurveLoops(curveLoopList2);
-                                            foreach (IList<CurveLoop> xyzAndCurveList4 in xyzAndCurveListList2)
+                                            IList<CurveLoop> neighbourLoops = neighbourFace.GetEdgesAsCurveLoops();
+                                            IList<IList<CurveLoop>> neighbourLoopGroups = ExporterIFCUtils.SortCurveLoops(neighbourLoops);
+                                            foreach (IList<CurveLoop> neighbourLoopGroup in neighbourLoopGroups)
                                             {
-                                                foreach (CurveLoop curveLoop in xyzAndCurveList4)
+                                                foreach (CurveLoop curveLoop in neighbourLoopGroup)
                                                 {
                                                     Entity.Polyline polyline = new Entity.Hole();
 
                                                     foreach (Autodesk.Revit.DB.Curve curve in curveLoop)
                                                     {
-                                                        XYZ ep = curve.GetEndPoint(0);
-                                                        polyline.Add(GetPoint(ep));
+                                                        polyline.Add(GetPoint(curve.GetEndPoint(0)));
                                                     }
                                                     if(mainPolygon != null)
                                                     {
@@ -286,20 +280,20 @@ namespace torderel.Model.Revit
             var dataSandwiches = etics.SandwichDefinitions;
             foreach (SandwichAnchorViewModel viewModel in sandwiches)
             {
-                SandwichDefinition element = new SandwichDefinition();
-                element.Id = viewModel.Id;
-                element.Name = viewModel.SandwichName;
-                element.InsulationType = viewModel.Insulation;
-                element.UnderlayType = viewModel.Substrate;
-                element.AnchorName = viewModel.SelectedAnchor.Name;
-                element.MontageType = viewModel.SelectedAnchor.Montage;
-                element.Rpanel = viewModel.SelectedAnchor.Rpanel;
-                element.Rjoint = viewModel.SelectedAnchor.Rjoint;
-                element.Nrk = viewModel.SelectedAnchor.Nrk;
-                element.SystemKlasse = viewModel.SelectedAnchor.SystemKlasse;
-                element.EticsDensity = viewModel.SelectedAnchor.EticsDensity;
-                element.AnchorSchema = viewModel.SelectedAnchor.Schema;
-                dataSandwiches.Add(element);
+                SandwichDefinition definition = new SandwichDefinition();
+                definition.Id = viewModel.Id;
+                definition.Name = viewModel.SandwichName;
+                definition.InsulationType = viewModel.Insulation;
+                definition.UnderlayType = viewModel.Substrate;
+                definition.AnchorName = viewModel.SelectedAnchor.Name;
+                definition.MontageType = viewModel.SelectedAnchor.Montage;
+                definition.Rpanel = viewModel.SelectedAnchor.Rpanel;
+                definition.Rjoint = viewModel.SelectedAnchor.Rjoint;
+                definition.Nrk = viewModel.SelectedAnchor.Nrk;
+                definition.SystemKlasse = viewModel.SelectedAnchor.SystemKlasse;
+                definition.EticsDensity = viewModel.SelectedAnchor.EticsDensity;
+                definition.AnchorSchema = viewModel.SelectedAnchor.Schema;
+                dataSandwiches.Add(definition);
             }
         }
 
@@ -311,7 +305,7 @@ namespace torderel.Model.Revit
         private IEnumerable<Autodesk.Revit.DB.HostObject> GetWallNeighbours(Autodesk.Revit.DB.HostObject wall)
         {
             {
-                Autodesk.Revit.DB.LocationCurve lc = ((Autodesk.Revit.DB.Element)wall).Location as Autodesk.Revit.DB.LocationCurve;
+                Autodesk.Revit.DB.LocationCurve lc = wall.Location as Autodesk.Revit.DB.LocationCurve;
                 for (int j = 0; j <= 1; ++j)
                 {
                     Autodesk.Revit.DB.ElementArray eArr = lc.get_ElementsAtJoin(j);
@@ -320,7 +314,7 @@ namespace torderel.Model.Revit
                         for (int i = 0; i < eArr.Size; ++i)
                         {
                             Autodesk.Revit.DB.Element e = eArr[i];
-                            if (e is Autodesk.Revit.DB.Wall && ((Autodesk.Revit.DB.Element)e).Id != ((Autodesk.Revit.DB.Element)wall).Id)
+                            if (e is Autodesk.Revit.DB.Wall && e.Id != wall.Id)
                             {
                                 yield return e as Autodesk.Revit.DB.Wall;
                             }
@@ -444,8 +438,7 @@ namespace torderel.Model.Revit
                                 fs.Activate();
                                 doc.Regenerate();
                             }
-                            FamilyInstance instance = doc.Create.NewFamilyInstance(new XYZ(), fs, StructuralType.NonStructural);
-                            instances.Add(instance);
+                            instances.Add(doc.Create.NewFamilyInstance(new XYZ(), fs, StructuralType.NonStructural));
                         }
                     }
                 }
@@ -530,8 +523,7 @@ namespace torderel.Model.Revit
                             fs.Activate();
                             doc.Regenerate();
                         }
-                        FamilyInstance instance = doc.Create.NewFamilyInstance(new XYZ(), fs, StructuralType.NonStructural);
-                        instances.Add(instance);
+                        instances.Add(doc.Create.NewFamilyInstance(new XYZ(), fs, StructuralType.NonStructural));
                     }
                 }
                 transaction.Commit();
@@ -563,10 +555,8 @@ namespace torderel.Model.Revit
                 fdoc = app.NewFamilyDocument(templateFamilyPath);
 
 
-                Autodesk.Revit.DB.View fview = fdoc.ActiveView;
-
                 Autodesk.Revit.Creation.Application creapp = app.Create;
-                Autodesk.Revit.Creation.FamilyItemFactory ff = fdoc.FamilyCreate;
+                Autodesk.Revit.Creation.FamilyItemFactory factory = fdoc.FamilyCreate;
 
                 Extrusion extrusion;
 
@@ -628,7 +618,7 @@ namespace torderel.Model.Revit
                         plane = Autodesk.Revit.DB.Plane.CreateByOriginAndBasis(plane.Origin, plane.YVec, plane.XVec.Negate());
                     }
 
-                    Autodesk.Revit.DB.SketchPlane yOfExtrusion = Autodesk.Revit.DB.SketchPlane.Create(fdoc, plane);
+                    Autodesk.Revit.DB.SketchPlane sketchPlane = Autodesk.Revit.DB.SketchPlane.Create(fdoc, plane);
 
                     if (computeAnchors)
                     {
@@ -636,10 +626,10 @@ namespace torderel.Model.Revit
                         // A sandwich definition with the polygon's SandwichDefinitionId must
                         // exist, because FirstOrDefault would otherwise give null here. Call
                         // LoadSandwichDefinitions first.
-                        ModelText modelText = ff.NewModelText(string.Format(value, polygon.AnchorDensity, etics.SandwichDefinitions.Where(x => x.Id == polygon.SandwichDefinitionId).FirstOrDefault().AnchorName), null, yOfExtrusion, new XYZ(0, 0, 0), HorizontalAlign.Center, EXTRUSION * 2);
+                        ModelText modelText = factory.NewModelText(string.Format(value, polygon.AnchorDensity, etics.SandwichDefinitions.Where(x => x.Id == polygon.SandwichDefinitionId).FirstOrDefault().AnchorName), null, sketchPlane, new XYZ(0, 0, 0), HorizontalAlign.Center, EXTRUSION * 2);
 
                         modelText.Subcategory = fdoc.Settings.Categories.get_Item(BuiltInCategory.OST_GenericModel).SubCategories.get_Item(ETICS_CATEGORY_TAG);
-                        extrusion = ff.NewExtrusion(true, curveArrArray, yOfExtrusion, EXTRUSION);
+                        extrusion = factory.NewExtrusion(true, curveArrArray, sketchPlane, EXTRUSION);
                         // These offsets centre the extrusion on the face plane, with half the
                         // depth on each side.
                         extrusion.StartOffset = -EXTRUSION / 2;
@@ -650,7 +640,7 @@ namespace torderel.Model.Revit
                         // example "ETICS_6" for a density of 6.
                         ElementId materialId = Utils.FindElementIdByName<Autodesk.Revit.DB.Material>(fdoc, string.Format("ETICS_{0}", polygon.AnchorDensity));
 
-                        ((Autodesk.Revit.DB.Element)extrusion).get_Parameter(BuiltInParameter.MATERIAL_ID_PARAM).Set(materialId);
+                        extrusion.get_Parameter(BuiltInParameter.MATERIAL_ID_PARAM).Set(materialId);
                     }
                     else
                     {
@@ -658,9 +648,9 @@ namespace torderel.Model.Revit
                         // a minus sign. For example, 0.4567 and 0.3 print as " 0.457 kN/m²" and
                         // "-0.3 kN/m²", with the decimal separator of the current culture.
                         string windValueText = " {0} kN/m²\n-{1} kN/m²";
-                        ModelText modelText = ff.NewModelText(string.Format(windValueText, Math.Round(polygon.WindLoad, WIND_LOAD_DIGITS), Math.Round(polygon.WindLoadPush, WIND_LOAD_DIGITS)), null, yOfExtrusion, new XYZ(0, 0, 0), HorizontalAlign.Center, EXTRUSION * 2);
+                        ModelText modelText = factory.NewModelText(string.Format(windValueText, Math.Round(polygon.WindLoad, WIND_LOAD_DIGITS), Math.Round(polygon.WindLoadPush, WIND_LOAD_DIGITS)), null, sketchPlane, new XYZ(0, 0, 0), HorizontalAlign.Center, EXTRUSION * 2);
                         modelText.Subcategory = fdoc.Settings.Categories.get_Item(BuiltInCategory.OST_GenericModel).SubCategories.get_Item(ETICS_CATEGORY_TAG);
-                        extrusion = ff.NewExtrusion(true, curveArrArray, yOfExtrusion, EXTRUSION);
+                        extrusion = factory.NewExtrusion(true, curveArrArray, sketchPlane, EXTRUSION);
                         extrusion.StartOffset = -EXTRUSION / 2;
                         extrusion.EndOffset = EXTRUSION / 2;
                         extrusion.Subcategory = fdoc.Settings.Categories.get_Item(BuiltInCategory.OST_GenericModel).SubCategories.get_Item(ETICS_CATEGORY);
@@ -668,7 +658,7 @@ namespace torderel.Model.Revit
                         ElementId materialId = Utils.FindElementIdByName<Autodesk.Revit.DB.Material>(fdoc, string.Format("LOAD_{0:00}", polygon.LoadNumber));
                         if (materialId != null)
                         {
-                            ((Autodesk.Revit.DB.Element)extrusion).get_Parameter(BuiltInParameter.MATERIAL_ID_PARAM).Set(materialId);
+                            extrusion.get_Parameter(BuiltInParameter.MATERIAL_ID_PARAM).Set(materialId);
                         }
                         else
                         {
@@ -688,8 +678,7 @@ namespace torderel.Model.Revit
                 {
                     trans.Start("Load Family");
 
-                    bool loadSuccess = targetDoc.LoadFamily(tempPath, out family);
-                    if (!loadSuccess)
+                    if (!targetDoc.LoadFamily(tempPath, out family))
                     {
                         throw new Exception("Cannot load anchor family");
                     }
@@ -707,8 +696,8 @@ namespace torderel.Model.Revit
 
                             // The extrusion is EXTRUSION deep, so its volume divided by that depth
                             // is the area of its profile with the holes excluded.
-                            double volume = fs.GetMaterialVolume(Utils.FindElementIdByName<Autodesk.Revit.DB.Material>(targetDoc, string.Format("ETICS_{0}", polygon.AnchorDensity)))/EXTRUSION;
-                            fs.LookupParameter(GetAreaParamName()).Set(volume); 
+                            double area = fs.GetMaterialVolume(Utils.FindElementIdByName<Autodesk.Revit.DB.Material>(targetDoc, string.Format("ETICS_{0}", polygon.AnchorDensity)))/EXTRUSION;
+                            fs.LookupParameter(GetAreaParamName()).Set(area); 
                         }
                     }
                     trans.Commit();
@@ -758,9 +747,9 @@ namespace torderel.Model.Revit
             {
                 Autodesk.Revit.DB.CurveLoop cl = GetCurveLoopFromCurveArray(curveArray, creapp);
                 Autodesk.Revit.DB.Plane plane = cl.GetPlane();
-                Autodesk.Revit.DB.SketchPlane yOfExtrusion = Autodesk.Revit.DB.SketchPlane.Create(doc, plane);
+                Autodesk.Revit.DB.SketchPlane sketchPlane = Autodesk.Revit.DB.SketchPlane.Create(doc, plane);
 
-                Autodesk.Revit.DB.ModelCurveArray modelCurveArray = credoc.NewModelCurveArray(curveArray, yOfExtrusion);
+                Autodesk.Revit.DB.ModelCurveArray modelCurveArray = credoc.NewModelCurveArray(curveArray, sketchPlane);
 
 
 
@@ -774,7 +763,7 @@ namespace torderel.Model.Revit
                     modelCurveIds.Add(modelCurve.Id);
                 }
 
-                Autodesk.Revit.DB.Group newGroup = credoc.NewGroup(modelCurveIds);
+                credoc.NewGroup(modelCurveIds);
             }
         }
 
@@ -876,15 +865,15 @@ namespace torderel.Model.Revit
         /// </summary>
         private XYZ GetXYZ(Entity.Point point)
         {
-            return new Autodesk.Revit.DB.XYZ(Utils.ToInches(point.X), Utils.ToInches(point.Y), Utils.ToInches(point.Z));
+            return new Autodesk.Revit.DB.XYZ(Utils.ToFeet(point.X), Utils.ToFeet(point.Y), Utils.ToFeet(point.Z));
         }
 
         /// <summary>
         /// Returns an empty string when no definition has this id.
         /// </summary>
-        private string GetAnchorNameById(int sadwichId)
+        private string GetAnchorNameById(int sandwichId)
         {
-            var item = etics.SandwichDefinitions.Where(x => x.Id == sadwichId).FirstOrDefault();
+            var item = etics.SandwichDefinitions.Where(x => x.Id == sandwichId).FirstOrDefault();
             if (item != null)
             {
                 return item.AnchorName;
