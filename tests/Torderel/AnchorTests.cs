@@ -162,7 +162,7 @@ namespace Tests.Torderel
             Assert.Equal("ERR_INVALID_STRING_INPUT", error(() => calc.ComputeAnchors("<DATA><GEOMETRY>", "EN")));
         }
 
-        /// <summary>The add-in's wind-load call: WINDLOAD mode with the wind speed given, buffers as it sizes them.</summary>
+        /// <summary>ETICS user data is stored on the element it is written to, and read back from there only.</summary>
         [Fact]
         public void UserDataIsStoredOnTheElementItself()
         {
