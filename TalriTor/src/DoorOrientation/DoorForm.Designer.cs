@@ -30,13 +30,13 @@ namespace TalriTor.DoorOrientation
             System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(DoorForm));
             this.gbExceptions = new System.Windows.Forms.GroupBox();
             this.lvElements = new System.Windows.Forms.ListView();
-            this.btnRevomeExc = new System.Windows.Forms.Button();
+            this.btnRemoveExc = new System.Windows.Forms.Button();
             this.btnAddExc = new System.Windows.Forms.Button();
             this.gbDoorTag = new System.Windows.Forms.GroupBox();
             this.txtLeftSwing = new System.Windows.Forms.TextBox();
             this.lblLeft = new System.Windows.Forms.Label();
             this.txtRightSwing = new System.Windows.Forms.TextBox();
-            this.lblRigth = new System.Windows.Forms.Label();
+            this.lblRight = new System.Windows.Forms.Label();
             this.gbDoorCreated = new System.Windows.Forms.GroupBox();
             this.pbVar0 = new System.Windows.Forms.PictureBox();
             this.rdVar0 = new System.Windows.Forms.RadioButton();
@@ -57,7 +57,7 @@ namespace TalriTor.DoorOrientation
             | System.Windows.Forms.AnchorStyles.Left) 
             | System.Windows.Forms.AnchorStyles.Right)));
             this.gbExceptions.Controls.Add(this.lvElements);
-            this.gbExceptions.Controls.Add(this.btnRevomeExc);
+            this.gbExceptions.Controls.Add(this.btnRemoveExc);
             this.gbExceptions.Controls.Add(this.btnAddExc);
             this.gbExceptions.Location = new System.Drawing.Point(12, 12);
             this.gbExceptions.Name = "gbExceptions";
@@ -81,16 +81,16 @@ namespace TalriTor.DoorOrientation
             this.lvElements.UseCompatibleStateImageBehavior = false;
             this.lvElements.View = System.Windows.Forms.View.Details;
             // 
-            // btnRevomeExc
+            // btnRemoveExc
             // 
-            this.btnRevomeExc.Anchor = ((System.Windows.Forms.AnchorStyles)((System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Right)));
-            this.btnRevomeExc.Location = new System.Drawing.Point(300, 379);
-            this.btnRevomeExc.Name = "btnRevomeExc";
-            this.btnRevomeExc.Size = new System.Drawing.Size(75, 23);
-            this.btnRevomeExc.TabIndex = 6;
-            this.btnRevomeExc.Text = "Remove";
-            this.btnRevomeExc.UseVisualStyleBackColor = true;
-            this.btnRevomeExc.Click += new System.EventHandler(this.btmRevomeExc_Click);
+            this.btnRemoveExc.Anchor = ((System.Windows.Forms.AnchorStyles)((System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Right)));
+            this.btnRemoveExc.Location = new System.Drawing.Point(300, 379);
+            this.btnRemoveExc.Name = "btnRemoveExc";
+            this.btnRemoveExc.Size = new System.Drawing.Size(75, 23);
+            this.btnRemoveExc.TabIndex = 6;
+            this.btnRemoveExc.Text = "Remove";
+            this.btnRemoveExc.UseVisualStyleBackColor = true;
+            this.btnRemoveExc.Click += new System.EventHandler(this.btnRemoveExc_Click);
             // 
             // btnAddExc
             // 
@@ -108,7 +108,7 @@ namespace TalriTor.DoorOrientation
             this.gbDoorTag.Controls.Add(this.txtLeftSwing);
             this.gbDoorTag.Controls.Add(this.lblLeft);
             this.gbDoorTag.Controls.Add(this.txtRightSwing);
-            this.gbDoorTag.Controls.Add(this.lblRigth);
+            this.gbDoorTag.Controls.Add(this.lblRight);
             this.gbDoorTag.Location = new System.Drawing.Point(429, 12);
             this.gbDoorTag.Name = "gbDoorTag";
             this.gbDoorTag.Size = new System.Drawing.Size(263, 112);
@@ -139,14 +139,14 @@ namespace TalriTor.DoorOrientation
             this.txtRightSwing.Size = new System.Drawing.Size(144, 20);
             this.txtRightSwing.TabIndex = 2;
             // 
-            // lblRigth
+            // lblRight
             // 
-            this.lblRigth.AutoSize = true;
-            this.lblRigth.Location = new System.Drawing.Point(23, 67);
-            this.lblRigth.Name = "lblRigth";
-            this.lblRigth.Size = new System.Drawing.Size(32, 13);
-            this.lblRigth.TabIndex = 1;
-            this.lblRigth.Text = "Right";
+            this.lblRight.AutoSize = true;
+            this.lblRight.Location = new System.Drawing.Point(23, 67);
+            this.lblRight.Name = "lblRight";
+            this.lblRight.Size = new System.Drawing.Size(32, 13);
+            this.lblRight.TabIndex = 1;
+            this.lblRight.Text = "Right";
             // 
             // gbDoorCreated
             // 
@@ -247,7 +247,7 @@ namespace TalriTor.DoorOrientation
             this.Name = "DoorForm";
             this.StartPosition = System.Windows.Forms.FormStartPosition.CenterScreen;
             this.Text = "TalriTor";
-            this.Load += new System.EventHandler(this.SettingForm_Load);
+            this.Load += new System.EventHandler(this.DoorForm_Load);
             this.gbExceptions.ResumeLayout(false);
             this.gbDoorTag.ResumeLayout(false);
             this.gbDoorTag.PerformLayout();
@@ -263,7 +263,7 @@ namespace TalriTor.DoorOrientation
 
         private System.Windows.Forms.TextBox txtRightSwing;
         private System.Windows.Forms.TextBox txtLeftSwing;
-        private System.Windows.Forms.Label lblRigth;
+        private System.Windows.Forms.Label lblRight;
         private System.Windows.Forms.Label lblLeft;
         private System.Windows.Forms.Button btnSave;
         private System.Windows.Forms.Button btnCancel;
@@ -274,7 +274,7 @@ namespace TalriTor.DoorOrientation
         private System.Windows.Forms.RadioButton rdVar0;
         private System.Windows.Forms.GroupBox gbDoorTag;
         private System.Windows.Forms.GroupBox gbExceptions;
-        private System.Windows.Forms.Button btnRevomeExc;
+        private System.Windows.Forms.Button btnRemoveExc;
         private System.Windows.Forms.Button btnAddExc;
         private System.Windows.Forms.ListView lvElements;
     }

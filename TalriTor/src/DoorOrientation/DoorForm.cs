@@ -21,9 +21,9 @@ namespace TalriTor.DoorOrientation
             lvElements.Columns.Add("ID", 50);
             lvElements.Columns.Add(LocalizedStrings.Name, 350);
 
-            IEnumerable<ElementId> excelementIds = doorHandler.InfoGenerator.GetDoorReversedData(doc);
-            if(excelementIds != null) {
-                foreach(ElementId elid in excelementIds) {
+            IEnumerable<ElementId> reversedIds = doorHandler.InfoGenerator.GetDoorReversedData(doc);
+            if(reversedIds != null) {
+                foreach(ElementId elid in reversedIds) {
                     Element el = doc.GetElement(elid);
                     // Ids whose element no longer exists in the document are skipped instead of
                     // listed.
@@ -39,10 +39,10 @@ namespace TalriTor.DoorOrientation
 
             this.gbExceptions.Text = LocalizedStrings.DoorOrientationExceptions;
             this.btnAddExc.Text = LocalizedStrings.BtnAdd;
-            this.btnRevomeExc.Text = LocalizedStrings.BtnRemove;
+            this.btnRemoveExc.Text = LocalizedStrings.BtnRemove;
             this.gbDoorTag.Text = LocalizedStrings.DoorOrientationParamVal;
             this.lblLeft.Text = LocalizedStrings.LeftDoor;
-            this.lblRigth.Text = LocalizedStrings.RightDoor;
+            this.lblRight.Text = LocalizedStrings.RightDoor;
             this.gbDoorCreated.Text = LocalizedStrings.DoorCreated;
             this.rdVar0.Text = LocalizedStrings.Var1;
             this.rdVar1.Text = LocalizedStrings.Var2;
@@ -55,7 +55,7 @@ namespace TalriTor.DoorOrientation
 
         #endregion
         #region Events
-        private void SettingForm_Load(object sender, EventArgs e)
+        private void DoorForm_Load(object sender, EventArgs e)
         {
             SetLocalizations();
             txtLeftSwing.Text = Properties.Settings.Default.LeftOrientation;
@@ -113,15 +113,14 @@ namespace TalriTor.DoorOrientation
         #endregion
 
         private void btnAddExc_Click(object sender, EventArgs e) {
-            // Only door families are offered: -2000023 is the built-in category id compared here,
-            // and families whose id already appears in the list are left out so one family is not
-            // listed twice.
-            var ls = new FilteredElementCollector(doc).OfClass(typeof(Family)).Cast<Family>().Where(x => x.FamilyCategory.Id.IntegerValue == -2000023 && !lvElements.Items.Cast<ListViewItem>().Any(i => i.Text == x.Id.ToString()));
-            ElementForm elf = new ElementForm(ls);
-           DialogResult ret= elf.ShowDialog();
+            // Only door families are offered, and families whose id already appears in the list
+            // are left out so one family is not listed twice.
+            var doorFamilies = new FilteredElementCollector(doc).OfClass(typeof(Family)).Cast<Family>().Where(x => x.FamilyCategory.Id.IntegerValue == (int)BuiltInCategory.OST_Doors && !lvElements.Items.Cast<ListViewItem>().Any(i => i.Text == x.Id.ToString()));
+            ElementForm elementForm = new ElementForm(doorFamilies);
+           DialogResult ret= elementForm.ShowDialog();
             if (ret == DialogResult.OK) {
-                if (elf.Selected != null) {
-                    foreach (string[] item in elf.Selected) {
+                if (elementForm.Selected != null) {
+                    foreach (string[] item in elementForm.Selected) {
                         this.lvElements.Items.Add(new ListViewItem(item));
                     }
                     
@@ -129,7 +128,7 @@ namespace TalriTor.DoorOrientation
             }
         }
 
-        private void btmRevomeExc_Click(object sender, EventArgs e) {
+        private void btnRemoveExc_Click(object sender, EventArgs e) {
             if (lvElements.SelectedItems.Count > 0) {
                 // Removing from SelectedItems while iterating it is possible here because ListView
                 // returns a live collection view.
