@@ -41,12 +41,12 @@ namespace TalriTor.SetPrinter {
                 var printerNames = new string[printers.Count];
                 printers.CopyTo(printerNames, 0);
 
-                var installerPrinterNames = new List<string>();
+                var installedPrinterNames = new List<string>();
                 foreach (var name in printerNames) {
-                    installerPrinterNames.Add(name);
+                    installedPrinterNames.Add(name);
                 }
-                return installerPrinterNames.Count == 0 ?
-                    null : installerPrinterNames;
+                return installedPrinterNames.Count == 0 ?
+                    null : installedPrinterNames;
             }
         }
 

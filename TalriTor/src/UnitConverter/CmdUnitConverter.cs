@@ -2,7 +2,6 @@ using Autodesk.Revit.Attributes;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
 using System.Windows.Forms;
-using Application = Autodesk.Revit.ApplicationServices.Application;
 
 namespace TalriTor.UnitConverter {
     [Transaction(TransactionMode.Manual)]
@@ -11,20 +10,19 @@ namespace TalriTor.UnitConverter {
             message, ElementSet elements) {
             UIApplication uiApp = commandData.Application;
             UIDocument uiDoc = uiApp.ActiveUIDocument;
-            Application app = uiApp.Application;
             Document doc = uiDoc.Document;
 
             // Units are switched to the defaults of the other display system.
             DisplayUnit du = doc.DisplayUnitSystem;
             Units units;
-            string message1;
+            string unitsMessage;
             // Metric units become imperial; any other value gets metric units.
             if (du != DisplayUnit.METRIC) {
                 units = new Units(UnitSystem.Metric);
-                message1 = LocalizedStrings.MsgUnitMetric;
+                unitsMessage = LocalizedStrings.MsgUnitMetric;
             } else {
                 units = new Units(UnitSystem.Imperial);
-                message1 = LocalizedStrings.MsgUnitImperial;
+                unitsMessage = LocalizedStrings.MsgUnitImperial;
             }
 
             // SetUnits changes the document, so it needs an open transaction; the command is
@@ -36,7 +34,7 @@ namespace TalriTor.UnitConverter {
             }
 
             // Shown only after the commit, so the message reflects the units already applied.
-            MessageBox.Show(message1, LocalizedStrings.Info,
+            MessageBox.Show(unitsMessage, LocalizedStrings.Info,
                         MessageBoxButtons.OK, MessageBoxIcon.Information);
 
             return Result.Succeeded;

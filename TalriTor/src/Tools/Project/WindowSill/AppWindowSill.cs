@@ -17,7 +17,7 @@ namespace TalriTor.Tools.Project.WindowSill
   public class AppWindowSill : IApp, IDisposable
   {
     /// <summary>
-    /// Static so the command's static Toogle can reach the same handler that the updater uses.
+    /// Static so the command's static Toggle can reach the same handler that the updater uses.
     /// </summary>
     protected static DimUpdater dimUpdater;
     private readonly string btnName = "btnWindowSill";
@@ -39,8 +39,8 @@ namespace TalriTor.Tools.Project.WindowSill
       a.ControlledApplication.DocumentCreated += RegisterDimUpdater;
     }
 
-    private static PushButton toogleBtn;
-    public static void Toogle(Document doc)
+    private static PushButton toggleBtn;
+    public static void Toggle(Document doc)
     {
       // The persisted setting is the single source of on/off state; the updater reads it on every
       // change.
@@ -50,7 +50,7 @@ namespace TalriTor.Tools.Project.WindowSill
 
       if (turnedOn)
       {
-        toogleBtn.LargeImage = Common.Utils.ConvertFromImage(Resources.win_sill_on);
+        toggleBtn.LargeImage = Common.Utils.ConvertFromImage(Resources.win_sill_on);
 
         // A bulk refresh only makes sense in a project floor plan, the same condition the updater
         // checks.
@@ -74,7 +74,7 @@ namespace TalriTor.Tools.Project.WindowSill
         }
       }
       else
-        toogleBtn.LargeImage = Common.Utils.ConvertFromImage(Resources.win_sill_off);
+        toggleBtn.LargeImage = Common.Utils.ConvertFromImage(Resources.win_sill_off);
 
     }
 
@@ -90,22 +90,22 @@ namespace TalriTor.Tools.Project.WindowSill
 
     public void AddCmdButton(RibbonPanel panel)
     {
-      toogleBtn =
+      toggleBtn =
         panel.AddItem(new PushButtonData(btnName, btnName,
           Common.Settings.Instance.CurrentAssembly, typeof(CmdWindowSill).FullName)) as PushButton;
 
       // The button icon is chosen from the saved setting so it matches the state across sessions.
       if (Properties.Settings.Default.WindowSill)
-        toogleBtn.LargeImage = Common.Utils.ConvertFromImage(Resources.win_sill_on);
+        toggleBtn.LargeImage = Common.Utils.ConvertFromImage(Resources.win_sill_on);
       else
-        toogleBtn.LargeImage = Common.Utils.ConvertFromImage(Resources.win_sill_off);
-      toogleBtn.AvailabilityClassName = typeof(CmdAvailableProject).FullName;
+        toggleBtn.LargeImage = Common.Utils.ConvertFromImage(Resources.win_sill_off);
+      toggleBtn.AvailabilityClassName = typeof(CmdAvailableProject).FullName;
 
       // With an empty help path no file exists, so no contextual help is attached.
       if (System.IO.File.Exists(btnHelpFile))
       {
         ContextualHelp ctxHelp = new ContextualHelp(ContextualHelpType.ChmFile, btnHelpFile);
-        toogleBtn.SetContextualHelp(ctxHelp);
+        toggleBtn.SetContextualHelp(ctxHelp);
       }
 
       UpdateLocalization();
@@ -136,12 +136,12 @@ namespace TalriTor.Tools.Project.WindowSill
 
     public void UpdateLocalization()
     {
-      if (toogleBtn != null)
+      if (toggleBtn != null)
       {
         // The button is shown only for the Czech locale, since its texts are Czech-only.
-        toogleBtn.Visible = App.lang == "cs";
-        toogleBtn.ItemText = btnTitle;
-        toogleBtn.ToolTip = btnTooltip;
+        toggleBtn.Visible = App.lang == "cs";
+        toggleBtn.ItemText = btnTitle;
+        toggleBtn.ToolTip = btnTooltip;
       }
     }
   }
@@ -154,7 +154,7 @@ namespace TalriTor.Tools.Project.WindowSill
       UIApplication uiApp = commandData.Application;
       UIDocument uidoc = uiApp.ActiveUIDocument;
       Document doc = uidoc.Document;
-      AppWindowSill.Toogle(doc);
+      AppWindowSill.Toggle(doc);
       return Result.Succeeded;
     }
   }

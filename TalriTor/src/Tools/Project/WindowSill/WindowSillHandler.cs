@@ -121,8 +121,7 @@ namespace TalriTor.Tools.Project.WindowSill
             double sillHeight = element.get_Parameter(BuiltInParameter.INSTANCE_SILL_HEIGHT_PARAM).AsDouble();
             // Height then sill in millimetres, e.g. 1500 (900) for a window 1500 tall with a 900
             // sill.
-            string res = string.Format("{0} ({1})", Math.Round(Utils.ConvertToMillimeters(height)), Math.Round(Utils.ConvertToMillimeters(sillHeight)));
-            return res;
+            return string.Format("{0} ({1})", Math.Round(Utils.ConvertToMillimeters(height)), Math.Round(Utils.ConvertToMillimeters(sillHeight)));
           }
           else if (cat == (int)BuiltInCategory.OST_Doors)
           { // OST_Doors
