@@ -6,7 +6,6 @@ using System.IO;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
 using TalriTor.Cadastre.Objects;
-using OLD = TalriTor.Cadastre.Objects;
 using TalriTor.Common;
 using TalriTor.Catalogues.Commands.Cadastre;
 using TalriTor.Catalogues.Commands.Cadastre.Objects;
@@ -41,11 +40,11 @@ namespace TalriTor.Cadastre
         public bool CreateMap(string downloadedFile, Autodesk.Revit.UI.UIApplication app)
         {
             //get svg object
-            OLD.Svg svgMap = XmlParser.DeserializeElement<OLD.Svg>(downloadedFile);
+            Objects.Svg svgMap = XmlParser.DeserializeElement<Objects.Svg>(downloadedFile);
             if (svgMap == null) return false;
 
-            //getting amount of groups            
-            int groupsCount = 0;
+            //getting amount of paths and labels
+            int itemsCount = 0;
             ProjectPosition projectPosition = doc.ActiveProjectLocation.GetProjectPosition(XYZ.Zero);
             double angle = projectPosition.Angle;
 
@@ -80,12 +79,12 @@ namespace TalriTor.Cadastre
 
                 // The progress maximum counts paths and labels only; images and sub-paths do not
                 // advance the bar.
-                groupsCount += group.Paths.Count + group.Labels.Count;
+                itemsCount += group.Paths.Count + group.Labels.Count;
             }
 
-            OLD.Point svgOrigin = svgMap.GetOrigin();
+            Objects.Point svgOrigin = svgMap.GetOrigin();
 
-            progressForm = App.mainApp.GetProgress(LocalizedStrings.MsgMapZoneCreating + "...", groupsCount);
+            progressForm = App.mainApp.GetProgress(LocalizedStrings.MsgMapZoneCreating + "...", itemsCount);
 
             // The view and level are created in their own committed transaction before the
             // geometry transaction, so they remain if geometry creation later throws.
@@ -107,7 +106,7 @@ namespace TalriTor.Cadastre
                 fail.SetFailuresPreprocessor(new InaccurateLine());
                 geometryTransaction.SetFailureHandlingOptions(fail);
 
-                foreach (OLD.Group group in svgMap.Groups)
+                foreach (Objects.Group group in svgMap.Groups)
                 {
                     //Add Images
                     if (group.Images != null && group.Images.Count > 0)
@@ -129,21 +128,21 @@ namespace TalriTor.Cadastre
                         textNoteType = doc.GetElement(styles[group.TextStyle]);
 
                     //get Id of line style if it was created
-                    ElementId gid = null;
+                    ElementId lineStyleId = null;
                     if (group.LineStyle != null && lineStyles.ContainsKey(group.LineStyle))
-                        gid = lineStyles[group.LineStyle];
+                        lineStyleId = lineStyles[group.LineStyle];
 
                     //creating lines
-                    foreach (OLD.Path p in group.Paths)
+                    foreach (Objects.Path p in group.Paths)
                     {
                         // Each sub-path is drawn separately, so a path with sub-paths gives several
                         // disjoint polylines.
-                        List<OLD.Path> subPaths = p.GetSubPaths().ToList();
+                        List<Objects.Path> subPaths = p.GetSubPaths().ToList();
                         if (subPaths.Count > 0)
                         {
-                            foreach (OLD.Path sp in subPaths)
+                            foreach (Objects.Path sp in subPaths)
                             {
-                                CreatePolyline(sp, svgOrigin, transform, gid, labelV, createdElements, elevation);
+                                CreatePolyline(sp, svgOrigin, transform, lineStyleId, labelV, createdElements, elevation);
                             }
                         }
 
@@ -152,7 +151,7 @@ namespace TalriTor.Cadastre
 
 
                     //creating labels
-                    foreach (OLD.Label labelNote in group.Labels)
+                    foreach (Objects.Label labelNote in group.Labels)
                     {
                         // Labels are scaled by 1000 like path points, then rotated into project
                         // orientation.
@@ -198,7 +197,7 @@ namespace TalriTor.Cadastre
 
         //create polyline from input points
         private void CreatePolyline(
-            OLD.Path path, OLD.Point svgOrigin, Transform tranformation,
+            Objects.Path path, Objects.Point svgOrigin, Transform transformation,
             Autodesk.Revit.DB.ElementId lineStyle, View view, ICollection<ElementId> elements, double elevation = 0)
         {
             // Start and end points stay Zero if the path has no points; with Closed set, the
@@ -208,8 +207,8 @@ namespace TalriTor.Cadastre
 
             //создать линию
             bool first = true;
-            IEnumerable<OLD.Point> points = path.GetPoints();
-            foreach (OLD.Point p in points)
+            IEnumerable<Objects.Point> points = path.GetPoints();
+            foreach (Objects.Point p in points)
             {
                 XYZ p1 = ConvertToXyz(p, svgOrigin, elevation);
                 if (first)
@@ -221,7 +220,7 @@ namespace TalriTor.Cadastre
                 {
                     // Each segment runs from the current point back to the previous one; direction
                     // does not matter for display.
-                    var modelCurve = ModelDetailLine(doc, tranformation.OfPoint(p1), tranformation.OfPoint(lastPoint), lineStyle, view);
+                    var modelCurve = ModelDetailLine(doc, transformation.OfPoint(p1), transformation.OfPoint(lastPoint), lineStyle, view);
                     if (modelCurve != null) elements.Add(modelCurve.Id);
                 }
                 lastPoint = p1;
@@ -231,7 +230,7 @@ namespace TalriTor.Cadastre
             if (path.Closed)
             {
                 // A closed path gets one more segment from the last point to the first.
-                var modelCurve = ModelDetailLine(doc, tranformation.OfPoint(lastPoint), tranformation.OfPoint(firstPoint), lineStyle, view);
+                var modelCurve = ModelDetailLine(doc, transformation.OfPoint(lastPoint), transformation.OfPoint(firstPoint), lineStyle, view);
                 if (modelCurve != null) elements.Add(modelCurve.Id);
             }
         }
@@ -271,12 +270,12 @@ namespace TalriTor.Cadastre
                 // prevents.
                 newSubcategory = doc.Settings.Categories.NewSubcategory(linesCategory, name);
 
-                var color1 = color.Split(new[] { ',' });
+                var rgbParts = color.Split(new[] { ',' });
 
                 // Color is applied only when it parses into three parts; otherwise the new style
                 // keeps the default color.
-                if (color1.Length == 3)
-                    newSubcategory.LineColor = new Autodesk.Revit.DB.Color(Convert.ToByte(color1[0]), Convert.ToByte(color1[1]), Convert.ToByte(color1[2]));
+                if (rgbParts.Length == 3)
+                    newSubcategory.LineColor = new Autodesk.Revit.DB.Color(Convert.ToByte(rgbParts[0]), Convert.ToByte(rgbParts[1]), Convert.ToByte(rgbParts[2]));
                 // A group without a pen keeps the default line weight.
                 if (pen > 0)
                     newSubcategory.SetLineWeight(pen, GraphicsStyleType.Projection);
@@ -335,7 +334,7 @@ namespace TalriTor.Cadastre
         }
 
         //получить XYZ из экземпляра Point
-        private XYZ ConvertToXyz(OLD.Point point, OLD.Point origin, double elevation = 0, int multiply = 1000)
+        private XYZ ConvertToXyz(Objects.Point point, Objects.Point origin, double elevation = 0, int multiply = 1000)
         {
             // Coordinates are taken relative to the map origin, so the origin lands at the
             // project's internal zero. multiply 1000 scales source units before conversion; e.g.
@@ -345,7 +344,7 @@ namespace TalriTor.Cadastre
         }
 
         //получить XYZ из координат X и Y
-        private XYZ ConvertToXyz(double x, double y, OLD.Point origin, double elevation = 0, int multiply = 1000)
+        private XYZ ConvertToXyz(double x, double y, Objects.Point origin, double elevation = 0, int multiply = 1000)
         {
             return new XYZ(Utils.CovertToInches((x - origin.X) * multiply),
                 Utils.CovertToInches((y - origin.Y) * multiply), elevation);
@@ -449,19 +448,18 @@ namespace TalriTor.Cadastre
                 progressForm.Dispose();
         }
 
-        private void PlaceOrthoImage(SvgImage image, OLD.Group group, OLD.Point origin, Document doc, View view, double elevation = 0)
+        private void PlaceOrthoImage(SvgImage image, Objects.Group group, Objects.Point origin, Document doc, View view, double elevation = 0)
         {
             var imageFilePath = image.ImageFilePath;
-            var imageFile = image.ImageFile;
 
-            OLD.Point translation = group.GetTranslation();
+            Objects.Point translation = group.GetTranslation();
             // No translate gives (0,0), so the image is placed relative to the map origin.
             if (translation == null)
-                translation = new OLD.Point();
+                translation = new Objects.Point();
             double rotation = group.GetRotation(); //Rotation is in radians
             double scaleX = 1;
             double scaleY = 1;
-            OLD.Point scale = group.GetScale();
+            Objects.Point scale = group.GetScale();
             // Without a scale() both factors stay 1, so the image keeps its own width and height.
             if (scale != null)
             {
@@ -484,8 +482,8 @@ namespace TalriTor.Cadastre
             ImageImportOptions importOptions = new ImageImportOptions();
             importOptions.RefPoint = position;
             Element imageInstance = null;
-            var flag = doc.Import(imageFilePath, importOptions, view, out imageInstance);
-            if (flag)
+            var imported = doc.Import(imageFilePath, importOptions, view, out imageInstance);
+            if (imported)
             {
                 // Abs drops a negative scale, so mirrored images are placed unmirrored.
                 imageInstance.get_Parameter(BuiltInParameter.IMPORT_EXPORT_SCALE_X).Set(Math.Abs(Utils.CovertMetersToInches(image.Width * scaleX)));

@@ -11,8 +11,7 @@ namespace TalriTor.Catalogues.Commands.Cadastre
   {
     public FailureProcessingResult PreprocessFailures(FailuresAccessor failuresAccessor)
     {
-      IList<FailureMessageAccessor> fmas = new List<FailureMessageAccessor>();
-      fmas = failuresAccessor.GetFailureMessages();
+      IList<FailureMessageAccessor> fmas = failuresAccessor.GetFailureMessages();
       foreach (FailureMessageAccessor fma in fmas)
       {
         FailureDefinitionId failureDefId = fma.GetFailureDefinitionId();

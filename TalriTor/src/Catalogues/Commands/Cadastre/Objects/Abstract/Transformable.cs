@@ -67,14 +67,14 @@ namespace TalriTor.Catalogues.Commands.Cadastre.Objects.Abstract
             {
                 // A single-value scale(2) does not match, so the result is null and the image
                 // keeps a scale of 1.
-                var regexTranslate = System.Text.RegularExpressions.Regex.Match(Transform, @"scale\(\s*([-+]?[0-9]*\.?[0-9]+)\s+([-+]?[0-9]*\.?[0-9]+)\s*\)");
-                if (regexTranslate.Success)
+                var regexScale = System.Text.RegularExpressions.Regex.Match(Transform, @"scale\(\s*([-+]?[0-9]*\.?[0-9]+)\s+([-+]?[0-9]*\.?[0-9]+)\s*\)");
+                if (regexScale.Success)
                 {
                     try
                     {
                         scale = new Point();
-                        scale.X = double.Parse(regexTranslate.Groups[1].Value, System.Globalization.CultureInfo.InvariantCulture);
-                        scale.Y = double.Parse(regexTranslate.Groups[2].Value, System.Globalization.CultureInfo.InvariantCulture);
+                        scale.X = double.Parse(regexScale.Groups[1].Value, System.Globalization.CultureInfo.InvariantCulture);
+                        scale.Y = double.Parse(regexScale.Groups[2].Value, System.Globalization.CultureInfo.InvariantCulture);
                     }
                     catch
                     {
