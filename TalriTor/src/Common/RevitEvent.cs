@@ -28,10 +28,10 @@ namespace TalriTor.Common
             }
         }
 
-        bool fw;
+        bool isShutdown;
         public bool IsShutdown {
-            get { return fw; }
-            private set { fw = value; }
+            get { return isShutdown; }
+            private set { isShutdown = value; }
         }
 
         readonly Queue<RevitTask> revitTasks = new Queue<RevitTask>();
@@ -84,8 +84,7 @@ namespace TalriTor.Common
 
         public static void Raise(Action<UIApplication> handler)
         {
-            RevitTask t = new VoidTask(handler);
-            PerformRevitTask(t);
+            PerformRevitTask(new VoidTask(handler));
         }
 
         public static void RaiseSync(Action<UIApplication> handler)
