@@ -42,8 +42,8 @@ namespace TalriTor.LayersTag
                 return Result.Cancelled;
             }
 
-            TagHandler th = new TagHandler();
-            IndependentTag newTag = th.CreateIndependentTag(doc, pickRef, pickRef.GlobalPoint);
+            TagHandler tagHandler = new TagHandler();
+            IndependentTag newTag = tagHandler.CreateIndependentTag(doc, pickRef, pickRef.GlobalPoint);
 
             try
             {
@@ -101,7 +101,7 @@ namespace TalriTor.LayersTag
         {
             try
             {
-                string txtPamFile = TalriTor.Common.Settings.Instance.SharedParamTxt;
+                string txtFile = TalriTor.Common.Settings.Instance.SharedParamTxt;
                 Autodesk.Revit.ApplicationServices.Application app = doc.Application;
                 // Loading a different parameter file replaces the user's shared parameter file
                 // setting, so the current path is kept for restoring.
@@ -111,7 +111,7 @@ namespace TalriTor.LayersTag
                     trans.Start("SolveRia - Adding wall layer parameters");
                     // The user's setting is put back in the finally block below, also when an
                     // exception rolls the uncommitted transaction back.
-                    app.SharedParametersFilename = txtPamFile;
+                    app.SharedParametersFilename = txtFile;
                     try
                     {
                         DefinitionFile defFile = app.OpenSharedParameterFile();

@@ -80,16 +80,16 @@ namespace TalriTor.LayersTag
                 }
                 IList<CompoundStructureLayer> layers = structure.GetLayers();
                 // layers with prims --> modify for family tag can contain max 10
-                int maxLenthLayerType = 0;
+                int longestText = 0;
                 // The longest material name sets the width of the name column, so the thickness
                 // column lines up across all layer parameters.
                 foreach (CompoundStructureLayer layer in layers)
                 {
-                    Element eTemp = document.GetElement(layer.MaterialId);
-                    int types = eTemp == null ? this.byCategory.Length : eTemp.Name.Length;
-                    if (maxLenthLayerType < types)
+                    Element material = document.GetElement(layer.MaterialId);
+                    int length = material == null ? this.byCategory.Length : material.Name.Length;
+                    if (longestText < length)
                     {
-                        maxLenthLayerType = types;
+                        longestText = length;
                     }
                 }
                 // Parameters are filled in reverse: with 3 layers, layers[0] goes to layer_2 and
@@ -98,36 +98,36 @@ namespace TalriTor.LayersTag
                 for (int i = 0; i < layers.Count; i++)
                 {
                     // A type without a given layer_N parameter is skipped without error.
-                    Parameter e2 = type.LookupParameter(PARAM_NAME_PREFIX + (t - 1).ToString());
-                    if (e2 != null)
+                    Parameter newLayer = type.LookupParameter(PARAM_NAME_PREFIX + (t - 1).ToString());
+                    if (newLayer != null)
                     {
-                        var styleLayer = document.GetElement(layers[i].MaterialId);
-                        if (styleLayer == null)
+                        var material = document.GetElement(layers[i].MaterialId);
+                        if (material == null)
                         {
                             // The value is the name padded right to the longest name, then the
                             // thickness padded left to 10 characters. With names "Brick" and
                             // "Insulation" and a 150 mm layer, "Brick" gives "Brick     " + "
                             // 150 mm".
-                            bool n = e2.Set(this.byCategory.PadRight(maxLenthLayerType) + (Utils.ConvertToMillimeters(layers[i].Width).ToString() + UNITS_SUFIX).PadLeft(MAX_TAG_LAYERS));
+                            newLayer.Set(this.byCategory.PadRight(longestText) + (Utils.ConvertToMillimeters(layers[i].Width).ToString() + UNITS_SUFIX).PadLeft(MAX_TAG_LAYERS));
                         }
                         else
                         {
-                            bool n = e2.Set(styleLayer.Name.PadRight(maxLenthLayerType) + (Utils.ConvertToMillimeters(layers[i].Width).ToString() + UNITS_SUFIX).PadLeft(MAX_TAG_LAYERS));
+                            newLayer.Set(material.Name.PadRight(longestText) + (Utils.ConvertToMillimeters(layers[i].Width).ToString() + UNITS_SUFIX).PadLeft(MAX_TAG_LAYERS));
                         }
                     }
                     t--;
                 }
                 FamilySymbol familySymbol = null;
-                var tagFamilyyCollector = new FilteredElementCollector(document).OfCategory(BuiltInCategory.OST_MultiCategoryTags);
+                var collectorSymbol = new FilteredElementCollector(document).OfCategory(BuiltInCategory.OST_MultiCategoryTags);
 
                 // Two-digit prefix of the tag type name: 3 layers give "03", 12 give "12".
-                String prefLayerOnLeader = layers.Count < MAX_TAG_LAYERS ? "0" + layers.Count.ToString() : layers.Count.ToString();
+                String numberTag = layers.Count < MAX_TAG_LAYERS ? "0" + layers.Count.ToString() : layers.Count.ToString();
 
-                foreach (Element element2 in tagFamilyyCollector)
+                foreach (Element element2 in collectorSymbol)
                 {
                     // The first type whose name starts with the prefix wins, so type names must
                     // not share a prefix.
-                    if (element2.Name.StartsWith(prefLayerOnLeader))
+                    if (element2.Name.StartsWith(numberTag))
                     {
                         familySymbol = element2 as FamilySymbol;
                         if (familySymbol != null)
@@ -178,21 +178,21 @@ namespace TalriTor.LayersTag
         {
             // Rewrites the layer parameters first. Null means no compound structure, and 0 means
             // an unsupported element or no layers; both leave the tags untouched.
-            int? prim = this.SetStructureLayers(document, element);
-            if (!prim.HasValue || prim == 0)
+            int? structureLayersCount = this.SetStructureLayers(document, element);
+            if (!structureLayersCount.HasValue || structureLayersCount == 0)
                 return;
 
-            String tagsLayerCount = prim < MAX_TAG_LAYERS && prim != 0 ? "0" + prim.ToString() : prim.ToString();
+            String numberTag = structureLayersCount < MAX_TAG_LAYERS && structureLayersCount != 0 ? "0" + structureLayersCount.ToString() : structureLayersCount.ToString();
 
-            var tagFamilyyCollector = new FilteredElementCollector(document)
+            var collectorActualSymbol = new FilteredElementCollector(document)
                 .OfCategory(BuiltInCategory.OST_MultiCategoryTags)
                 .OfClass(typeof(FamilySymbol));
 
             FamilySymbol familySymbol = null;
-            foreach (Element element2 in tagFamilyyCollector)
+            foreach (Element element2 in collectorActualSymbol)
             {
                 // Matches the two-digit count anywhere in the type name, not only at the start.
-                if (element2.Name.Contains(tagsLayerCount))
+                if (element2.Name.Contains(numberTag))
                 {
                     familySymbol = element2 as FamilySymbol;
                     if (familySymbol != null)
@@ -217,10 +217,10 @@ namespace TalriTor.LayersTag
                         Parameter p2 = tag.get_Parameter(BuiltInParameter.ELEM_FAMILY_AND_TYPE_PARAM);
                         if (p2 != null && p2.AsElementId() != ElementId.InvalidElementId)
                         {
-                            FamilySymbol id = document.GetElement(p2.AsElementId()) as FamilySymbol;
+                            FamilySymbol actualFamilySymbol = document.GetElement(p2.AsElementId()) as FamilySymbol;
                             // Only tags of the configured layer tag family are retyped; other
                             // multi-category tags on the element keep their type.
-                            if (id != null && id.Family.Name == Settings.Instance.RealLayerTagFamilyName)
+                            if (actualFamilySymbol != null && actualFamilySymbol.Family.Name == Settings.Instance.RealLayerTagFamilyName)
                             {
                                 tag.ChangeTypeId(familySymbol.Id);
                             }
@@ -267,31 +267,31 @@ namespace TalriTor.LayersTag
                 IList<CompoundStructureLayer> layers = structure.GetLayers();
                 result = layers.Count;
                 // layers with prims --> modify for family tag can contain max 10
-                int maxLenthLayerType = 0;
+                int longestText = 0;
                 foreach (CompoundStructureLayer layer in layers)
                 {
-                    Element eTemp = document.GetElement(layer.MaterialId);
-                    int types = eTemp == null ? this.byCategory.Length : eTemp.Name.Length;
-                    if (maxLenthLayerType < types)
+                    Element material = document.GetElement(layer.MaterialId);
+                    int length = material == null ? this.byCategory.Length : material.Name.Length;
+                    if (longestText < length)
                     {
-                        maxLenthLayerType = types;
+                        longestText = length;
                     }
                 }
 
                 int t = layers.Count;
                 for (int i = 0; i < layers.Count; i++)
                 {
-                    Parameter e2 = type.LookupParameter(PARAM_NAME_PREFIX + (t - 1).ToString());
-                    if (e2 != null)
+                    Parameter newLayer = type.LookupParameter(PARAM_NAME_PREFIX + (t - 1).ToString());
+                    if (newLayer != null)
                     {
-                        var styleLayer = document.GetElement(layers[i].MaterialId);
-                        if (styleLayer == null)
+                        var material = document.GetElement(layers[i].MaterialId);
+                        if (material == null)
                         {
-                            bool n = e2.Set(this.byCategory.PadRight(maxLenthLayerType) + (Utils.ConvertToMillimeters(layers[i].Width).ToString() + UNITS_SUFIX).PadLeft(MAX_TAG_LAYERS));
+                            newLayer.Set(this.byCategory.PadRight(longestText) + (Utils.ConvertToMillimeters(layers[i].Width).ToString() + UNITS_SUFIX).PadLeft(MAX_TAG_LAYERS));
                         }
                         else
                         {
-                            bool n = e2.Set(styleLayer.Name.PadRight(maxLenthLayerType) + (Utils.ConvertToMillimeters(layers[i].Width).ToString() + UNITS_SUFIX).PadLeft(MAX_TAG_LAYERS));
+                            newLayer.Set(material.Name.PadRight(longestText) + (Utils.ConvertToMillimeters(layers[i].Width).ToString() + UNITS_SUFIX).PadLeft(MAX_TAG_LAYERS));
                         }
                     }
                     t--;
