@@ -60,11 +60,11 @@ namespace TalriTor.DoorOrientation
 				// add-in loaded.
 				UpdaterRegistry.RegisterUpdater(doorUpdater, true);
 
-				var doorCatergory =
+				var doorFilter =
 					new ElementCategoryFilter(BuiltInCategory.OST_Doors);
 				// Fires for new doors and for geometry changes, such as moved or flipped doors.
-				UpdaterRegistry.AddTrigger(doorUpdater.GetUpdaterId(), doorCatergory, Element.GetChangeTypeElementAddition());
-				UpdaterRegistry.AddTrigger(doorUpdater.GetUpdaterId(), doorCatergory, Element.GetChangeTypeGeometry());
+				UpdaterRegistry.AddTrigger(doorUpdater.GetUpdaterId(), doorFilter, Element.GetChangeTypeElementAddition());
+				UpdaterRegistry.AddTrigger(doorUpdater.GetUpdaterId(), doorFilter, Element.GetChangeTypeGeometry());
 			}
 			else
 			{
