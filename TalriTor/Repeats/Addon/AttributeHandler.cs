@@ -132,9 +132,9 @@ namespace TalriTor.Addon
 
                 if (info.userData != null)
                 {
-                    UserDataStorage config = new UserDataStorage(this.App.ActiveUIDocument.Document);
+                    UserDataStorage storage = new UserDataStorage(this.App.ActiveUIDocument.Document);
 
-                    info.userData.Set(config.ReadData(material));
+                    info.userData.Set(storage.ReadData(material));
                 }
             }
         }
@@ -187,8 +187,8 @@ namespace TalriTor.Addon
 
                 if (info.userData != null)
                 {
-                    UserDataStorage config = new UserDataStorage(this.App.ActiveUIDocument.Document);
-                    info.userData.Set(config.ReadData(family));
+                    UserDataStorage storage = new UserDataStorage(this.App.ActiveUIDocument.Document);
+                    info.userData.Set(storage.ReadData(family));
                 }
             }
         }
@@ -257,8 +257,8 @@ namespace TalriTor.Addon
 
                 if (info.userData != null)
                 {
-                    UserDataStorage config = new UserDataStorage(this.App.ActiveUIDocument.Document);
-                    info.userData.Set(config.ReadData(sandwich));
+                    UserDataStorage storage = new UserDataStorage(this.App.ActiveUIDocument.Document);
+                    info.userData.Set(storage.ReadData(sandwich));
                 }
             }
         }
@@ -310,19 +310,19 @@ namespace TalriTor.Addon
                 {
                     Document doc = this.App.ActiveUIDocument.Document;
 
-                    UserDataStorage config = new UserDataStorage(doc);
+                    UserDataStorage storage = new UserDataStorage(doc);
                     // The user data is written before the property sets are imported. If the
                     // import throws, the stored data is already written.
-                    config.WriteData(material, info.userData.ToString());
+                    storage.WriteData(material, info.userData.ToString());
 
-                    SolveriaPropertySets bimtPsets = info.userData.GetPropertySets();
+                    SolveriaPropertySets psets = info.userData.GetPropertySets();
                     // An empty or absent property-set collection skips the importer entirely.
-                    if (bimtPsets != null && bimtPsets.Count() > 0)
+                    if (psets != null && psets.Count() > 0)
                     {
                         using (ElementImporter ei = new ElementImporter(this.App))
                         {
                             // Materials pass true here while layered types pass false.
-                            ei.ImportPsetProperties(doc, material, bimtPsets, true);
+                            ei.ImportPsetProperties(doc, material, psets, true);
                         }
                     }
                 }
@@ -344,9 +344,9 @@ namespace TalriTor.Addon
                 {
                     Document doc = this.App.ActiveUIDocument.Document;
 
-                    UserDataStorage config = new UserDataStorage(doc);
+                    UserDataStorage storage = new UserDataStorage(doc);
                     // Families only store user data. No property sets are imported for them.
-                    config.WriteData(family, info.userData.ToString());
+                    storage.WriteData(family, info.userData.ToString());
                 }
             }
         }
@@ -366,15 +366,15 @@ namespace TalriTor.Addon
                 {
                     Document doc = this.App.ActiveUIDocument.Document;
 
-                    UserDataStorage config = new UserDataStorage(doc);
-                    config.WriteData(sandwich, info.userData.ToString());
+                    UserDataStorage storage = new UserDataStorage(doc);
+                    storage.WriteData(sandwich, info.userData.ToString());
 
-                    SolveriaPropertySets bimtPsets = info.userData.GetPropertySets();
-                    if (bimtPsets != null && bimtPsets.Count() > 0)
+                    SolveriaPropertySets psets = info.userData.GetPropertySets();
+                    if (psets != null && psets.Count() > 0)
                     {
                         using (ElementImporter ei = new ElementImporter(this.App))
                         {
-                            ei.ImportPsetProperties(doc, sandwich, bimtPsets, false);
+                            ei.ImportPsetProperties(doc, sandwich, psets, false);
                         }
                     }
                 }

@@ -26,11 +26,11 @@ namespace TalriTor.Addon
     {
         private AttributeHandler attributeHandler;
 
-        private UIApplication bs;
+        private UIApplication app;
         public UIApplication App
         {
-            get { return this.bs; }
-            set { this.bs = value; }
+            get { return this.app; }
+            set { this.app = value; }
         }
 
         public ElementHandler(AttributeHandler attributeHandler)

@@ -92,8 +92,8 @@ namespace TalriTor.Addon
             // rather than aborting the read.
             try
             {
-                jAdditionalInfo[ "PLACE_LATITUDE" ] = (double)( doc.SiteLocation.Latitude * 180 / Math.PI );
-                jAdditionalInfo[ "PLACE_LONGITUDE" ] = (double)( doc.SiteLocation.Longitude * 180 / Math.PI );
+                jAdditionalInfo[ "PLACE_LATITUDE" ] = doc.SiteLocation.Latitude * 180 / Math.PI;
+                jAdditionalInfo[ "PLACE_LONGITUDE" ] = doc.SiteLocation.Longitude * 180 / Math.PI;
             }
             catch (Exception) { }
 
@@ -144,13 +144,13 @@ namespace TalriTor.Addon
                 try
                 {
                     if ( jsonProperties.ContainsKey( "PLACE_LATITUDE" ) )
-                        doc.SiteLocation.Latitude = (double)((double)jsonProperties[ "PLACE_LATITUDE" ] / 180.0 * Math.PI);
+                        doc.SiteLocation.Latitude = (double)jsonProperties[ "PLACE_LATITUDE" ] / 180.0 * Math.PI;
                 }
                 catch (Exception) { }
                 try
                 {
                     if ( jsonProperties.ContainsKey( "PLACE_LONGITUDE" ) )
-                        doc.SiteLocation.Longitude = (double)((double)jsonProperties[ "PLACE_LONGITUDE" ] / 180.0 * Math.PI);
+                        doc.SiteLocation.Longitude = (double)jsonProperties[ "PLACE_LONGITUDE" ] / 180.0 * Math.PI;
                 }
                 catch (Exception) { }
 
