@@ -136,15 +136,15 @@ namespace TalriTor.Common
         /// </summary>
         internal void ImportCadastre(UIApplication app, string svg, string txt, IEnumerable<string> additionalFiles, StringCompletedCallback callback)
         {
-            MapGenerator layerMapper = null;
+            MapGenerator mapGen = null;
             TerrainGenerator terrainGen = null;
 
             try
             {
                 if (svg != null)
                 {
-                    layerMapper = new MapGenerator(app.ActiveUIDocument.Document);
-                    layerMapper.CreateMap(svg, app);
+                    mapGen = new MapGenerator(app.ActiveUIDocument.Document);
+                    mapGen.CreateMap(svg, app);
                 }
                 if (txt != null)
                 {
@@ -162,8 +162,8 @@ namespace TalriTor.Common
                 callback.Completed(ex.HResult);
                 // The progress form is closed before the dialog is shown, so that it does not stay
                 // open behind the error.
-                if (layerMapper != null)
-                    layerMapper.DestroyProgressForm();
+                if (mapGen != null)
+                    mapGen.DestroyProgressForm();
                 new TaskDialog(LocalizedStrings.Error)
                 {
                     MainInstruction = ex.Message,
@@ -174,8 +174,8 @@ namespace TalriTor.Common
             {
                 // Both generators are disposed on success and on failure. One that was never
                 // created because its file was null stays null and is skipped.
-                if (layerMapper != null)
-                    layerMapper.Dispose();
+                if (mapGen != null)
+                    mapGen.Dispose();
                 if (terrainGen != null)
                     terrainGen.Dispose();
             }

@@ -288,8 +288,7 @@ namespace TalriTor.Common
                         using (Transaction t = new Transaction(targetDoc))
                         {
                             t.Start("SolveRia - material parameters");
-                            var colorMat = existingMat as Material;
-                            SetMaterialPaletteProperties(material, colorMat);
+                            SetMaterialPaletteProperties(material, existingMat);
                             t.Commit();
                         }
                         ShowInfoDialog(LocalizedStrings.MsgUpdatedMaterial, material.Name);
@@ -611,7 +610,6 @@ namespace TalriTor.Common
 
                 usageString = usageString.TrimEnd(',');
 
-                string url2 = apiUrl + $"/Products/GetProduct/{id}";
                 var json2 = GetResponse(apiUrl + $"/Products/GetProduct/{id}", token);
                 dynamic ob2 = JsonConvert.DeserializeObject(json2);
                 var categories = ob2.Categories;
@@ -1202,15 +1200,15 @@ namespace TalriTor.Common
         {
             var newPath = Settings.Instance.FilesDir + detail.GetName() + ".rfa";
 
-            Document doc = uiApp.ActiveUIDocument.Document; ;
-            Document test_doc = null;
+            Document doc = uiApp.ActiveUIDocument.Document;
+            Document detailDoc = null;
             ProgressForm progress = App.mainApp.GetProgress($"{LocalizedStrings.TitleImportDetail}... {detail.Name}", 2);
             try
             {
                 string template_file = Settings.Instance.DetailTemplate;
                 if (!System.IO.File.Exists(template_file))
                     throw new Exception(LocalizedStrings.ErrFamilyTemplateNotFound);
-                test_doc = uiApp.Application.NewFamilyDocument(template_file);
+                detailDoc = uiApp.Application.NewFamilyDocument(template_file);
 
                 progress.Increment(1);
 
@@ -1221,11 +1219,11 @@ namespace TalriTor.Common
                 dwg_import_options.Unit = ImportUnit.Default;
                 dwg_import_options.ColorMode = ImportColorMode.BlackAndWhite;
 
-                View viewToImport = new FilteredElementCollector(test_doc).OfClass(typeof(View))
+                View viewToImport = new FilteredElementCollector(detailDoc).OfClass(typeof(View))
                     .Cast<View>()
                     .Where(x => x.ViewType == ViewType.FloorPlan).FirstOrDefault();
                 
-                using (Transaction t = new Transaction(test_doc))
+                using (Transaction t = new Transaction(detailDoc))
                 {
                     t.Start("SolveRia - Import detail");
 
@@ -1236,37 +1234,37 @@ namespace TalriTor.Common
                     t.SetFailureHandlingOptions(failureHandling);
 
                     ElementId new_dwg;
-                    test_doc.Import(detail.GetFile(), dwg_import_options, viewToImport, out new_dwg);
+                    detailDoc.Import(detail.GetFile(), dwg_import_options, viewToImport, out new_dwg);
                     t.Commit();
                 }
 
-                using (Transaction t = new Transaction(test_doc))
+                using (Transaction t = new Transaction(detailDoc))
                 {
                     t.Start("SolveRia - Import detail cleaning");
 
                     //remove materials and rogue lines patterns
-                    var mats = new FilteredElementCollector(test_doc)
+                    var mats = new FilteredElementCollector(detailDoc)
                         .OfClass(typeof(Material))
                         .ToElementIds();
                     foreach (var id in mats)
                     {
-                        test_doc.Delete(id);
+                        detailDoc.Delete(id);
                     }
                     progress.Increment(1);
-                    var dwg = new FilteredElementCollector(test_doc).OfCategory(BuiltInCategory.OST_DWGLinks).Cast<CADLinkType>().FirstOrDefault();
+                    var dwg = new FilteredElementCollector(detailDoc).OfCategory(BuiltInCategory.OST_DWGLinks).Cast<CADLinkType>().FirstOrDefault();
                     // Deleting the subcategories of the imported drawing removes its layers from
                     // the family. This assumes the import produced a CAD link type.
                     foreach (Category cat in dwg.Category.SubCategories)
                     {
-                        test_doc.Delete(cat.Id);
+                        detailDoc.Delete(cat.Id);
                     }
 
-                    mats = new FilteredElementCollector(test_doc)
+                    mats = new FilteredElementCollector(detailDoc)
                             .OfClass(typeof(LinePatternElement))
                             .ToElementIds();
                     foreach (var id in mats)
                     {
-                        test_doc.Delete(id);
+                        detailDoc.Delete(id);
                     }
 
                     t.Commit();
@@ -1275,7 +1273,7 @@ namespace TalriTor.Common
                 // The family document is saved to newPath only so that it can be loaded into the
                 // project. The finally block deletes the saved file again once the family has been
                 // loaded.
-                test_doc.SaveAs(newPath);
+                detailDoc.SaveAs(newPath);
 
                 FamilySymbol detailSymbol = null;
                 using (Transaction loadFamilyTransaction = new Transaction(doc))
@@ -1354,8 +1352,8 @@ namespace TalriTor.Common
             {
 				if (progress != null)
 					progress.CloseForm();
-				if (test_doc != null)
-					test_doc.Close(false);
+				if (detailDoc != null)
+					detailDoc.Close(false);
 
                 // Downloaded detail files are deleted whatever the outcome.
                 if (detail != null)

@@ -60,11 +60,11 @@ namespace TalriTor.Common
                 {
                     // Boundary rows bracket the core: given the descending order, this one goes
                     // above the last core layer and the other below the first.
-                    ListViewItem cf = new ListViewItem("Vnitřní hranice nosné části");
-                    cf.BackColor = System.Drawing.Color.Gray;
-                    cf.ForeColor = System.Drawing.Color.White;
-                    cf.SubItems.Add("-1");
-                    lvLayers.Items.Add(cf);
+                    ListViewItem innerBound = new ListViewItem("Vnitřní hranice nosné části");
+                    innerBound.BackColor = System.Drawing.Color.Gray;
+                    innerBound.ForeColor = System.Drawing.Color.White;
+                    innerBound.SubItems.Add("-1");
+                    lvLayers.Items.Add(innerBound);
                 }
 
                 // Layers without a material show the same by-category placeholder used in the tag
@@ -80,11 +80,11 @@ namespace TalriTor.Common
                 //zobrazit zvyraznenou vnejsi hranici nosne casti
                 if (i == firstLayerIndex)
                 {
-                    ListViewItem cf = new ListViewItem("Vnější hranice nosné části");
-                    cf.BackColor = System.Drawing.Color.Gray;
-                    cf.ForeColor = System.Drawing.Color.White;
-                    cf.SubItems.Add("-1");
-                    lvLayers.Items.Add(cf);
+                    ListViewItem outerBound = new ListViewItem("Vnější hranice nosné části");
+                    outerBound.BackColor = System.Drawing.Color.Gray;
+                    outerBound.ForeColor = System.Drawing.Color.White;
+                    outerBound.SubItems.Add("-1");
+                    lvLayers.Items.Add(outerBound);
                 }
             }
         }
@@ -93,9 +93,9 @@ namespace TalriTor.Common
         {
             if (lvLayers.SelectedItems.Count > 0)
             {
-                ListViewItem cl = lvLayers.SelectedItems[0];
+                ListViewItem item = lvLayers.SelectedItems[0];
                 // Reads the hidden index column; boundary rows give -1 and change nothing.
-                int layerIndex = Convert.ToInt32(cl.SubItems[1].Text);
+                int layerIndex = Convert.ToInt32(item.SubItems[1].Text);
                 if (layerIndex != -1)
                 {
                     CompoundStructure cs = type.GetCompoundStructure();
