@@ -473,7 +473,7 @@ namespace TalriTor
     /// </summary>
     private void SetTexturesPath(string texturePath, string revitVersion)
     {
-      string stringOld = "AdditionalRenderAppearancePaths=";
+      string pattern = "AdditionalRenderAppearancePaths=";
 
       string revitIniPath = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + "\\Autodesk\\Revit\\" + revitVersion + "\\Revit.ini";
 
@@ -485,11 +485,11 @@ namespace TalriTor
       // repeated startups from adding it again.
       if (fileText.Contains(texturePath)) { return; }
 
-      if (fileText.Contains(stringOld))
+      if (fileText.Contains(pattern))
       {
         // Group 1 holds the existing value after the key, up to the end of the line; the new path
         // goes first with '|' between, e.g. "D:\\Old" becomes "C:\\Tex|D:\\Old".
-        Match oldMatch = System.Text.RegularExpressions.Regex.Match(fileText, "\\[Directories\\]*[^\\[\\]]+" + stringOld + "(.[^=\\n]+)");
+        Match oldMatch = System.Text.RegularExpressions.Regex.Match(fileText, "\\[Directories\\]*[^\\[\\]]+" + pattern + "(.[^=\\n]+)");
         if (oldMatch.Success)
         {
           // Only the matched value gets the new path, not the same text elsewhere in the file.
@@ -500,7 +500,7 @@ namespace TalriTor
         {
           // The key is present but has no value that can be matched, so the path is appended
           // straight after the '='.
-          fileText = fileText.Replace(stringOld, stringOld + texturePath);
+          fileText = fileText.Replace(pattern, pattern + texturePath);
         }
       }
       else
@@ -508,10 +508,10 @@ namespace TalriTor
         // Finds the directories section up to a line end and adds a new key line after it; without
         // such a section, a new one is added at the end.
         Match oldMatch = System.Text.RegularExpressions.Regex.Match(fileText, "\\[Directories\\]*[^\\[\\]]+\\n");
-        string oldString = oldMatch.Groups[0].Value;
+        string oldDirSection = oldMatch.Groups[0].Value;
         
-        if (oldMatch.Success) { fileText = fileText.Replace(oldString, oldString + stringOld + texturePath + "\n"); }
-        else { fileText += "\n[Directories]\n" + stringOld + texturePath + "\n"; }
+        if (oldMatch.Success) { fileText = fileText.Replace(oldDirSection, oldDirSection + pattern + texturePath + "\n"); }
+        else { fileText += "\n[Directories]\n" + pattern + texturePath + "\n"; }
       }
 
       // Written back as UTF-16, the encoding in which the file is expected to be read by Revit.

@@ -138,7 +138,7 @@ namespace TalriTor.Generator
             {
                 // The progress window is closed on success and on failure alike.
                 if (progress != null) {
-                    ((System.Windows.Window)progress).Close();
+                    progress.Close();
                 }
             }
         }
