@@ -69,4 +69,105 @@ namespace MelroBex.Handlers.Element
             };
         }
     }
+
+    /// <summary>
+    /// Per-request container for one column. Each section object is created only when its flag is
+    /// set, so an unrequested section stays null.
+    /// </summary>
+    public class ColumnInfo : ElementHandler.IElementInfo
+    {
+        public ElementHandler.ElementInfo baseInfo;
+
+        public readonly ColumnAttributes attributes;
+        public readonly ColumnPlacement placement;
+        public readonly ColumnQuantities quanitites;
+        public readonly Shape3D geometry;
+        public readonly MelroBex.UserData.SolveriaUserData userData;
+        public readonly MelroBex.UserData.IfcProperties ifc;
+
+        /// <summary>
+        /// The id and element type are fixed here. The column handler fills in the rest of the
+        /// object through the ref call in DoHandleElement.
+        /// </summary>
+        internal ColumnInfo(string id, ElementHandler.ElementProperty properties)
+        {
+            baseInfo.Id = id;
+            baseInfo.ElementType = ElementType.Column;
+
+            // Sections left null must not be serialized. DoHandleElement reads only the sections
+            // whose flag it also tested.
+            if (properties.HasFlag(ElementHandler.ElementProperty.EAttributes))
+            {
+                attributes = new ColumnAttributes();
+            }
+
+            if (properties.HasFlag(ElementHandler.ElementProperty.EPlacement))
+            {
+                placement = new ColumnPlacement();
+            }
+
+            if (properties.HasFlag(ElementHandler.ElementProperty.EQuantities))
+            {
+                quanitites = new ColumnQuantities();
+            }
+
+            if (properties.HasFlag(ElementHandler.ElementProperty.EGeometry))
+            {
+                geometry = new Shape3D();
+            }
+
+            if (properties.HasFlag(ElementHandler.ElementProperty.EUserData))
+            {
+                userData = new MelroBex.UserData.SolveriaUserData();
+            }
+
+            if (properties.HasFlag(ElementHandler.ElementProperty.EIfc))
+            {
+                ifc = new MelroBex.UserData.IfcProperties();
+            }
+        }
+
+        /// <summary>
+        /// ElementInfo is a struct, so the caller gets a copy. Changes made to the returned value
+        /// do not reach baseInfo.
+        /// </summary>
+        ElementHandler.ElementInfo ElementHandler.IElementInfo.GetBaseInfo()
+        {
+            return baseInfo;
+        }
+
+        IJsonSerializable ElementHandler.IElementInfo.GetAttributes()
+        {
+            return attributes;
+        }
+
+        IJsonSerializable ElementHandler.IElementInfo.GetPlacement()
+        {
+            return placement;
+        }
+
+        Shape3D ElementHandler.IElementInfo.GetGeometry()
+        {
+            return geometry;
+        }
+
+        IJsonSerializable ElementHandler.IElementInfo.GetQuantities()
+        {
+            return quanitites;
+        }
+
+        MelroBex.UserData.SolveriaUserData ElementHandler.IElementInfo.GetUserData()
+        {
+            return userData;
+        }
+
+        /// <summary>
+        /// This member is public rather than an explicit interface implementation, so it can be
+        /// called directly on a ColumnInfo.
+        /// </summary>
+        public MelroBex.UserData.IfcProperties GetIfcProperties()
+        {
+            return ifc;
+        }
+    }
 }

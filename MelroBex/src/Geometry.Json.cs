@@ -5,7 +5,7 @@ using Newtonsoft.Json.Linq;
 namespace MelroBex
 {
 	/// <summary>
-	/// The other half of the geometry types of SolveriaUtils2.cs. Missing or null parts serialize as
+	/// The other half of the geometry types of Geometry.cs. Missing or null parts serialize as
 	/// empty and read back as empty, since no handler fills geometry.
 	/// </summary>
 	public partial struct Point2D
