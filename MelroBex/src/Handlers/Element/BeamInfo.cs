@@ -72,7 +72,7 @@ namespace MelroBex.Handlers.Element
         public ElementHandler.ElementInfo baseInfo;
         public readonly BeamAttributes attributes;
         public readonly BeamPlacement placement;
-        public readonly BeamQuantities quanitites;
+        public readonly BeamQuantities quantities;
         public readonly Shape3D geometry;
         public readonly SolveriaUserData userData;
         public readonly IfcProperties ifc;
@@ -93,7 +93,7 @@ namespace MelroBex.Handlers.Element
             }
             if (properties.HasFlag(ElementHandler.ElementProperty.EQuantities))
             {
-                this.quanitites = new BeamQuantities();
+                this.quantities = new BeamQuantities();
             }
             if (properties.HasFlag(ElementHandler.ElementProperty.EGeometry))
             {
@@ -133,7 +133,7 @@ namespace MelroBex.Handlers.Element
 
         IJsonSerializable ElementHandler.IElementInfo.GetQuantities()
         {
-            return quanitites;
+            return quantities;
         }
 
         SolveriaUserData ElementHandler.IElementInfo.GetUserData()

@@ -80,7 +80,7 @@ namespace MelroBex.Handlers.Element
 
         public readonly ColumnAttributes attributes;
         public readonly ColumnPlacement placement;
-        public readonly ColumnQuantities quanitites;
+        public readonly ColumnQuantities quantities;
         public readonly Shape3D geometry;
         public readonly MelroBex.UserData.SolveriaUserData userData;
         public readonly MelroBex.UserData.IfcProperties ifc;
@@ -108,7 +108,7 @@ namespace MelroBex.Handlers.Element
 
             if (properties.HasFlag(ElementHandler.ElementProperty.EQuantities))
             {
-                quanitites = new ColumnQuantities();
+                quantities = new ColumnQuantities();
             }
 
             if (properties.HasFlag(ElementHandler.ElementProperty.EGeometry))
@@ -153,7 +153,7 @@ namespace MelroBex.Handlers.Element
 
         IJsonSerializable ElementHandler.IElementInfo.GetQuantities()
         {
-            return quanitites;
+            return quantities;
         }
 
         MelroBex.UserData.SolveriaUserData ElementHandler.IElementInfo.GetUserData()

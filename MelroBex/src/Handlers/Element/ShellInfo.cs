@@ -12,7 +12,7 @@ namespace MelroBex.Handlers.Element
 
         public readonly ShellAttributes attributes;
         public readonly ShellPlacement placement;
-        public readonly ShellQuantities quanitites;
+        public readonly ShellQuantities quantities;
         public readonly Shape3D geometry;
         public readonly MelroBex.UserData.SolveriaUserData userData;
         public readonly MelroBex.UserData.IfcProperties ifc;
@@ -37,7 +37,7 @@ namespace MelroBex.Handlers.Element
 
             if (properties.HasFlag(ElementHandler.ElementProperty.EQuantities))
             {
-                quanitites = new ShellQuantities();
+                quantities = new ShellQuantities();
             }
 
             if (properties.HasFlag(ElementHandler.ElementProperty.EGeometry))
@@ -81,7 +81,7 @@ namespace MelroBex.Handlers.Element
 
         IJsonSerializable ElementHandler.IElementInfo.GetQuantities()
         {
-            return quanitites;
+            return quantities;
         }
 
         MelroBex.UserData.SolveriaUserData ElementHandler.IElementInfo.GetUserData()

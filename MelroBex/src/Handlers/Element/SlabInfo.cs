@@ -11,7 +11,7 @@ namespace MelroBex.Handlers.Element
         public ElementHandler.ElementInfo baseInfo;
         public readonly SlabAttributes attributes;
         public readonly SlabPlacement placement;
-        public readonly SlabQuantities quanitites;
+        public readonly SlabQuantities quantities;
         public readonly Shape3D geometry;
         public readonly MelroBex.UserData.SolveriaUserData userData;
         public readonly MelroBex.UserData.IfcProperties ifc;
@@ -36,7 +36,7 @@ namespace MelroBex.Handlers.Element
 
             if (properties.HasFlag(ElementHandler.ElementProperty.EQuantities))
             {
-                quanitites = new SlabQuantities();
+                quantities = new SlabQuantities();
             }
 
             if (properties.HasFlag(ElementHandler.ElementProperty.EGeometry))
@@ -80,7 +80,7 @@ namespace MelroBex.Handlers.Element
 
         IJsonSerializable ElementHandler.IElementInfo.GetQuantities()
         {
-            return quanitites;
+            return quantities;
         }
 
         MelroBex.UserData.SolveriaUserData ElementHandler.IElementInfo.GetUserData()

@@ -148,7 +148,7 @@ namespace MelroBex.Handlers.Element {
 		public ElementHandler.ElementInfo baseInfo;
 		public readonly WallAttributes attributes;
 		public readonly WallPlacement placement;
-		public readonly WallQuantities quanitites;
+		public readonly WallQuantities quantities;
 		public readonly Shape3D geometry;
 		public readonly SolveriaUserData userData;
 		public readonly IfcProperties ifc;
@@ -172,7 +172,7 @@ namespace MelroBex.Handlers.Element {
 			}
 
 			if (properties.HasFlag (ElementHandler.ElementProperty.EQuantities)) {
-				quanitites = new WallQuantities ();
+				quantities = new WallQuantities ();
 			}
 
 			if (properties.HasFlag (ElementHandler.ElementProperty.EGeometry)) {
@@ -210,7 +210,7 @@ namespace MelroBex.Handlers.Element {
 
 		IJsonSerializable ElementHandler.IElementInfo.GetQuantities ()
 		{
-			return quanitites;
+			return quantities;
 		}
 
 		SolveriaUserData ElementHandler.IElementInfo.GetUserData ()

@@ -23,7 +23,7 @@ namespace TalriTor.Addon.Element
 
         /// <summary>
         /// Throws when the id does not resolve to a Floor. Quantities are filled only when
-        /// info.quanitites is set, and a guid is written only when info.userData is set.
+        /// info.quantities is set, and a guid is written only when info.userData is set.
         /// </summary>
         public void GetSlabInfo(ref SlabInfo info)
         {
@@ -35,28 +35,28 @@ namespace TalriTor.Addon.Element
                 // Stores the level's element id value, not a position in a list of levels.
                 info.baseInfo.FloorIndex = floor.LevelId.IntegerValue;
 
-                if (info.quanitites != null)
+                if (info.quantities != null)
                 {
-                    info.quanitites.TopNetSurface = floor.BT_NetArea();
+                    info.quantities.TopNetSurface = floor.BT_NetArea();
                     // Top and bottom share the same net area; only one value is read for the
                     // floor.
-                    info.quanitites.BottomNetSurface = floor.BT_NetArea();
+                    info.quantities.BottomNetSurface = floor.BT_NetArea();
 
                     // Index 0 holds the gross area and index 1 the gross volume.
                     var grossValues = floor.BT_GrossAreaVolume();
 
-                    info.quanitites.TopGrossSurface = grossValues[0];
-                    info.quanitites.BottomGrossSurface = info.quanitites.TopGrossSurface;
+                    info.quantities.TopGrossSurface = grossValues[0];
+                    info.quantities.BottomGrossSurface = info.quantities.TopGrossSurface;
 
-                    info.quanitites.NetVolume = floor.BT_NetVolume();
-                    info.quanitites.GrossVolume = grossValues[1];
+                    info.quantities.NetVolume = floor.BT_NetVolume();
+                    info.quantities.GrossVolume = grossValues[1];
 
-                    info.quanitites.Perimeter = floor.BT_Perimeter();
+                    info.quantities.Perimeter = floor.BT_Perimeter();
 
                     // Edge surface is perimeter times thickness, e.g. a perimeter of 20 and a
                     // thickness of 0.25 give 5.
-                    info.quanitites.EdgeNetSurface = info.quanitites.Perimeter * floor.BT_Thickness();
-                    info.quanitites.EdgeGrossSurface = info.quanitites.EdgeNetSurface;
+                    info.quantities.EdgeNetSurface = info.quantities.Perimeter * floor.BT_Thickness();
+                    info.quantities.EdgeGrossSurface = info.quantities.EdgeNetSurface;
 
                     using (var compStruct = floor.FloorType.GetCompoundStructure())
                     {
@@ -73,7 +73,7 @@ namespace TalriTor.Addon.Element
                                 // area are totals for the whole element.
                                 if (buildMaterial != ElementId.InvalidElementId)
                                 {
-                                    info.quanitites.Layers.Add(new ElementHandler.LayerQuantity
+                                    info.quantities.Layers.Add(new ElementHandler.LayerQuantity
                                     {
                                         BuildingMaterial = buildMaterial.ToString(),
                                         NetVolume = floor.GetMaterialVolume(buildMaterial).CovertToM3(),

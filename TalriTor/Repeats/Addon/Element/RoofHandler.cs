@@ -23,7 +23,7 @@ namespace TalriTor.Addon.Element
 
         /// <summary>
         /// Throws when the id does not resolve to a roof. Quantities are filled only when
-        /// info.quanitites is set.
+        /// info.quantities is set.
         /// </summary>
         public void GetRoofInfo(ref RoofInfo info)
         {
@@ -37,22 +37,22 @@ namespace TalriTor.Addon.Element
                 // Stores the level's element id value, not a level ordinal.
                 info.baseInfo.FloorIndex = roofbase.LevelId.IntegerValue;
 
-                if (info.quanitites != null)
+                if (info.quantities != null)
                 {
-                    info.quanitites.BottomNetSurface = roofbase.BT_NetArea();
+                    info.quantities.BottomNetSurface = roofbase.BT_NetArea();
                     // Top and bottom surfaces share one value, because only one net and one gross
                     // area are read.
-                    info.quanitites.TopNetSurface = info.quanitites.BottomNetSurface;
+                    info.quantities.TopNetSurface = info.quantities.BottomNetSurface;
 
-                    info.quanitites.NetVolume = roofbase.BT_NetVolume();
+                    info.quantities.NetVolume = roofbase.BT_NetVolume();
 
                     // Index 0 holds the gross area and index 1 the gross volume.
                     var grossValues = roofbase.BT_GrossAreaVolume();
 
-                    info.quanitites.BottomGrossSurface = grossValues[0];
-                    info.quanitites.TopGrossSurface = info.quanitites.BottomGrossSurface;
+                    info.quantities.BottomGrossSurface = grossValues[0];
+                    info.quantities.TopGrossSurface = info.quantities.BottomGrossSurface;
 
-                    info.quanitites.GrossVolume = grossValues[1];
+                    info.quantities.GrossVolume = grossValues[1];
 
                     using (var compStruct = roofbase.RoofType.GetCompoundStructure())
                     {
@@ -67,7 +67,7 @@ namespace TalriTor.Addon.Element
                                 // material each add an entry with the same element-wide totals.
                                 if (buildMaterial != ElementId.InvalidElementId)
                                 {
-                                    info.quanitites.Layers.Add(new ElementHandler.LayerQuantity
+                                    info.quantities.Layers.Add(new ElementHandler.LayerQuantity
                                     {
                                         BuildingMaterial = buildMaterial.ToString(),
                                         NetVolume = roofbase.GetMaterialVolume(buildMaterial).CovertToM3(),

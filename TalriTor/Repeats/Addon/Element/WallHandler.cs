@@ -64,24 +64,24 @@ namespace TalriTor.Addon.Element
                     }
                 }
 
-                if (info.quanitites != null)
+                if (info.quantities != null)
                 {
-                    info.quanitites.ExteriorNetSurface = wall.BT_NetArea();
+                    info.quantities.ExteriorNetSurface = wall.BT_NetArea();
                     // Exterior and interior use the same value, and so do min and max height
                     // below.
-                    info.quanitites.InteriorNetSurface = info.quanitites.ExteriorNetSurface;
+                    info.quantities.InteriorNetSurface = info.quantities.ExteriorNetSurface;
                     var grossValues = wall.BT_GrossAreaVolume();
-                    info.quanitites.ExteriorGrossSurface = grossValues[0];
-                    info.quanitites.InteriorGrossSurface = info.quanitites.ExteriorGrossSurface;
+                    info.quantities.ExteriorGrossSurface = grossValues[0];
+                    info.quantities.InteriorGrossSurface = info.quantities.ExteriorGrossSurface;
                     // Length times thickness, e.g. a length of 6 and a thickness of 0.2 give 1.2.
-                    info.quanitites.Area = wall.BT_Length()*wall.BT_Thickness();
-                    info.quanitites.NetVolume = wall.BT_NetVolume();
-                    info.quanitites.GrossVolume = grossValues[1];
-                    info.quanitites.Length = wall.BT_Length();
-                    info.quanitites.MaxHeight = wall.BT_Height();
-                    info.quanitites.MinHeight = info.quanitites.MaxHeight;
+                    info.quantities.Area = wall.BT_Length()*wall.BT_Thickness();
+                    info.quantities.NetVolume = wall.BT_NetVolume();
+                    info.quantities.GrossVolume = grossValues[1];
+                    info.quantities.Length = wall.BT_Length();
+                    info.quantities.MaxHeight = wall.BT_Height();
+                    info.quantities.MinHeight = info.quantities.MaxHeight;
                     // Perimeter is always written as zero for walls.
-                    info.quanitites.Perimeter = 0;
+                    info.quantities.Perimeter = 0;
 
                     using (var compStruct = wall.WallType.GetCompoundStructure())
                     {
@@ -95,7 +95,7 @@ namespace TalriTor.Addon.Element
                                 // the same element-wide totals.
                                 if (buildMaterial != ElementId.InvalidElementId)
                                 {
-                                    info.quanitites.Layers.Add(new ElementHandler.LayerQuantity
+                                    info.quantities.Layers.Add(new ElementHandler.LayerQuantity
                                     {
                                         BuildingMaterial = buildMaterial.ToString(),
                                         NetVolume = wall.GetMaterialVolume(buildMaterial).CovertToM3(),

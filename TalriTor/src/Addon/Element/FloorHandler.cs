@@ -23,28 +23,28 @@ namespace TalriTor.Addon.Element
                 // The level's element id is reported as the floor index, not a storey number.
                 info.baseInfo.FloorIndex = floor.LevelId.IntegerValue;
 
-                if (info.quanitites != null)
+                if (info.quantities != null)
                 {
                     // Top and bottom net surfaces are both set to the one net area value.
-                    info.quanitites.TopNetSurface = floor.BT_NetArea();
-                    info.quanitites.BottomNetSurface = floor.BT_NetArea();
+                    info.quantities.TopNetSurface = floor.BT_NetArea();
+                    info.quantities.BottomNetSurface = floor.BT_NetArea();
 
                     // Index 0 holds the gross area and index 1 the gross volume.
                     double[] RequestedValues = floor.BT_GrossAreaVolume();
-                    info.quanitites.TopGrossSurface = RequestedValues[0];
-                    info.quanitites.BottomGrossSurface = info.quanitites.TopGrossSurface;
-                    info.quanitites.NetVolume = floor.BT_NetVolume();
-                    info.quanitites.GrossVolume = RequestedValues[1];
+                    info.quantities.TopGrossSurface = RequestedValues[0];
+                    info.quantities.BottomGrossSurface = info.quantities.TopGrossSurface;
+                    info.quantities.NetVolume = floor.BT_NetVolume();
+                    info.quantities.GrossVolume = RequestedValues[1];
 
-                    info.quanitites.Perimeter = floor.BT_Perimeter();
+                    info.quantities.Perimeter = floor.BT_Perimeter();
                     // Edge surface is perimeter times thickness, e.g. 40 m perimeter and 0.25 m
                     // slab gives 10 m².
-                    info.quanitites.EdgeNetSurface = info.quanitites.Perimeter * floor.BT_Thickness();
-                    info.quanitites.EdgeGrossSurface = info.quanitites.EdgeNetSurface;
+                    info.quantities.EdgeNetSurface = info.quantities.Perimeter * floor.BT_Thickness();
+                    info.quantities.EdgeGrossSurface = info.quantities.EdgeNetSurface;
                 }
 
                 // Layers belong to the quantities, as for walls and roofs.
-                if (info.quanitites != null)
+                if (info.quantities != null)
                 using (CompoundStructure compoundStructure = floor.FloorType.GetCompoundStructure())
                 {
                     // Some floor types have no compound structure, and then no layers are added.
@@ -58,7 +58,7 @@ namespace TalriTor.Addon.Element
                             // one entry with its volume and projected area converted to metric.
                             if (id != ElementId.InvalidElementId)
                             {
-                                info.quanitites.Layers.Add(
+                                info.quantities.Layers.Add(
                                     new ElementHandler.LayerQuantity()
                                     {
                                         BuildingMaterial = id.ToString(),

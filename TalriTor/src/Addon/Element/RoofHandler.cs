@@ -20,18 +20,18 @@ namespace TalriTor.Addon.Element
 
                 info.baseInfo.FloorIndex = roof.LevelId.IntegerValue;
 
-                if (info.quanitites != null)
+                if (info.quantities != null)
                 {
                     // Top and bottom net surfaces are both set to the one net area value.
-                    info.quanitites.BottomNetSurface = roof.BT_NetArea();
-                    info.quanitites.TopNetSurface = info.quanitites.BottomNetSurface;
-                    info.quanitites.NetVolume = roof.BT_NetVolume();
+                    info.quantities.BottomNetSurface = roof.BT_NetArea();
+                    info.quantities.TopNetSurface = info.quantities.BottomNetSurface;
+                    info.quantities.NetVolume = roof.BT_NetVolume();
 
                     // Index 0 holds the gross area and index 1 the gross volume.
                     double[] RequestedValues = roof.BT_GrossAreaVolume();
-                    info.quanitites.BottomGrossSurface = RequestedValues[0];
-                    info.quanitites.TopGrossSurface = info.quanitites.BottomGrossSurface;
-                    info.quanitites.GrossVolume = RequestedValues[1];
+                    info.quantities.BottomGrossSurface = RequestedValues[0];
+                    info.quantities.TopGrossSurface = info.quantities.BottomGrossSurface;
+                    info.quantities.GrossVolume = RequestedValues[1];
 
                     // Unlike floors and walls, roof layers are gathered only when quantities are
                     // requested.
@@ -47,7 +47,7 @@ namespace TalriTor.Addon.Element
                                 // and projected area are converted to metric.
                                 if (id != ElementId.InvalidElementId)
                                 {
-                                    info.quanitites.Layers.Add(
+                                    info.quantities.Layers.Add(
                                         new ElementHandler.LayerQuantity()
                                         {
                                             BuildingMaterial = id.ToString(),

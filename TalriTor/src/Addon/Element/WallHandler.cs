@@ -51,29 +51,29 @@ namespace TalriTor.Addon.Element
                     }
                 }
 
-                if (info.quanitites != null)
+                if (info.quantities != null)
                 {
                     // Exterior and interior net surfaces are both set to the one net area value.
-                    info.quanitites.ExteriorNetSurface = wall.BT_NetArea();
-                    info.quanitites.InteriorNetSurface = info.quanitites.ExteriorNetSurface;
+                    info.quantities.ExteriorNetSurface = wall.BT_NetArea();
+                    info.quantities.InteriorNetSurface = info.quantities.ExteriorNetSurface;
 
                     // Index 0 holds the gross area and index 1 the gross volume.
                     double[] RequestedValues = wall.BT_GrossAreaVolume();
-                    info.quanitites.ExteriorGrossSurface = RequestedValues[0];
-                    info.quanitites.InteriorGrossSurface = info.quanitites.ExteriorGrossSurface;
+                    info.quantities.ExteriorGrossSurface = RequestedValues[0];
+                    info.quantities.InteriorGrossSurface = info.quantities.ExteriorGrossSurface;
 
                     // Area here is the wall's footprint, length times thickness, e.g. 5 m by 0.2 m
                     // gives 1 m².
-                    info.quanitites.Area = wall.BT_Length() * wall.BT_Thickness();
-                    info.quanitites.NetVolume = wall.BT_NetVolume();
-                    info.quanitites.GrossVolume = RequestedValues[1];
-                    info.quanitites.Length = wall.BT_Length();
-                    info.quanitites.MaxHeight = wall.BT_Height();
+                    info.quantities.Area = wall.BT_Length() * wall.BT_Thickness();
+                    info.quantities.NetVolume = wall.BT_NetVolume();
+                    info.quantities.GrossVolume = RequestedValues[1];
+                    info.quantities.Length = wall.BT_Length();
+                    info.quantities.MaxHeight = wall.BT_Height();
                     // Min and max height are equal, since only one height is read.
-                    info.quanitites.MinHeight = info.quanitites.MaxHeight;
+                    info.quantities.MinHeight = info.quantities.MaxHeight;
 
                     // Perimeter is always reported as zero for walls.
-                    info.quanitites.Perimeter = 0.0;
+                    info.quantities.Perimeter = 0.0;
 
                     using (CompoundStructure compoundStructure = wall.WallType.GetCompoundStructure())
                     {
@@ -87,7 +87,7 @@ namespace TalriTor.Addon.Element
                                 // and projected area are converted to metric.
                                 if (id != ElementId.InvalidElementId)
                                 {
-                                    info.quanitites.Layers.Add(
+                                    info.quantities.Layers.Add(
                                         new ElementHandler.LayerQuantity()
                                         {
                                             BuildingMaterial = id.ToString(),
