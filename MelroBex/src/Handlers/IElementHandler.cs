@@ -10,8 +10,8 @@ namespace MelroBex.Handlers
     {
         ISet<ElementType> GetSupportedElements();
 
-        void HandleElements(ElementType attributeType, Dictionary<string, string> paramters, HTTPJsonRequestCallback callback);
+        void HandleElements(ElementType elementType, Dictionary<string, string> parameters, HTTPJsonRequestCallback callback);
 
-        void HandleElement(ElementType attributeType, string attributeId, Dictionary<string, string> paramters, HTTPJsonRequestCallback callback);
+        void HandleElement(ElementType elementType, string elementId, Dictionary<string, string> parameters, HTTPJsonRequestCallback callback);
     }
 }

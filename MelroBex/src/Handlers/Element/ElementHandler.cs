@@ -335,19 +335,19 @@ namespace MelroBex.Handlers.Element
             return elementTypes;
         }
 
-        public virtual void HandleElement(ElementType elementType, string elementId, Dictionary<string, string> paramters, HTTPJsonRequestCallback callback)
+        public virtual void HandleElement(ElementType elementType, string elementId, Dictionary<string, string> parameters, HTTPJsonRequestCallback callback)
         {
             try
             {
                 // For a single element, attributes and user_data default to on. Any value other
                 // than 0 enables a section.
                 ElementProperty properties =
-                (Utils.GetOrDefault(paramters, "attributes", 1) != 0 ? ElementProperty.EAttributes : 0) |
-                (Utils.GetOrDefault(paramters, "placement", 0) != 0 ? ElementProperty.EPlacement : 0) |
-                (Utils.GetOrDefault(paramters, "geometry", 0) != 0 ? ElementProperty.EGeometry : 0) |
-                (Utils.GetOrDefault(paramters, "quantities", 0) != 0 ? ElementProperty.EQuantities : 0) |
-                (Utils.GetOrDefault(paramters, "user_data", 1) != 0 ? ElementProperty.EUserData : 0) |
-                (Utils.GetOrDefault(paramters, "ifc", 0) != 0 ? ElementProperty.EIfc : 0);
+                (Utils.GetOrDefault(parameters, "attributes", 1) != 0 ? ElementProperty.EAttributes : 0) |
+                (Utils.GetOrDefault(parameters, "placement", 0) != 0 ? ElementProperty.EPlacement : 0) |
+                (Utils.GetOrDefault(parameters, "geometry", 0) != 0 ? ElementProperty.EGeometry : 0) |
+                (Utils.GetOrDefault(parameters, "quantities", 0) != 0 ? ElementProperty.EQuantities : 0) |
+                (Utils.GetOrDefault(parameters, "user_data", 1) != 0 ? ElementProperty.EUserData : 0) |
+                (Utils.GetOrDefault(parameters, "ifc", 0) != 0 ? ElementProperty.EIfc : 0);
 
                 // Any exception, including "Unsupported element type", becomes a 500 with only the
                 // message in "error_message".
@@ -469,17 +469,17 @@ namespace MelroBex.Handlers.Element
         /// Lists every element of one type. Here every section defaults to off, so unless flags are
         /// given each entry is just the bare header.
         /// </summary>
-        public virtual void HandleElements(ElementType elementType, Dictionary<string, string> paramters, HTTPJsonRequestCallback callback)
+        public virtual void HandleElements(ElementType elementType, Dictionary<string, string> parameters, HTTPJsonRequestCallback callback)
         {
             try
             {
                 ElementProperty properties =
-                (Utils.GetOrDefault(paramters, "attributes", 0) != 0 ? ElementProperty.EAttributes : 0) |
-                (Utils.GetOrDefault(paramters, "placement", 0) != 0 ? ElementProperty.EPlacement : 0) |
-                (Utils.GetOrDefault(paramters, "geometry", 0) != 0 ? ElementProperty.EGeometry : 0) |
-                (Utils.GetOrDefault(paramters, "quantities", 0) != 0 ? ElementProperty.EQuantities : 0) |
-                (Utils.GetOrDefault(paramters, "user_data", 0) != 0 ? ElementProperty.EUserData : 0) |
-                (Utils.GetOrDefault(paramters, "ifc", 0) != 0 ? ElementProperty.EIfc : 0);
+                (Utils.GetOrDefault(parameters, "attributes", 0) != 0 ? ElementProperty.EAttributes : 0) |
+                (Utils.GetOrDefault(parameters, "placement", 0) != 0 ? ElementProperty.EPlacement : 0) |
+                (Utils.GetOrDefault(parameters, "geometry", 0) != 0 ? ElementProperty.EGeometry : 0) |
+                (Utils.GetOrDefault(parameters, "quantities", 0) != 0 ? ElementProperty.EQuantities : 0) |
+                (Utils.GetOrDefault(parameters, "user_data", 0) != 0 ? ElementProperty.EUserData : 0) |
+                (Utils.GetOrDefault(parameters, "ifc", 0) != 0 ? ElementProperty.EIfc : 0);
 
                 IEnumerable<string> ids;
                 JObject elements = new JObject();
