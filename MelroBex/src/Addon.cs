@@ -204,7 +204,7 @@ namespace MelroBex
 		/// <summary>
 		/// m_Impl is reset to zero so the native object is deleted at most once.
 		/// </summary>
-		protected override void DoDisponse()
+		protected override void DoDispose()
 		{
 			if(m_Impl != IntPtr.Zero)
 			{

@@ -28,7 +28,7 @@ namespace MelroBex
 
 		~HTTPServer()
 		{
-			DoDisponse();
+			DoDispose();
 		}
 
 		public void StartServer(int aPort = 0, int aRange = 0) => SolveriaCommon.HTTPServer_StartServer(GetImpl(), aPort, aRange);
@@ -59,7 +59,7 @@ namespace MelroBex
 
 		public void Dispose()
 		{
-			DoDisponse();
+			DoDispose();
 			GC.SuppressFinalize(this);
 		}
 
@@ -67,7 +67,7 @@ namespace MelroBex
 		/// Idempotent: the handle is zeroed after deletion, so Dispose followed by the finalizer
 		/// deletes only once.
 		/// </summary>
-		protected virtual void DoDisponse()
+		protected virtual void DoDispose()
 		{
 			if (m_Impl != IntPtr.Zero)
 			{

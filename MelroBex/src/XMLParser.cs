@@ -16,10 +16,10 @@ namespace MelroBex
 
 		~XMLParser()
 		{
-			DoDisponse();
+			DoDispose();
 		}
 
-		private void DoDisponse()
+		private void DoDispose()
 		{
 			if (m_Impl != IntPtr.Zero)
 			{
@@ -30,7 +30,7 @@ namespace MelroBex
 
 		public void Dispose()
 		{
-			DoDisponse();
+			DoDispose();
 			GC.SuppressFinalize(this);
 		}
 
