@@ -39,9 +39,9 @@ namespace MelroBex
 		/// Converting null to int throws NullReferenceException; the string conversion below
 		/// returns null instead.
 		/// </summary>
-		public static implicit operator int(AdvancedEnum question) { return question.index; }
+		public static implicit operator int(AdvancedEnum value) { return value.index; }
 		public override string ToString() { return name; }
-		public static implicit operator string(AdvancedEnum question) { return (question != null) ? question.ToString() : null; }
+		public static implicit operator string(AdvancedEnum value) { return (value != null) ? value.ToString() : null; }
 
 		/// <summary>
 		/// enumType must be the full type name, as used in the constructor. The scan is linear and
@@ -258,11 +258,11 @@ namespace MelroBex
 				};
 				d_handleAttribute = wrapHandleAttribute;
 				d_handleAttributes = wrapHandleAttributes;
-				d_handleSetAttribute = (aAttributeType, attributeId, aSerialziedJson) =>
+				d_handleSetAttribute = (aAttributeType, attributeId, aSerializedJson) =>
 				{
 					try
 					{
-						JObject obj = JObject.Parse(aSerialziedJson);
+						JObject obj = JObject.Parse(aSerializedJson);
 						attributeHandler.HandleSetAttribute((AttributeType)aAttributeType, attributeId, obj);
 					}
 					catch (System.Exception ex)
@@ -384,19 +384,19 @@ namespace MelroBex
 
 	/////////////////////////////////////////
 	// Private wrappers
-	private int wrapHandleAttribute(int aAttributeType, string attributeId, int aProperties, ref string aSerialziedJson)
+	private int wrapHandleAttribute(int aAttributeType, string attributeId, int aProperties, ref string aSerializedJson)
 	{
 		try
 		{
 			JObject obj;
 			attributeHandler.HandleAttribute((AttributeType)aAttributeType, attributeId,
 			(AttributeProperty)aProperties, out obj);
-			aSerialziedJson = obj.ToString(Formatting.None);
+			aSerializedJson = obj.ToString(Formatting.None);
 		}
 		catch (System.Exception ex)
 		{
 			// Prefers the inner exception's stack trace when one exists.
-			aSerialziedJson = new JObject {["message"] = ex.Message, ["stack_trace"] = ex.InnerException != null ? ex.InnerException.StackTrace : ex.StackTrace, ["error"] = ex.HResult}.ToString(Formatting.None);
+			aSerializedJson = new JObject {["message"] = ex.Message, ["stack_trace"] = ex.InnerException != null ? ex.InnerException.StackTrace : ex.StackTrace, ["error"] = ex.HResult}.ToString(Formatting.None);
 		}
 
 		return 0;
@@ -406,18 +406,18 @@ namespace MelroBex
 	/// Unlike wrapHandleAttribute, this also returns a nonzero code on failure: the HResult, or -5
 	/// if that is 0.
 	/// </summary>
-	private int wrapHandleAttributes(int aAttributeType, int aProperties, ref string aSerialziedJson)
+	private int wrapHandleAttributes(int aAttributeType, int aProperties, ref string aSerializedJson)
 	{
 		try
 		{
 			JObject obj;
 			attributeHandler.HandleAttributes((AttributeType) aAttributeType, (AttributeProperty) aProperties,
 				out obj);
-			aSerialziedJson = obj.ToString(Formatting.None);
+			aSerializedJson = obj.ToString(Formatting.None);
 		}
 		catch (System.Exception ex)
 		{
-			aSerialziedJson = new JObject {["message"] = ex.Message, ["stack_trace"] = ex.InnerException != null ? ex.InnerException.StackTrace : ex.StackTrace, ["error"] = ex.HResult}.ToString(Formatting.None);
+			aSerializedJson = new JObject {["message"] = ex.Message, ["stack_trace"] = ex.InnerException != null ? ex.InnerException.StackTrace : ex.StackTrace, ["error"] = ex.HResult}.ToString(Formatting.None);
 			return ex.HResult != 0 ? ex.HResult : -5;
 		}
 
@@ -431,33 +431,33 @@ namespace MelroBex
 	private bool wrapGetSelection(ref string aOutputValue)
 	{
 		JObject obj = JObject.Parse(aOutputValue);
-		bool pom = statusHandler.GetSelection(ref obj);
+		bool result = statusHandler.GetSelection(ref obj);
 		aOutputValue = obj.ToString(Formatting.None);
-		return pom;
+		return result;
 	}
 	
 	private bool wrapGetPens(ref string aOutputValue)
 	{
 		JObject obj = JObject.Parse(aOutputValue);
-		bool pom = statusHandler.GetPens(ref obj);
+		bool result = statusHandler.GetPens(ref obj);
 		aOutputValue = obj.ToString(Formatting.None);
-		return pom;
+		return result;
 	}
 
 	private bool wrapGetAddonInfo(ref string aOutputValue)
 	{
 		JObject obj = JObject.Parse(aOutputValue);
-		bool pom = statusHandler.GetAddonInfo(ref obj);
+		bool result = statusHandler.GetAddonInfo(ref obj);
 		aOutputValue = obj.ToString(Formatting.None);
-		return pom;
+		return result;
 	}
 	
 	private bool wrapGetLocalizationInfo(ref string aOutputValue)
 	{
 		JObject obj = JObject.Parse(aOutputValue);
-		bool pom = statusHandler.GetLocalizationInfo(ref obj);
+		bool result = statusHandler.GetLocalizationInfo(ref obj);
 		aOutputValue = obj.ToString(Formatting.None);
-		return pom;
+		return result;
 	}
 
 	/////////////////////////////////////////

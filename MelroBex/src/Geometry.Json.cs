@@ -58,7 +58,7 @@ namespace MelroBex
 		public JObject ToJson()
 		{
 			return new JObject {
-				["normal"] = new JObject { ["x"] = NormaleVector.x, ["y"] = NormaleVector.y, ["z"] = NormaleVector.z },
+				["normal"] = new JObject { ["x"] = NormalVector.x, ["y"] = NormalVector.y, ["z"] = NormalVector.z },
 				["outline"] = Outline?.ToJson() ?? new Path3D().ToJson(),
 				["holes"] = new JArray((Holes ?? new List<Path3D>()).Select(h => h?.ToJson()))
 			};
@@ -67,7 +67,7 @@ namespace MelroBex
 		public void FromJson(JObject source)
 		{
 			JToken n = source?["normal"];
-			NormaleVector = new TPoint3D((double?)n?["x"] ?? 0d, (double?)n?["y"] ?? 0d, (double?)n?["z"] ?? 0d);
+			NormalVector = new TPoint3D((double?)n?["x"] ?? 0d, (double?)n?["y"] ?? 0d, (double?)n?["z"] ?? 0d);
 			Outline = Path3D.Read(source?["outline"]);
 			Holes = (source?["holes"]?.Select(Path3D.Read) ?? Enumerable.Empty<Path3D>()).ToList();
 		}

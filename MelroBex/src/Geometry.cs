@@ -43,7 +43,7 @@ namespace MelroBex
 	public partial class Polygon3D
 		: IJsonSerializable, IJsonDeSerializable
 	{
-		public TPoint3D NormaleVector { get; set; }
+		public TPoint3D NormalVector { get; set; }
 		public Path3D Outline { get; set; }
 		public IList<Path3D> Holes { get; set; }
 	}

@@ -83,7 +83,7 @@ namespace MelroBex
 		{
 			// The struct is prefilled because it is passed by ref to the native call, which fills
 			// it for each index.
-			var tmp = new SolveriaCommon.LangInfo()
+			var langInfo = new SolveriaCommon.LangInfo()
 			{
 				iShortCode = "de",
 				iWindowsId = 12345,
@@ -97,12 +97,12 @@ namespace MelroBex
 			var res = new LanguageInfo[size];
 			for (int i = 0; i < size; ++i)
 			{
-				bool available = SolveriaCommon.LocalizationManager_GetLanguage(ref tmp, i);
+				bool available = SolveriaCommon.LocalizationManager_GetLanguage(ref langInfo, i);
 				if (!available)
 				{
 					throw new System.ArgumentException("Language is not available");
 				}
-				res[i] = ToLanguageInfo(tmp);
+				res[i] = ToLanguageInfo(langInfo);
 			}
 			return res;
 		}

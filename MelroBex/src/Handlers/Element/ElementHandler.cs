@@ -409,10 +409,10 @@ namespace MelroBex.Handlers.Element
             }
             else if (type == ElementType.Shell && shellHandler != null)
             {
-                ShellInfo roofinfo = new ShellInfo(id, properties);
-                shellHandler.GetShellInfo(ref roofinfo);
+                ShellInfo shellInfo = new ShellInfo(id, properties);
+                shellHandler.GetShellInfo(ref shellInfo);
 
-                elementInfo = roofinfo;
+                elementInfo = shellInfo;
             }
             else
             {
