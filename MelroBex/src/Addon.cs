@@ -135,13 +135,11 @@ namespace MelroBex
 			d_processComplete = () => { ProcessCompleted(); };
 			d_getCredentials = (aResourceURI, aIsProxy, aRealm, aLastError, aStringsCompletable) =>
 			{
-				StringsCompletedCallback pCallback = new StringsCompletedCallback(aStringsCompletable);
-				GetCredentialsForRealm(aResourceURI, aIsProxy, aRealm, aLastError, pCallback);
+				GetCredentialsForRealm(aResourceURI, aIsProxy, aRealm, aLastError, new StringsCompletedCallback(aStringsCompletable));
 			};
 			d_processFiles = (aPath, aStringCompletable) =>
 			{
-				StringCompletedCallback pCallback = new StringCompletedCallback(aStringCompletable);
-				ProcessFilesOfDirectory(aPath, pCallback);
+				ProcessFilesOfDirectory(aPath, new StringCompletedCallback(aStringCompletable));
 			};
 			d_handleCustomMessage = (aCommand, paramh, aParaml) => { return HandleCustomUserMessage(aCommand, paramh, aParaml);};
 			// Native errors come back as a managed BTException, thrown inside the native callback.
@@ -197,8 +195,7 @@ namespace MelroBex
 		{
 			if (projectSettings == null)
 				{ point = new TPoint3D(); return false; }
-			bool result = projectSettings.GetCoordinateSystemOffset(out point );
-			return result;
+			return projectSettings.GetCoordinateSystemOffset(out point );
 		}
 
 		/// <summary>
@@ -249,8 +246,7 @@ namespace MelroBex
 				d_getSupportedAttributes = () =>
 				{
 					int mask = 0;
-					ISet<AttributeType> types = attributeHandler.GetSupportedAttributes();
-					foreach (AttributeType type in types)
+					foreach (AttributeType type in attributeHandler.GetSupportedAttributes())
 					{
 						mask |= 1 << ((int)type - 1);
 					}
@@ -309,13 +305,11 @@ namespace MelroBex
 				{
 					// The callback object wraps the native request id. The handler's return value
 					// goes straight back to native code.
-					HTTPRequestCallback pCallback = new HTTPRequestCallback(aRequest);
-					return customDataHandler.HandleAddonData(pCallback, aType, aModule, aDataToSet, aDataLength);
+					return customDataHandler.HandleAddonData(new HTTPRequestCallback(aRequest), aType, aModule, aDataToSet, aDataLength);
 				};
 				d_customDataHandlerProjectData = (aRequest, aType, aModule, aDataToSet, aDataLength) =>
 				{
-					HTTPRequestCallback pCallback = new HTTPRequestCallback(aRequest);
-					return customDataHandler.HandleProjectData(pCallback, aType, aModule, aDataToSet, aDataLength);
+					return customDataHandler.HandleProjectData(new HTTPRequestCallback(aRequest), aType, aModule, aDataToSet, aDataLength);
 				};
 				SolveriaCommon.AddonBase_RegisterCustomDataHandler(m_Impl, d_customDataHandlerProjectData, d_customDataHandlerAddonData);
 			}

@@ -35,20 +35,17 @@ namespace MelroBex
 
 		public string GetProperty(string propertyName)
 		{
-			string res = SolveriaCommon.Config_GetProperty(mImpl, propertyName);
-			return res;
+			return SolveriaCommon.Config_GetProperty(mImpl, propertyName);
 		}
 
 		public bool GetBoolProperty(string propertyName, bool defaultValue)
 		{
-			bool res = SolveriaCommon.Config_GetBoolProperty(mImpl, propertyName, defaultValue);
-			return res;
+			return SolveriaCommon.Config_GetBoolProperty(mImpl, propertyName, defaultValue);
 		}
 
 		public bool SetProperty(string propertyName, string value)
 		{
-			bool res = SolveriaCommon.Config_SetProperty(mImpl, propertyName, value);
-			return res;
+			return SolveriaCommon.Config_SetProperty(mImpl, propertyName, value);
 		}
 
 		/// <summary>

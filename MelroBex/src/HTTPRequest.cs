@@ -46,8 +46,7 @@ namespace MelroBex
 		public string GetBodyAsString()
 		{
 			var data = GetBody();
-			var str = Encoding.UTF8.GetString(data, 0, data.Length);
-			return str;
+			return Encoding.UTF8.GetString(data, 0, data.Length);
 		}
 
 		public bool IsShortRequest()

@@ -18,8 +18,7 @@ namespace MelroBex
 
 		public override void WriteTo(JsonWriter writer, params JsonConverter[] converters)
 		{
-			string strval = source.ToJsonString();
-			writer.WriteRawValue(strval);
+			writer.WriteRawValue(source.ToJsonString());
 		}
 	}
 }

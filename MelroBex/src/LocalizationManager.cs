@@ -109,12 +109,10 @@ namespace MelroBex
 
 		static LanguageInfo ToLanguageInfo(SolveriaCommon.LangInfo aSource)
 		{
-			var res = new LanguageInfo(
+			return new LanguageInfo(
 				aSource.iShortCode, aSource.iFullCode,
 				aSource.iDisplayName, aSource.iWindowsId,
 				aSource.iOSXId);
-
-			return res;
 		}
 	}
 

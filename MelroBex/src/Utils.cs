@@ -17,8 +17,7 @@ namespace MelroBex
 			if (query.StartsWith("?"))
 			{
 				query = query.Substring(1);
-				string[] args = query.Split('&');
-				foreach (var arg in args)
+				foreach (var arg in query.Split('&'))
 				{
 					// Splits at the first "=" only, so "a=b=c" gives key "a" and value "b=c".
 					string[] keyval = arg.Split(new char[] { '=' }, 2);

@@ -147,12 +147,10 @@ namespace MelroBex.Handlers.Attribute {
 
 			public virtual JObject ToJson ()
 			{
-				var aJson = new JObject () {
+				return new JObject () {
 					["manufacturer"] = this.Manufacturer,
 					["description"] = this.Description
 				};
-
-				return aJson;
 			}
 		}
 

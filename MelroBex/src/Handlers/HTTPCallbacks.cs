@@ -32,15 +32,13 @@ namespace MelroBex.Handlers
         public virtual void Completed(HttpStatusCode aHTTPCode, string aPlaintextBody = "", string aResponseReason = "")
         {
             // Plain text goes out with an empty content type.
-            byte[] bytes = Encoding.UTF8.GetBytes(aPlaintextBody);
-            Completed(aHTTPCode, bytes, "", aResponseReason);
+            Completed(aHTTPCode, Encoding.UTF8.GetBytes(aPlaintextBody), "", aResponseReason);
         }
 
         public virtual void Completed(HttpStatusCode aHTTPCode, JObject aJsonResponse)
         {
             // Serialized without indentation.
-            byte[] bytes = Encoding.UTF8.GetBytes(aJsonResponse.ToString(Formatting.None));
-            Completed(aHTTPCode, bytes, "application/json", "");
+            Completed(aHTTPCode, Encoding.UTF8.GetBytes(aJsonResponse.ToString(Formatting.None)), "application/json", "");
         }
 
         public virtual void Completed(HttpStatusCode aHTTPCode, byte[] aResponseBody, string aContentType = "", string aResponseReason = "")

@@ -29,8 +29,7 @@ namespace MelroBex.Handlers
             elementHandler = GetElementHandler();
             if (elementHandler != null)
             {
-                var types = elementHandler.GetSupportedElements();
-                foreach (var type in types)
+                foreach (var type in elementHandler.GetSupportedElements())
                 {
                     // These patterns have no leading slash, while HandleRequest compares against
                     // "/"-prefixed paths.

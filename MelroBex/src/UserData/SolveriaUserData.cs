@@ -75,8 +75,7 @@ namespace MelroBex.UserData
 		{
 			// Copies through a serialize/parse round trip, so the two objects never share a native
 			// object.
-			byte[] buff = data.Serialize();
-			return Set(buff);
+			return Set(data.Serialize());
 		}
 
 		void CheckState()
@@ -93,8 +92,7 @@ namespace MelroBex.UserData
 		public string GetLastParseErrorMsg()
 		{
 			CheckState();
-			var s = SolveriaCommon.SolveriaUserData_GetLastParseErrorMsg(m_impl);
-			return s;
+			return SolveriaCommon.SolveriaUserData_GetLastParseErrorMsg(m_impl);
 		}
 
 		public byte[] Serialize()
@@ -111,8 +109,7 @@ namespace MelroBex.UserData
 		public bool IsDefault()
 		{
 			CheckState();
-			bool real = SolveriaCommon.SolveriaUserData_IsDefault(m_impl);
-			return real;
+			return SolveriaCommon.SolveriaUserData_IsDefault(m_impl);
 		}
 
 		public void MakeDefault()
@@ -185,8 +182,7 @@ namespace MelroBex.UserData
 		{
 			CheckState();
 			// Compact text is passed to native code; a rejected one throws, as in the constructors.
-			string strVal = jObject.ToString(Formatting.None);
-			int res = SolveriaCommon.SolveriaUserData_FromJson(m_impl, strVal);
+			int res = SolveriaCommon.SolveriaUserData_FromJson(m_impl, jObject.ToString(Formatting.None));
 			if (res != 0)
 				throw new Exception("Failed to parse user data with error: " + res);
 		}

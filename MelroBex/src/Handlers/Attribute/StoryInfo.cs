@@ -47,14 +47,13 @@ namespace MelroBex.Handlers.Attribute {
 
 		public override JObject ToJson ()
 		{
-			var json = new JObject () {
+			return new JObject () {
 				["id"] = this.Id,
 				["nr"] = this.Nr,
 				["name"] = this.Name,
 				["level"] = this.Level,
 				["height"] = this.Height
 			};
-			return json;
 		}
 
 		public override IJsonDeSerializable GetAttributes ()

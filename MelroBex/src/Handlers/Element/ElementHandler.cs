@@ -351,8 +351,7 @@ namespace MelroBex.Handlers.Element
 
                 // Any exception, including "Unsupported element type", becomes a 500 with only the
                 // message in "error_message".
-                JObject elementJson = DoHandleElement(elementType, elementId, properties);
-                callback.Completed(HttpStatusCode.OK, elementJson);
+                callback.Completed(HttpStatusCode.OK, DoHandleElement(elementType, elementId, properties));
             }
             catch (Exception e)
             {
