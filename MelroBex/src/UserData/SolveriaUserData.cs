@@ -30,12 +30,12 @@ namespace MelroBex.UserData
 			m_impl = aReference;
 		}
 
-		public SolveriaUserData(byte[] zData)
+		public SolveriaUserData(byte[] data)
 		{
 			m_impl = SolveriaCommon.SolveriaUserData_Create();
 			m_ownedImpl = true;
 
-			int res = Set(zData);
+			int res = Set(data);
 
 			if (res != 0)
 				throw new Exception("Failed to parse user data with error: " + res);
@@ -56,19 +56,19 @@ namespace MelroBex.UserData
 			DoDispose();
 		}
 
-		public int Set(byte[] zData)
+		public int Set(byte[] data)
 		{
 			CheckState();
 
 			// Null or empty input resets to default and counts as success (0) instead of being
 			// parsed.
-			if (zData == null || zData.Length == 0)
+			if (data == null || data.Length == 0)
 			{
 				MakeDefault();
 				return 0;
 			}
 
-			return SolveriaCommon.SolveriaUserData_ReadFromMemory(m_impl, zData, zData.Length);
+			return SolveriaCommon.SolveriaUserData_ReadFromMemory(m_impl, data, data.Length);
 		}
 
 		public int Set(SolveriaUserData data)
