@@ -30,12 +30,12 @@ namespace MelroBex.UserData
 			m_impl = aReference;
 		}
 
-		public SolveriaUserData(byte[] zData)
+		public SolveriaUserData(byte[] data)
 		{
 			m_impl = SolveriaCommon.SolveriaUserData_Create();
 			m_ownedImpl = true;
 
-			int res = Set(zData);
+			int res = Set(data);
 
 			if (res != 0)
 				throw new Exception("Failed to parse user data with error: " + res);
@@ -56,27 +56,26 @@ namespace MelroBex.UserData
 			DoDispose();
 		}
 
-		public int Set(byte[] zData)
+		public int Set(byte[] data)
 		{
 			CheckState();
 
 			// Null or empty input resets to default and counts as success (0) instead of being
 			// parsed.
-			if (zData == null || zData.Length == 0)
+			if (data == null || data.Length == 0)
 			{
 				MakeDefault();
 				return 0;
 			}
 
-			return SolveriaCommon.SolveriaUserData_ReadFromMemory(m_impl, zData, zData.Length);
+			return SolveriaCommon.SolveriaUserData_ReadFromMemory(m_impl, data, data.Length);
 		}
 
 		public int Set(SolveriaUserData data)
 		{
 			// Copies through a serialize/parse round trip, so the two objects never share a native
 			// object.
-			byte[] buff = data.Serialize();
-			return Set(buff);
+			return Set(data.Serialize());
 		}
 
 		void CheckState()
@@ -93,8 +92,7 @@ namespace MelroBex.UserData
 		public string GetLastParseErrorMsg()
 		{
 			CheckState();
-			var s = SolveriaCommon.SolveriaUserData_GetLastParseErrorMsg(m_impl);
-			return s;
+			return SolveriaCommon.SolveriaUserData_GetLastParseErrorMsg(m_impl);
 		}
 
 		public byte[] Serialize()
@@ -111,8 +109,7 @@ namespace MelroBex.UserData
 		public bool IsDefault()
 		{
 			CheckState();
-			bool real = SolveriaCommon.SolveriaUserData_IsDefault(m_impl);
-			return real;
+			return SolveriaCommon.SolveriaUserData_IsDefault(m_impl);
 		}
 
 		public void MakeDefault()
@@ -185,8 +182,7 @@ namespace MelroBex.UserData
 		{
 			CheckState();
 			// Compact text is passed to native code; a rejected one throws, as in the constructors.
-			string strVal = jObject.ToString(Formatting.None);
-			int res = SolveriaCommon.SolveriaUserData_FromJson(m_impl, strVal);
+			int res = SolveriaCommon.SolveriaUserData_FromJson(m_impl, jObject.ToString(Formatting.None));
 			if (res != 0)
 				throw new Exception("Failed to parse user data with error: " + res);
 		}

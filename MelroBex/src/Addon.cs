@@ -39,9 +39,9 @@ namespace MelroBex
 		/// Converting null to int throws NullReferenceException; the string conversion below
 		/// returns null instead.
 		/// </summary>
-		public static implicit operator int(AdvancedEnum question) { return question.index; }
+		public static implicit operator int(AdvancedEnum value) { return value.index; }
 		public override string ToString() { return name; }
-		public static implicit operator string(AdvancedEnum question) { return (question != null) ? question.ToString() : null; }
+		public static implicit operator string(AdvancedEnum value) { return (value != null) ? value.ToString() : null; }
 
 		/// <summary>
 		/// enumType must be the full type name, as used in the constructor. The scan is linear and
@@ -135,13 +135,11 @@ namespace MelroBex
 			d_processComplete = () => { ProcessCompleted(); };
 			d_getCredentials = (aResourceURI, aIsProxy, aRealm, aLastError, aStringsCompletable) =>
 			{
-				StringsCompletedCallback pCallback = new StringsCompletedCallback(aStringsCompletable);
-				GetCredentialsForRealm(aResourceURI, aIsProxy, aRealm, aLastError, pCallback);
+				GetCredentialsForRealm(aResourceURI, aIsProxy, aRealm, aLastError, new StringsCompletedCallback(aStringsCompletable));
 			};
 			d_processFiles = (aPath, aStringCompletable) =>
 			{
-				StringCompletedCallback pCallback = new StringCompletedCallback(aStringCompletable);
-				ProcessFilesOfDirectory(aPath, pCallback);
+				ProcessFilesOfDirectory(aPath, new StringCompletedCallback(aStringCompletable));
 			};
 			d_handleCustomMessage = (aCommand, paramh, aParaml) => { return HandleCustomUserMessage(aCommand, paramh, aParaml);};
 			// Native errors come back as a managed BTException, thrown inside the native callback.
@@ -197,14 +195,13 @@ namespace MelroBex
 		{
 			if (projectSettings == null)
 				{ point = new TPoint3D(); return false; }
-			bool result = projectSettings.GetCoordinateSystemOffset(out point );
-			return result;
+			return projectSettings.GetCoordinateSystemOffset(out point );
 		}
 
 		/// <summary>
 		/// m_Impl is reset to zero so the native object is deleted at most once.
 		/// </summary>
-		protected override void DoDisponse()
+		protected override void DoDispose()
 		{
 			if(m_Impl != IntPtr.Zero)
 			{
@@ -249,8 +246,7 @@ namespace MelroBex
 				d_getSupportedAttributes = () =>
 				{
 					int mask = 0;
-					ISet<AttributeType> types = attributeHandler.GetSupportedAttributes();
-					foreach (AttributeType type in types)
+					foreach (AttributeType type in attributeHandler.GetSupportedAttributes())
 					{
 						mask |= 1 << ((int)type - 1);
 					}
@@ -258,11 +254,11 @@ namespace MelroBex
 				};
 				d_handleAttribute = wrapHandleAttribute;
 				d_handleAttributes = wrapHandleAttributes;
-				d_handleSetAttribute = (aAttributeType, attributeId, aSerialziedJson) =>
+				d_handleSetAttribute = (aAttributeType, attributeId, aSerializedJson) =>
 				{
 					try
 					{
-						JObject obj = JObject.Parse(aSerialziedJson);
+						JObject obj = JObject.Parse(aSerializedJson);
 						attributeHandler.HandleSetAttribute((AttributeType)aAttributeType, attributeId, obj);
 					}
 					catch (System.Exception ex)
@@ -309,13 +305,11 @@ namespace MelroBex
 				{
 					// The callback object wraps the native request id. The handler's return value
 					// goes straight back to native code.
-					HTTPRequestCallback pCallback = new HTTPRequestCallback(aRequest);
-					return customDataHandler.HandleAddonData(pCallback, aType, aModule, aDataToSet, aDataLength);
+					return customDataHandler.HandleAddonData(new HTTPRequestCallback(aRequest), aType, aModule, aDataToSet, aDataLength);
 				};
 				d_customDataHandlerProjectData = (aRequest, aType, aModule, aDataToSet, aDataLength) =>
 				{
-					HTTPRequestCallback pCallback = new HTTPRequestCallback(aRequest);
-					return customDataHandler.HandleProjectData(pCallback, aType, aModule, aDataToSet, aDataLength);
+					return customDataHandler.HandleProjectData(new HTTPRequestCallback(aRequest), aType, aModule, aDataToSet, aDataLength);
 				};
 				SolveriaCommon.AddonBase_RegisterCustomDataHandler(m_Impl, d_customDataHandlerProjectData, d_customDataHandlerAddonData);
 			}
@@ -384,19 +378,19 @@ namespace MelroBex
 
 	/////////////////////////////////////////
 	// Private wrappers
-	private int wrapHandleAttribute(int aAttributeType, string attributeId, int aProperties, ref string aSerialziedJson)
+	private int wrapHandleAttribute(int aAttributeType, string attributeId, int aProperties, ref string aSerializedJson)
 	{
 		try
 		{
 			JObject obj;
 			attributeHandler.HandleAttribute((AttributeType)aAttributeType, attributeId,
 			(AttributeProperty)aProperties, out obj);
-			aSerialziedJson = obj.ToString(Formatting.None);
+			aSerializedJson = obj.ToString(Formatting.None);
 		}
 		catch (System.Exception ex)
 		{
 			// Prefers the inner exception's stack trace when one exists.
-			aSerialziedJson = new JObject {["message"] = ex.Message, ["stack_trace"] = ex.InnerException != null ? ex.InnerException.StackTrace : ex.StackTrace, ["error"] = ex.HResult}.ToString(Formatting.None);
+			aSerializedJson = new JObject {["message"] = ex.Message, ["stack_trace"] = ex.InnerException != null ? ex.InnerException.StackTrace : ex.StackTrace, ["error"] = ex.HResult}.ToString(Formatting.None);
 		}
 
 		return 0;
@@ -406,18 +400,18 @@ namespace MelroBex
 	/// Unlike wrapHandleAttribute, this also returns a nonzero code on failure: the HResult, or -5
 	/// if that is 0.
 	/// </summary>
-	private int wrapHandleAttributes(int aAttributeType, int aProperties, ref string aSerialziedJson)
+	private int wrapHandleAttributes(int aAttributeType, int aProperties, ref string aSerializedJson)
 	{
 		try
 		{
 			JObject obj;
 			attributeHandler.HandleAttributes((AttributeType) aAttributeType, (AttributeProperty) aProperties,
 				out obj);
-			aSerialziedJson = obj.ToString(Formatting.None);
+			aSerializedJson = obj.ToString(Formatting.None);
 		}
 		catch (System.Exception ex)
 		{
-			aSerialziedJson = new JObject {["message"] = ex.Message, ["stack_trace"] = ex.InnerException != null ? ex.InnerException.StackTrace : ex.StackTrace, ["error"] = ex.HResult}.ToString(Formatting.None);
+			aSerializedJson = new JObject {["message"] = ex.Message, ["stack_trace"] = ex.InnerException != null ? ex.InnerException.StackTrace : ex.StackTrace, ["error"] = ex.HResult}.ToString(Formatting.None);
 			return ex.HResult != 0 ? ex.HResult : -5;
 		}
 
@@ -431,33 +425,33 @@ namespace MelroBex
 	private bool wrapGetSelection(ref string aOutputValue)
 	{
 		JObject obj = JObject.Parse(aOutputValue);
-		bool pom = statusHandler.GetSelection(ref obj);
+		bool result = statusHandler.GetSelection(ref obj);
 		aOutputValue = obj.ToString(Formatting.None);
-		return pom;
+		return result;
 	}
 	
 	private bool wrapGetPens(ref string aOutputValue)
 	{
 		JObject obj = JObject.Parse(aOutputValue);
-		bool pom = statusHandler.GetPens(ref obj);
+		bool result = statusHandler.GetPens(ref obj);
 		aOutputValue = obj.ToString(Formatting.None);
-		return pom;
+		return result;
 	}
 
 	private bool wrapGetAddonInfo(ref string aOutputValue)
 	{
 		JObject obj = JObject.Parse(aOutputValue);
-		bool pom = statusHandler.GetAddonInfo(ref obj);
+		bool result = statusHandler.GetAddonInfo(ref obj);
 		aOutputValue = obj.ToString(Formatting.None);
-		return pom;
+		return result;
 	}
 	
 	private bool wrapGetLocalizationInfo(ref string aOutputValue)
 	{
 		JObject obj = JObject.Parse(aOutputValue);
-		bool pom = statusHandler.GetLocalizationInfo(ref obj);
+		bool result = statusHandler.GetLocalizationInfo(ref obj);
 		aOutputValue = obj.ToString(Formatting.None);
-		return pom;
+		return result;
 	}
 
 	/////////////////////////////////////////
