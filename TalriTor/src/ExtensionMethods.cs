@@ -5,7 +5,7 @@ using System;
 
 namespace TalriTor
 {
-    public static class ExtentionMethods
+    public static class ExtensionMethods
     {
         public static string BT_GetManufacturer(this Element element)
         {
