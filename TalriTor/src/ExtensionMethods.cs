@@ -60,7 +60,7 @@ namespace TalriTor
         public static double BT_NetArea(this HostObject hostObject)
         {
             var value = hostObject.get_Parameter(BuiltInParameter.HOST_AREA_COMPUTED).AsDouble();
-            return Utils.CovertToM2(value); 
+            return Utils.ConvertToM2(value); 
         }
 
         /// <summary>
@@ -96,7 +96,7 @@ namespace TalriTor
                     t.RollBack();
                 }
             }
-            return new double[] { Utils.CovertToM2(grossArea),Utils.CovertToM3(grossVolume)}; 
+            return new double[] { Utils.ConvertToM2(grossArea),Utils.ConvertToM3(grossVolume)}; 
         }
 
         /// <summary>
@@ -121,7 +121,7 @@ namespace TalriTor
         public static double BT_NetVolume(this HostObject hostObject)
         {
             var value = hostObject.get_Parameter(BuiltInParameter.HOST_VOLUME_COMPUTED).AsDouble();
-            return Utils.CovertToM3(value);
+            return Utils.ConvertToM3(value);
         }
 
         public static double BT_Perimeter(this HostObject hostObject)

@@ -60,7 +60,7 @@ namespace TalriTor.Common
         /// </summary>
         /// <param name="value"></param>
         /// <returns></returns>
-        public static double CovertToM2(double value)
+        public static double ConvertToM2(double value)
         {
             // Input is internal area in square feet: 1 gives about 0.0929 m².
             return UnitUtils.ConvertFromInternalUnits(value, DisplayUnitType.DUT_SQUARE_METERS);
@@ -70,7 +70,7 @@ namespace TalriTor.Common
         /// </summary>
         /// <param name="value"></param>
         /// <returns></returns>
-        public static double CovertToM3(double value)
+        public static double ConvertToM3(double value)
         {
             // Input is internal volume in cubic feet: 1 gives about 0.0283 m³.
             return UnitUtils.ConvertFromInternalUnits(value, DisplayUnitType.DUT_CUBIC_METERS);

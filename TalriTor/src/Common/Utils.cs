@@ -44,12 +44,12 @@ namespace TalriTor.Common
             return UnitUtils.ConvertToInternalUnits(kilogramSquareMeters, DisplayUnitType.DUT_KILOGRAMS_PER_SQUARE_METER);
         }
 
-        public static double CovertToM2(double value)
+        public static double ConvertToM2(double value)
         {
             return UnitUtils.ConvertFromInternalUnits(value, DisplayUnitType.DUT_SQUARE_METERS);
         }
 
-        public static double CovertToM3(double value)
+        public static double ConvertToM3(double value)
         {
             return UnitUtils.ConvertFromInternalUnits(value, DisplayUnitType.DUT_CUBIC_METERS);
         }

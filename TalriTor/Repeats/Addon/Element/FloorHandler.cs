@@ -76,8 +76,8 @@ namespace TalriTor.Addon.Element
                                     info.quanitites.Layers.Add(new ElementHandler.LayerQuantity
                                     {
                                         BuildingMaterial = buildMaterial.ToString(),
-                                        NetVolume = floor.GetMaterialVolume(buildMaterial).CovertToM3(),
-                                        ProjectedSurface = floor.GetMaterialArea(buildMaterial, false).CovertToM2()
+                                        NetVolume = floor.GetMaterialVolume(buildMaterial).ConvertToM3(),
+                                        ProjectedSurface = floor.GetMaterialArea(buildMaterial, false).ConvertToM2()
                                     });
                                 }
                             }

@@ -70,8 +70,8 @@ namespace TalriTor.Addon.Element
                                     info.quanitites.Layers.Add(new ElementHandler.LayerQuantity
                                     {
                                         BuildingMaterial = buildMaterial.ToString(),
-                                        NetVolume = roofbase.GetMaterialVolume(buildMaterial).CovertToM3(),
-                                        ProjectedSurface = roofbase.GetMaterialArea(buildMaterial, false).CovertToM2()
+                                        NetVolume = roofbase.GetMaterialVolume(buildMaterial).ConvertToM3(),
+                                        ProjectedSurface = roofbase.GetMaterialArea(buildMaterial, false).ConvertToM2()
                                     });
                                 }
                             }

@@ -98,8 +98,8 @@ namespace TalriTor.Addon.Element
                                     info.quanitites.Layers.Add(new ElementHandler.LayerQuantity
                                     {
                                         BuildingMaterial = buildMaterial.ToString(),
-                                        NetVolume = wall.GetMaterialVolume(buildMaterial).CovertToM3(),
-                                        ProjectedSurface = wall.GetMaterialArea(buildMaterial, false).CovertToM2()
+                                        NetVolume = wall.GetMaterialVolume(buildMaterial).ConvertToM3(),
+                                        ProjectedSurface = wall.GetMaterialArea(buildMaterial, false).ConvertToM2()
                                     });
                                 }
                             }

@@ -62,8 +62,8 @@ namespace TalriTor.Addon.Element
                                     new ElementHandler.LayerQuantity()
                                     {
                                         BuildingMaterial = id.ToString(),
-                                        NetVolume = Utils.CovertToM3(floor.GetMaterialVolume(id)),
-                                        ProjectedSurface = Utils.CovertToM2(floor.GetMaterialArea(id, false))
+                                        NetVolume = Utils.ConvertToM3(floor.GetMaterialVolume(id)),
+                                        ProjectedSurface = Utils.ConvertToM2(floor.GetMaterialArea(id, false))
                                     });
                             }
                         }

@@ -51,8 +51,8 @@ namespace TalriTor.Addon.Element
                                         new ElementHandler.LayerQuantity()
                                         {
                                             BuildingMaterial = id.ToString(),
-                                            NetVolume = Utils.CovertToM3(roof.GetMaterialVolume(id)),
-                                            ProjectedSurface = Utils.CovertToM2(roof.GetMaterialArea(id, false))
+                                            NetVolume = Utils.ConvertToM3(roof.GetMaterialVolume(id)),
+                                            ProjectedSurface = Utils.ConvertToM2(roof.GetMaterialArea(id, false))
                                         });
                                 }
                             }

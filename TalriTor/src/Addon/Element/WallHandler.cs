@@ -91,8 +91,8 @@ namespace TalriTor.Addon.Element
                                         new ElementHandler.LayerQuantity()
                                         {
                                             BuildingMaterial = id.ToString(),
-                                            NetVolume = Utils.CovertToM3(wall.GetMaterialVolume(id)),
-                                            ProjectedSurface = Utils.CovertToM2(wall.GetMaterialArea(id, false))
+                                            NetVolume = Utils.ConvertToM3(wall.GetMaterialVolume(id)),
+                                            ProjectedSurface = Utils.ConvertToM2(wall.GetMaterialArea(id, false))
                                         });
                                 }
                             }
