@@ -14,33 +14,33 @@ namespace TalriTor.Common
     public class Utils
     {
         /// <summary>
-        /// Converts given inches to millimeters
+        /// Converts given feet to millimeters
         /// </summary>
-        /// <param name="inches"></param>
+        /// <param name="feet"></param>
         /// <returns></returns>
-        public static double ConvertToMillimeters(double inches)
+        public static double ConvertToMillimeters(double feet)
         {
             // Input is a length in Revit internal units, which are feet: 0.5 gives 152.4 mm.
-            return UnitUtils.ConvertFromInternalUnits(inches, Autodesk.Revit.DB.DisplayUnitType.DUT_MILLIMETERS);
+            return UnitUtils.ConvertFromInternalUnits(feet, Autodesk.Revit.DB.DisplayUnitType.DUT_MILLIMETERS);
         }
 
         /// <summary>
-        /// Convert inches to meters
+        /// Convert feet to meters
         /// </summary>
-        /// <param name="inches"></param>
+        /// <param name="feet"></param>
         /// <returns></returns>
-        public static double ConvertToMeters(double inches)
+        public static double ConvertToMeters(double feet)
         {
             // Same internal length input: 0.5 gives 0.1524 m.
-            return UnitUtils.ConvertFromInternalUnits(inches, Autodesk.Revit.DB.DisplayUnitType.DUT_METERS);
+            return UnitUtils.ConvertFromInternalUnits(feet, Autodesk.Revit.DB.DisplayUnitType.DUT_METERS);
         }
 
-        public static double CovertToInches(double milimenters)
+        public static double ConvertMillimetersToFeet(double millimeters)
         {
-            return UnitUtils.Convert(milimenters, Autodesk.Revit.DB.DisplayUnitType.DUT_MILLIMETERS, Autodesk.Revit.DB.DisplayUnitType.DUT_FEET_FRACTIONAL_INCHES);
+            return UnitUtils.Convert(millimeters, Autodesk.Revit.DB.DisplayUnitType.DUT_MILLIMETERS, Autodesk.Revit.DB.DisplayUnitType.DUT_FEET_FRACTIONAL_INCHES);
         }
 
-        public static double CovertMetersToInches(double meters)
+        public static double ConvertMetersToFeet(double meters)
         {
             return UnitUtils.Convert(meters, Autodesk.Revit.DB.DisplayUnitType.DUT_METERS, Autodesk.Revit.DB.DisplayUnitType.DUT_FEET_FRACTIONAL_INCHES);
         }

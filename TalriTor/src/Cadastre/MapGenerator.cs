@@ -317,16 +317,16 @@ namespace TalriTor.Cadastre
                 newTextNoteType.get_Parameter(BuiltInParameter.TEXT_BACKGROUND).Set(1);
                 newTextNoteType.get_Parameter(BuiltInParameter.TEXT_FONT).Set(fontName);
                 newTextNoteType.get_Parameter(BuiltInParameter.TEXT_ITALIC).Set(Convert.ToInt16(italic));
-                newTextNoteType.get_Parameter(BuiltInParameter.TEXT_WIDTH_SCALE).Set(Utils.CovertToInches(2));
+                newTextNoteType.get_Parameter(BuiltInParameter.TEXT_WIDTH_SCALE).Set(Utils.ConvertMillimetersToFeet(2));
                 newTextNoteType.get_Parameter(BuiltInParameter.TEXT_BOX_VISIBILITY).Set(0);
                 newTextNoteType.get_Parameter(BuiltInParameter.LINE_COLOR).Set(0);
                 newTextNoteType.get_Parameter(BuiltInParameter.LEADER_LINE_WEIGHT).Set(ElementId.InvalidElementId);
                 newTextNoteType.get_Parameter(BuiltInParameter.TEXT_BACKGROUND).Set(1);
                 newTextNoteType.get_Parameter(BuiltInParameter.TEXT_BOLD).Set(Convert.ToInt16(bold));
-                newTextNoteType.get_Parameter(BuiltInParameter.LINE_WEIGHT_NUMBER).Set(Utils.CovertToInches(12) / 100);
-                // Height is converted through Utils.CovertToInches; the result is passed to the
+                newTextNoteType.get_Parameter(BuiltInParameter.LINE_WEIGHT_NUMBER).Set(Utils.ConvertMillimetersToFeet(12) / 100);
+                // Height is converted through Utils.ConvertMillimetersToFeet; the result is passed to the
                 // parameter as stored.
-                newTextNoteType.get_Parameter(BuiltInParameter.TEXT_SIZE).Set(Utils.CovertToInches(height));
+                newTextNoteType.get_Parameter(BuiltInParameter.TEXT_SIZE).Set(Utils.ConvertMillimetersToFeet(height));
                 newTextNoteType.get_Parameter(BuiltInParameter.LEADER_LINE_VISIBILITY_TUGH).Set(0);
                 transaction.Commit();
             }
@@ -339,16 +339,16 @@ namespace TalriTor.Cadastre
         {
             // Coordinates are taken relative to the map origin, so the origin lands at the
             // project's internal zero. multiply 1000 scales source units before conversion; e.g.
-            // 0.5 becomes 500 before CovertToInches.
-            return new XYZ(Utils.CovertToInches((point.X - origin.X) * multiply),
-                Utils.CovertToInches((point.Y - origin.Y) * multiply), elevation);
+            // 0.5 becomes 500 before ConvertMillimetersToFeet.
+            return new XYZ(Utils.ConvertMillimetersToFeet((point.X - origin.X) * multiply),
+                Utils.ConvertMillimetersToFeet((point.Y - origin.Y) * multiply), elevation);
         }
 
         //получить XYZ из координат X и Y
         private XYZ ConvertToXyz(double x, double y, OLD.Point origin, double elevation = 0, int multiply = 1000)
         {
-            return new XYZ(Utils.CovertToInches((x - origin.X) * multiply),
-                Utils.CovertToInches((y - origin.Y) * multiply), elevation);
+            return new XYZ(Utils.ConvertMillimetersToFeet((x - origin.X) * multiply),
+                Utils.ConvertMillimetersToFeet((y - origin.Y) * multiply), elevation);
         }
 
 
@@ -476,8 +476,8 @@ namespace TalriTor.Cadastre
 
             // Translation is in meters, unlike path points, which are multiplied by 1000 first.
             XYZ position = transform.OfPoint(new XYZ(
-                Utils.CovertMetersToInches((translation.X - origin.X)),
-                Utils.CovertMetersToInches((translation.Y - origin.Y)),
+                Utils.ConvertMetersToFeet((translation.X - origin.X)),
+                Utils.ConvertMetersToFeet((translation.Y - origin.Y)),
                 elevation));
 
 
@@ -488,8 +488,8 @@ namespace TalriTor.Cadastre
             if (flag)
             {
                 // Abs drops a negative scale, so mirrored images are placed unmirrored.
-                imageInstance.get_Parameter(BuiltInParameter.IMPORT_EXPORT_SCALE_X).Set(Math.Abs(Utils.CovertMetersToInches(image.Width * scaleX)));
-                imageInstance.get_Parameter(BuiltInParameter.IMPORT_EXPORT_SCALE_Y).Set(Math.Abs(Utils.CovertMetersToInches(image.Height * scaleY)));
+                imageInstance.get_Parameter(BuiltInParameter.IMPORT_EXPORT_SCALE_X).Set(Math.Abs(Utils.ConvertMetersToFeet(image.Width * scaleX)));
+                imageInstance.get_Parameter(BuiltInParameter.IMPORT_EXPORT_SCALE_Y).Set(Math.Abs(Utils.ConvertMetersToFeet(image.Height * scaleY)));
                 if (Math.Abs(rotation + angle) > 0)
                 {
                     XYZ posOrigin = position;

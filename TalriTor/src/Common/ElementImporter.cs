@@ -1024,7 +1024,7 @@ namespace TalriTor.Common
                 foreach (Layer layer in orderedLayers)
                 {
                     ElementId matId = ImportMaterial(layer.Material, doc);
-                    double width = Utils.CovertToInches(Math.Max(layer.Width, this.minThickness));
+                    double width = Utils.ConvertMillimetersToFeet(Math.Max(layer.Width, this.minThickness));
                     structureLayers.Add(new CompoundStructureLayer(width, (MaterialFunctionAssignment)layer.Priority, matId));
                     progress.Increment();
                 }

@@ -13,25 +13,25 @@ namespace TalriTor.Common
         /// <summary>
         /// The input is a length in Revit internal units (feet). Example: 1.0 gives 304.8.
         /// </summary>
-        public static double ConvertToMillimeters(double inches)
+        public static double ConvertToMillimeters(double feet)
         {
-            return UnitUtils.ConvertFromInternalUnits(inches, DisplayUnitType.DUT_MILLIMETERS);
+            return UnitUtils.ConvertFromInternalUnits(feet, DisplayUnitType.DUT_MILLIMETERS);
         }
 
-        public static double ConvertToMeters(double inches)
+        public static double ConvertToMeters(double feet)
         {
-            return UnitUtils.ConvertFromInternalUnits(inches, DisplayUnitType.DUT_METERS);
+            return UnitUtils.ConvertFromInternalUnits(feet, DisplayUnitType.DUT_METERS);
         }
 
         /// <summary>
         /// Converts millimetres to feet. Example: 1000 gives about 3.2808.
         /// </summary>
-        public static double CovertToInches(double milimenters)
+        public static double ConvertMillimetersToFeet(double millimeters)
         {
-            return UnitUtils.Convert(milimenters, DisplayUnitType.DUT_MILLIMETERS, DisplayUnitType.DUT_FEET_FRACTIONAL_INCHES);
+            return UnitUtils.Convert(millimeters, DisplayUnitType.DUT_MILLIMETERS, DisplayUnitType.DUT_FEET_FRACTIONAL_INCHES);
         }
 
-        public static double CovertMetersToInches(double meters)
+        public static double ConvertMetersToFeet(double meters)
         {
             return UnitUtils.Convert(meters, DisplayUnitType.DUT_METERS, DisplayUnitType.DUT_FEET_FRACTIONAL_INCHES);
         }

@@ -50,12 +50,12 @@ namespace TalriTor.Catalogues.Commands.Cadastre
                 // x,y,z; extra fields are ignored, and a whitespace-only line is not skipped and
                 // fails to parse.
                 string[] coordinates = line.Split(',');
-                // Values are scaled by the meters-to-inches helper first, then rotated about the Z
+                // Values are scaled by the meters-to-feet helper first, then rotated about the Z
                 // axis through the origin, so heights keep their value.
                 yield return tranformation.OfPoint(new XYZ(
-                    TalriTor.Common.Utils.CovertMetersToInches(Convert.ToDouble(coordinates[0], CultureInfo.InvariantCulture)),
-                    TalriTor.Common.Utils.CovertMetersToInches(Convert.ToDouble(coordinates[1], CultureInfo.InvariantCulture)),
-                    TalriTor.Common.Utils.CovertMetersToInches(Convert.ToDouble(coordinates[2], CultureInfo.InvariantCulture))
+                    TalriTor.Common.Utils.ConvertMetersToFeet(Convert.ToDouble(coordinates[0], CultureInfo.InvariantCulture)),
+                    TalriTor.Common.Utils.ConvertMetersToFeet(Convert.ToDouble(coordinates[1], CultureInfo.InvariantCulture)),
+                    TalriTor.Common.Utils.ConvertMetersToFeet(Convert.ToDouble(coordinates[2], CultureInfo.InvariantCulture))
                     ));
             }
         }
