@@ -46,7 +46,7 @@ namespace TalriTor.Addon
         /// credentials are tried only once per add-on instance and every later challenge shows the
         /// login dialog.
         /// </summary>
-        private int credenatialsAttemptFromSettings = 0;
+        private int credentialsAttemptFromSettings = 0;
 
         private String RvtDir { get; set; }
         private String RfaDir { get; set; }
@@ -237,9 +237,9 @@ namespace TalriTor.Addon
             if ( address == Properties.Settings.Default.ProxyAddress 
                 && !String.IsNullOrEmpty( Properties.Settings.Default.ProxyUsername )
                 && !String.IsNullOrEmpty(Properties.Settings.Default.ProxyPassword) 
-                && credenatialsAttemptFromSettings == 0 )
+                && credentialsAttemptFromSettings == 0 )
             {
-                credenatialsAttemptFromSettings++;
+                credentialsAttemptFromSettings++;
                 callback.Completed( Properties.Settings.Default.ProxyUsername, StoredProxyPassword(), 0 );
                 return;
             }
@@ -250,7 +250,7 @@ namespace TalriTor.Addon
             {
                 // With Remember ticked, the address and login are written to user settings so the
                 // automatic attempt can use them next time; the password encrypted for the user.
-                if ( form.Rememeber )
+                if ( form.Remember )
                 {
                     Properties.Settings.Default.ProxyAddress = address;
                     Properties.Settings.Default.ProxyUsername = form.Username;

@@ -31,7 +31,7 @@ namespace TalriTor.Addon
         private string RvtDir { get; set; }
         private string RfaDir { get; set; }
         private string TextureDir { get; set; }
-        private int credenatialsAttemptFromSettings = 0;
+        private int credentialsAttemptFromSettings = 0;
         protected ElementImportHandler elementHandler;
         private AddonCommand catalogue;
 
@@ -229,9 +229,9 @@ namespace TalriTor.Addon
         protected override void GetCredentialsForRealm(string aResourceURI, bool aIsProxy, string aRealm, int aLastError, StringsCompletedCallback callback)
         {
             string address = aResourceURI;
-            if (address == Properties.Settings.Default.ProxyAddress && !String.IsNullOrEmpty(Properties.Settings.Default.ProxyUsername) && !String.IsNullOrEmpty(Properties.Settings.Default.ProxyPassword) && credenatialsAttemptFromSettings == 0)
+            if (address == Properties.Settings.Default.ProxyAddress && !String.IsNullOrEmpty(Properties.Settings.Default.ProxyUsername) && !String.IsNullOrEmpty(Properties.Settings.Default.ProxyPassword) && credentialsAttemptFromSettings == 0)
             {
-                credenatialsAttemptFromSettings++;
+                credentialsAttemptFromSettings++;
                 callback.Completed(Properties.Settings.Default.ProxyUsername, StoredProxyPassword(), (int)Authentization.OK);
                 return;
             }
@@ -242,7 +242,7 @@ namespace TalriTor.Addon
                 // Username and password are saved to the user settings only when the user asks for
                 // it, and they replace any earlier saved proxy address. The password is kept
                 // encrypted for the current user.
-                if (form.Rememeber)
+                if (form.Remember)
                 {
                     Properties.Settings.Default.ProxyAddress = address;
                     Properties.Settings.Default.ProxyUsername = form.Username;

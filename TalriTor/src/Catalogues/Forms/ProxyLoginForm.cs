@@ -6,7 +6,7 @@ namespace TalriTor.Catalogues.Forms
 {
     /// <summary>
     /// Asks for the user name and password of the proxy at the given address, when the core's
-    /// download needs proxy credentials. Rememeber asks to keep them in the user settings.
+    /// download needs proxy credentials. Remember asks to keep them in the user settings.
     /// </summary>
     public class ProxyLoginForm : Form
     {
@@ -16,7 +16,7 @@ namespace TalriTor.Catalogues.Forms
 
         public string Username { get { return txtUsername.Text; } }
         public string Password { get { return txtPassword.Text; } }
-        public bool Rememeber { get { return chbRemember.Checked; } }
+        public bool Remember { get { return chbRemember.Checked; } }
 
         public ProxyLoginForm(string address)
         {
