@@ -38,19 +38,19 @@ namespace TalriTor.Addon
             this.attributeHandler = attributeHandler;
         }
 
-        public override void HandleElement(MelroBex.Handlers.ElementType elementType, string elementId, Dictionary<string, string> paramters, HTTPJsonRequestCallback callback)
+        public override void HandleElement(MelroBex.Handlers.ElementType elementType, string elementId, Dictionary<string, string> parameters, HTTPJsonRequestCallback callback)
         {
             // The base handling runs inside the callback given to RevitEvent.Raise, so App is set
             // from that callback's argument just before it is read; outside that callback App can
             // be null or stale.
-            RevitEvent.Raise(app => { App = app; base.HandleElement(elementType, elementId, paramters, callback); });
+            RevitEvent.Raise(app => { App = app; base.HandleElement(elementType, elementId, parameters, callback); });
         }
 
-        public override void HandleElements(MelroBex.Handlers.ElementType elementType, Dictionary<string, string> paramters, HTTPJsonRequestCallback callback)
+        public override void HandleElements(MelroBex.Handlers.ElementType elementType, Dictionary<string, string> parameters, HTTPJsonRequestCallback callback)
         {
             // Same rule as for a single element: App is assigned inside the raised callback before
             // the base handles the whole batch.
-            RevitEvent.Raise(app => { App = app; base.HandleElements(elementType, paramters, callback); });
+            RevitEvent.Raise(app => { App = app; base.HandleElements(elementType, parameters, callback); });
         }
 
         public override IWallHandler GetWallHandler()

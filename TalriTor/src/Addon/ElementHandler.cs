@@ -19,23 +19,23 @@ namespace TalriTor.Addon
             this.attributeHandler = attributeHandler;
         }
 
-        public override void HandleElement(ElementType elementType, string elementId, Dictionary<string, string> paramters, HTTPJsonRequestCallback callback)
+        public override void HandleElement(ElementType elementType, string elementId, Dictionary<string, string> parameters, HTTPJsonRequestCallback callback)
         {
             // The base handler runs only once the event fires, so App is set before any type
             // handler reads it.
             Common.RevitEvent.Raise((app) =>
             {
                 App = app;
-                base.HandleElement(elementType, elementId, paramters, callback);
+                base.HandleElement(elementType, elementId, parameters, callback);
             });
         }
 
-        public override void HandleElements(ElementType elementType, Dictionary<string, string> paramters, HTTPJsonRequestCallback callback)
+        public override void HandleElements(ElementType elementType, Dictionary<string, string> parameters, HTTPJsonRequestCallback callback)
         {
             Common.RevitEvent.Raise((app) =>
             {
                 App = app;
-                base.HandleElements(elementType, paramters, callback);
+                base.HandleElements(elementType, parameters, callback);
             });
         }
 
