@@ -61,21 +61,21 @@ namespace TalriTor.Catalogues.Commands
         {
             // The assembly path and class name must match this command type, or Revit cannot load
             // it.
-            PushButtonData __pushBtnDta = new PushButtonData(ButtonName, ButtonTitle, Common.Settings.Instance.CurrentAssembly, CommandName);
-            __pushBtnDta.ToolTip = ButtonTooltip;
-            __pushBtnDta.LargeImage = Utils.ConvertFromImage(ButtonIcon);
+            PushButtonData pushButtonData = new PushButtonData(ButtonName, ButtonTitle, Common.Settings.Instance.CurrentAssembly, CommandName);
+            pushButtonData.ToolTip = ButtonTooltip;
+            pushButtonData.LargeImage = Utils.ConvertFromImage(ButtonIcon);
             
             // Button availability is decided by CmdAvailableProject.
-            __pushBtnDta.AvailabilityClassName = typeof(CmdAvailableProject).FullName;
+            pushButtonData.AvailabilityClassName = typeof(CmdAvailableProject).FullName;
 
             // Help is attached only if the CHM file exists on disk.
             if (ButtonHelpFile != null && File.Exists(ButtonHelpFile))
             {
                 ContextualHelp contextualHelp = new ContextualHelp(ContextualHelpType.ChmFile, ButtonHelpFile);
-                __pushBtnDta.SetContextualHelp(contextualHelp);
+                pushButtonData.SetContextualHelp(contextualHelp);
             }
 
-            btn = toPanel.AddItem(__pushBtnDta);
+            btn = toPanel.AddItem(pushButtonData);
         }
 
         /// <summary>
