@@ -27,7 +27,7 @@ namespace TalriTor.Catalogues.Commands.Cadastre
             // orientation are turned into the project's orientation.
             ProjectPosition projectPosition = doc.ActiveProjectLocation.GetProjectPosition(XYZ.Zero);
             double projectNorth = projectPosition.Angle;
-            Transform tranformation = Transform.CreateRotation(XYZ.BasisZ, -projectNorth);
+            Transform transformation = Transform.CreateRotation(XYZ.BasisZ, -projectNorth);
 
             using (Transaction createSurface = new Transaction(doc))
             {
@@ -35,13 +35,13 @@ namespace TalriTor.Catalogues.Commands.Cadastre
                 // ToList forces the whole file to be read and converted before Create is called,
                 // so a bad line throws before any surface exists and the open transaction is
                 // disposed without a commit.
-                var points = GetPointsFromFile(fileName, tranformation).ToList();
+                var points = GetPointsFromFile(fileName, transformation).ToList();
                 Autodesk.Revit.DB.Architecture.TopographySurface.Create(doc, points);
                 createSurface.Commit();
             }
         }
 
-        private System.Collections.Generic.IEnumerable<XYZ> GetPointsFromFile(string file, Transform tranformation)
+        private System.Collections.Generic.IEnumerable<XYZ> GetPointsFromFile(string file, Transform transformation)
         {
             foreach (string line in File.ReadLines(file))
             {
@@ -52,7 +52,7 @@ namespace TalriTor.Catalogues.Commands.Cadastre
                 string[] coordinates = line.Split(',');
                 // Values are scaled by the meters-to-feet helper first, then rotated about the Z
                 // axis through the origin, so heights keep their value.
-                yield return tranformation.OfPoint(new XYZ(
+                yield return transformation.OfPoint(new XYZ(
                     TalriTor.Common.Utils.ConvertMetersToFeet(Convert.ToDouble(coordinates[0], CultureInfo.InvariantCulture)),
                     TalriTor.Common.Utils.ConvertMetersToFeet(Convert.ToDouble(coordinates[1], CultureInfo.InvariantCulture)),
                     TalriTor.Common.Utils.ConvertMetersToFeet(Convert.ToDouble(coordinates[2], CultureInfo.InvariantCulture))
