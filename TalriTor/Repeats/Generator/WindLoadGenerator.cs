@@ -93,7 +93,7 @@ namespace TalriTor.Generator
             try
             {
                 BuildingGeometry geometry = new BuildingGeometry(doc, app.Application, false);
-                geometry.SetTemplateFamilyPath(TalriTor.Common.Settings.Instance.LoadFamilyTemplateDir);
+                geometry.SetTemplateFamilyPath(TalriTor.Common.Settings.Instance.LoadFamilyTemplate);
                 geometry.LoadFaces(walls);
                 
                 // Absent keys fall back to defaults: standard null, numeric values 0, terrain

@@ -275,7 +275,7 @@ namespace TalriTor.Common
                 return dir;
             }
         }
-        public string LoadFamilyTemplateDir
+        public string LoadFamilyTemplate
         {
             get
             {

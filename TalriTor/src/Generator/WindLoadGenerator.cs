@@ -110,7 +110,7 @@ namespace TalriTor.Generator
             try
             {
                 var geometry = new BuildingGeometry(doc, app.Application, false);
-                geometry.SetTemplateFamilyPath(Common.Settings.Instance.LoadFamilyTemplateDir);
+                geometry.SetTemplateFamilyPath(Common.Settings.Instance.LoadFamilyTemplate);
                 geometry.LoadFaces(hosts);
 
                 string standard = null;
