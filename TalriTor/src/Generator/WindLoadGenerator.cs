@@ -3,6 +3,7 @@ using Autodesk.Revit.UI;
 using TalriTor.Common;
 using MelroBex.UserData;
 using torderel.Model.ExternalComputer;
+using static torderel.Model.ExternalComputer.AnchorComputer;
 using torderel.Model.Revit;
 using torderel.View;
 using MelroBex.Handlers;
@@ -203,39 +204,39 @@ namespace TalriTor.Generator
         {
             // Any nonzero code throws. Codes not listed below throw with the plain message
             // "ERROR".
-            if (result != 0)
+            if (result != (int)AC_ErrorCodes.ERR_SUCCESS)
             {
                 var msg = "ERROR";
 
                 switch (result)
                 {
-                    case -1:
+                    case (int)AC_ErrorCodes.ERR_EMPTY_INPUT_GEOMETRY:
                         msg = "ERR_EMPTY_INPUT_GEOMETRY"; break;
-                    case -2:
+                    case (int)AC_ErrorCodes.ERR_INVALID_INSULATION_TYPE:
                         msg = "ERR_INVALID_INSULATION_TYPE"; break;
-                    case -3:
+                    case (int)AC_ErrorCodes.ERR_INVALID_WIND_CAT_TYPE:
                         msg = "ERR_INVALID_WIND_CAT_TYPE"; break;
-                    case -4:
+                    case (int)AC_ErrorCodes.ERR_INVALID_MONTAGE_TYPE:
                         msg = "ERR_INVALID_MONTAGE_TYPE"; break;
-                    case -5:
+                    case (int)AC_ErrorCodes.ERR_INVALID_UNDERLAY_TYPE:
                         msg = "ERR_INVALID_UNDERLAY_TYPE"; break;
-                    case -6:
+                    case (int)AC_ErrorCodes.ERR_INVALID_TERRAIN_TYPE:
                         msg = "ERR_INVALID_TERRAIN_TYPE"; break;
-                    case -7:
+                    case (int)AC_ErrorCodes.ERR_INVALID_IN_SITU_FORCE:
                         msg = "ERR_INVALID_IN_SITU_FORCE"; break;
-                    case -8:
+                    case (int)AC_ErrorCodes.ERR_INVALID_SANDWICH_DEF_ID:
                         msg = "ERR_INVALID_SANDWICH_DEF_ID"; break;
-                    case -40:
+                    case (int)AC_ErrorCodes.ERR_CANNOT_GENERATE:
                         msg = "ERR_CANNOT_GENERATE"; break;
-                    case -10:
+                    case (int)AC_ErrorCodes.ERR_WIND_CAT_5:
                         msg = "ERR_WIND_CAT_5"; break;
-                    case -11:
+                    case (int)AC_ErrorCodes.ERR_ALGORITHM_NOT_APPLICABLE:
                         msg = "Není možno stanovit počet kotev zjednodušeným výpočetem, protože budova je vyšší než 38 m."; break;
-                    case -30:
+                    case (int)AC_ErrorCodes.ERR_INVALID_STRING_INPUT:
                         msg = "ERR_INVALID_STRING_INPUT"; break;
-                    case -33:
+                    case (int)AC_ErrorCodes.ERR_INSUFFICIENT_OUTPUT_BUFFER_LENGTH:
                         msg = "ERR_INSUFFICIENT_OUTPUT_BUFFER_LENGTH"; break;
-                    case -34:
+                    case (int)AC_ErrorCodes.ERR_INSUFFICIENT_OUTPUT_REPORT_BUFFER_LENGTH:
                         msg = "ERR_INSUFFICIENT_OUTPUT_REPORT_BUFFER_LENGTH"; break;
                 }
 
