@@ -14,7 +14,7 @@ namespace TalriTor.LayersTag
     /// </summary>
     internal class TagHandler
     {
-        private const String UNITS_SUFIX = " mm";
+        private const String UNITS_SUFFIX = " mm";
         private const String PARAM_NAME_PREFIX = "layer_";
         private const int MAX_TAG_LAYERS = 10; // max count of layers in family layer tag
         /// <summary>
@@ -108,11 +108,11 @@ namespace TalriTor.LayersTag
                             // thickness padded left to 10 characters. With names "Brick" and
                             // "Insulation" and a 150 mm layer, "Brick" gives "Brick     " + "
                             // 150 mm".
-                            bool n = e2.Set(this.byCategory.PadRight(maxLenthLayerType) + (Utils.ConvertToMillimeters(layers[i].Width).ToString() + UNITS_SUFIX).PadLeft(MAX_TAG_LAYERS));
+                            bool n = e2.Set(this.byCategory.PadRight(maxLenthLayerType) + (Utils.ConvertToMillimeters(layers[i].Width).ToString() + UNITS_SUFFIX).PadLeft(MAX_TAG_LAYERS));
                         }
                         else
                         {
-                            bool n = e2.Set(styleLayer.Name.PadRight(maxLenthLayerType) + (Utils.ConvertToMillimeters(layers[i].Width).ToString() + UNITS_SUFIX).PadLeft(MAX_TAG_LAYERS));
+                            bool n = e2.Set(styleLayer.Name.PadRight(maxLenthLayerType) + (Utils.ConvertToMillimeters(layers[i].Width).ToString() + UNITS_SUFFIX).PadLeft(MAX_TAG_LAYERS));
                         }
                     }
                     t--;
@@ -287,11 +287,11 @@ namespace TalriTor.LayersTag
                         var styleLayer = document.GetElement(layers[i].MaterialId);
                         if (styleLayer == null)
                         {
-                            bool n = e2.Set(this.byCategory.PadRight(maxLenthLayerType) + (Utils.ConvertToMillimeters(layers[i].Width).ToString() + UNITS_SUFIX).PadLeft(MAX_TAG_LAYERS));
+                            bool n = e2.Set(this.byCategory.PadRight(maxLenthLayerType) + (Utils.ConvertToMillimeters(layers[i].Width).ToString() + UNITS_SUFFIX).PadLeft(MAX_TAG_LAYERS));
                         }
                         else
                         {
-                            bool n = e2.Set(styleLayer.Name.PadRight(maxLenthLayerType) + (Utils.ConvertToMillimeters(layers[i].Width).ToString() + UNITS_SUFIX).PadLeft(MAX_TAG_LAYERS));
+                            bool n = e2.Set(styleLayer.Name.PadRight(maxLenthLayerType) + (Utils.ConvertToMillimeters(layers[i].Width).ToString() + UNITS_SUFFIX).PadLeft(MAX_TAG_LAYERS));
                         }
                     }
                     t--;

@@ -17,7 +17,7 @@ namespace TalriTor.LayersTag
         /// MAX_TAG_LAYERS has two jobs. It is the count at which the tag number stops being
         /// zero-padded, and it is the pad width of the thickness column. Changing it changes both.
         /// </summary>
-        const string UNITS_SUFIX = " mm";
+        const string UNITS_SUFFIX = " mm";
         const string PARAM_NAME_PREFIX = "layer_";
         const int MAX_TAG_LAYERS = 10;
 
@@ -35,7 +35,7 @@ namespace TalriTor.LayersTag
             Autodesk.Revit.DB.View view = document.ActiveView;
             IndependentTag tag = null;
             TagMode mode = TagMode.TM_ADDBY_MULTICATEGORY;
-            TagOrientation orientation_hor = TagOrientation.Horizontal;
+            TagOrientation orientation = TagOrientation.Horizontal;
             HostObjAttributes type = null;
 
 
@@ -107,11 +107,11 @@ namespace TalriTor.LayersTag
                             // The row is the padded name plus the millimetre thickness with " mm",
                             // right-aligned to 10 characters. Example: a width of 0.5 ft gives "
                             // 152.4 mm". The number uses the current culture's decimal separator.
-                            newLayer.Set(byCategory.PadRight(longestText) + (Utils.ConvertToMillimeters(structureLayers[i].Width).ToString() + UNITS_SUFIX).PadLeft(MAX_TAG_LAYERS));
+                            newLayer.Set(byCategory.PadRight(longestText) + (Utils.ConvertToMillimeters(structureLayers[i].Width).ToString() + UNITS_SUFFIX).PadLeft(MAX_TAG_LAYERS));
                         }
                         else
                         {
-                            newLayer.Set(material.Name.PadRight(longestText) + (Utils.ConvertToMillimeters(structureLayers[i].Width).ToString() + UNITS_SUFIX).PadLeft(MAX_TAG_LAYERS));
+                            newLayer.Set(material.Name.PadRight(longestText) + (Utils.ConvertToMillimeters(structureLayers[i].Width).ToString() + UNITS_SUFFIX).PadLeft(MAX_TAG_LAYERS));
                         }
                     }
                     count = count - 1;
@@ -145,7 +145,7 @@ namespace TalriTor.LayersTag
 
                 try
                 {
-                    tag = document.Create.NewTag(view, element, false, mode, orientation_hor, basePoint);
+                    tag = document.Create.NewTag(view, element, false, mode, orientation, basePoint);
                     tag.LeaderEndCondition = LeaderEndCondition.Attached;
                     tag.TagHeadPosition = basePoint;
 
@@ -300,23 +300,23 @@ namespace TalriTor.LayersTag
 
                 // Counts down the same way as in CreateIndependentTag, so index 0 writes the
                 // highest layer_N.
-                int mmm = structureLayers.Count;
+                int remaining = structureLayers.Count;
                 for (int i = 0; i < structureLayers.Count; i++)
                 {
-                    Autodesk.Revit.DB.Parameter newLayer = type.LookupParameter(PARAM_NAME_PREFIX + (mmm - 1).ToString());
+                    Autodesk.Revit.DB.Parameter newLayer = type.LookupParameter(PARAM_NAME_PREFIX + (remaining - 1).ToString());
                     if (newLayer != null)
                     {
                         Element material = document.GetElement(structureLayers[i].MaterialId);
                         if (material == null)
                         {
-                            newLayer.Set(byCategory.PadRight(longestText) + (Utils.ConvertToMillimeters(structureLayers[i].Width).ToString() + UNITS_SUFIX).PadLeft(MAX_TAG_LAYERS));
+                            newLayer.Set(byCategory.PadRight(longestText) + (Utils.ConvertToMillimeters(structureLayers[i].Width).ToString() + UNITS_SUFFIX).PadLeft(MAX_TAG_LAYERS));
                         }
                         else
                         {
-                            newLayer.Set(material.Name.PadRight(longestText) + (Utils.ConvertToMillimeters(structureLayers[i].Width).ToString() + UNITS_SUFIX).PadLeft(MAX_TAG_LAYERS));
+                            newLayer.Set(material.Name.PadRight(longestText) + (Utils.ConvertToMillimeters(structureLayers[i].Width).ToString() + UNITS_SUFFIX).PadLeft(MAX_TAG_LAYERS));
                         }
                     }
-                    mmm = mmm - 1;
+                    remaining = remaining - 1;
                 }
             }
 
