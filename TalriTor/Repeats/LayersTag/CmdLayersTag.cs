@@ -69,9 +69,9 @@ namespace TalriTor.LayersTag
 
         /// <summary>
         /// The family is loaded only into project documents and only when no family with the
-        /// configured tag name is present. familyName is a file path.
+        /// configured tag name is present. familyPath is a file path.
         /// </summary>
-        private void LoadTagFamily(Document doc, string familyName)
+        private void LoadTagFamily(Document doc, string familyPath)
         {
             Family family = null;
             if (doc.IsFamilyDocument == false)
@@ -79,12 +79,12 @@ namespace TalriTor.LayersTag
                 Element tagFamily = new FilteredElementCollector(doc).OfClass(typeof(Family)).Where(x => x.Name == TalriTor.Common.Settings.Instance.RealLayerTagFamilyName).FirstOrDefault();
                 if (tagFamily != null)
                     return;
-                if (System.IO.File.Exists(familyName))
+                if (System.IO.File.Exists(familyPath))
                 {
                     using (Transaction t = new Transaction(doc))
                     {
                         t.Start("SolveRia - Loading layers tag family");
-                        doc.LoadFamily(familyName, out family);
+                        doc.LoadFamily(familyPath, out family);
                         if (family != null)
                             family.Name = TalriTor.Common.Settings.Instance.RealLayerTagFamilyName;
                         t.Commit();
@@ -92,7 +92,7 @@ namespace TalriTor.LayersTag
                 }
                 else
                 {
-                    Utils.ShowRevitDialog(LocalizedStrings.Error, LocalizedStrings.LayerTagNotFound, familyName);
+                    Utils.ShowRevitDialog(LocalizedStrings.Error, LocalizedStrings.LayerTagNotFound, familyPath);
                 }
             }
         }

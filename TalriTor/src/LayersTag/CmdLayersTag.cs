@@ -18,7 +18,6 @@ namespace TalriTor.LayersTag
         {
             var uiApp = commandData.Application;
             var uiDoc = uiApp.ActiveUIDocument;
-            var app = uiApp.Application;
             var doc = uiDoc.Document;
 
             // Captured before the tag family is loaded, because loading may change the default
@@ -75,7 +74,7 @@ namespace TalriTor.LayersTag
         /// Does nothing in a family document, or when a family with the configured name is already
         /// loaded. This keeps repeated runs from loading it twice.
         /// </summary>
-        private void LoadTagFamily(Document doc, string familyName)
+        private void LoadTagFamily(Document doc, string familyPath)
         {
             Family family = null;
             if (!doc.IsFamilyDocument) //we are in a project doc
@@ -85,16 +84,16 @@ namespace TalriTor.LayersTag
                 if (existFamily != null)
                     return;
 
-                if (!File.Exists(familyName))
+                if (!File.Exists(familyPath))
                 {
-                    Utils.ShowRevitDialog(LocalizedStrings.Error, LocalizedStrings.LayerTagNotFound, familyName);
+                    Utils.ShowRevitDialog(LocalizedStrings.Error, LocalizedStrings.LayerTagNotFound, familyPath);
                     return;
                 }
 
                 using (Transaction trans = new Transaction(doc))
                 {
                     trans.Start("SolveRia - Loading layers tag family");
-                    doc.LoadFamily(familyName, out family);
+                    doc.LoadFamily(familyPath, out family);
                     // Renamed so the existence check above finds it on the next run, whatever the
                     // file is called.
                     if(family != null) family.Name = Settings.Instance.RealLayerTagFamilyName;
@@ -137,7 +136,7 @@ namespace TalriTor.LayersTag
                         set.Insert(catFloors);
                         set.Insert(catRoofs);
                         set.Insert(catCeiling);
-                        Autodesk.Revit.DB.Binding instanceBinding = app.Create.NewTypeBinding(set);
+                        Autodesk.Revit.DB.Binding typeBinding = app.Create.NewTypeBinding(set);
 
                         var uiApp = new UIApplication(app);
                         var map = uiApp.ActiveUIDocument.Document.ParameterBindings;
@@ -151,7 +150,7 @@ namespace TalriTor.LayersTag
                                 throw new Exception(LocalizedStrings.ErrParamNotFound);
                             // Insert returns false without throwing for a definition that is already
                             // bound, so running the command again is harmless.
-                            map.Insert(extdef, instanceBinding, BuiltInParameterGroup.PG_STRUCTURAL_ANALYSIS);
+                            map.Insert(extdef, typeBinding, BuiltInParameterGroup.PG_STRUCTURAL_ANALYSIS);
                         }
                     }
                     finally
