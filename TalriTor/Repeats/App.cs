@@ -270,7 +270,7 @@ namespace TalriTor
       }
     }
 
-    void UIControlledApplication_ViewActivated(object sendr, ViewActivatedEventArgs e)
+    void UIControlledApplication_ViewActivated(object sender, ViewActivatedEventArgs e)
     {
       // The catalogue window is closed on switching to a non-family view.
       if (e.Document == null || !e.Document.IsFamilyDocument)

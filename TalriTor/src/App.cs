@@ -135,7 +135,7 @@ namespace TalriTor
                 }
                 // The assembly is loaded only so that it is present in the process; its return
                 // value is not used.
-                var assembly = Assembly.LoadFrom(windLoadLibrary);
+                Assembly.LoadFrom(windLoadLibrary);
             }
             catch (Exception exc)
             {
@@ -202,7 +202,7 @@ namespace TalriTor
             }
         }
 
-        private void UIControlledApplication_ViewActivated(Object sendr, ViewActivatedEventArgs e)
+        private void UIControlledApplication_ViewActivated(Object sender, ViewActivatedEventArgs e)
         {
             // Activating a view in a project document closes the catalogue window; views in family
             // documents leave it open.
@@ -425,7 +425,7 @@ namespace TalriTor
             appManager.UpdateLocalizations();
             catalogueManager.UpdateLocalizations();
 
-            //pannels
+            //panels
             if (cataloguePanel != null)
             {
                 cataloguePanel.Title = LocalizedStrings.PanelCatalogues;
