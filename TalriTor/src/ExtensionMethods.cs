@@ -69,7 +69,7 @@ namespace TalriTor
         /// </summary>
         public static double[] BT_GrossAreaVolume(this HostObject hostObject)
         {
-            var d = hostObject.Document;
+            var doc = hostObject.Document;
             // Passing true for every flag collects openings, shadows, embedded walls and shared
             // embedded inserts, so the gross figures ignore all of them.
             var inserts = hostObject.FindInserts(true, true, true, true);
@@ -82,14 +82,13 @@ namespace TalriTor
             {
                 // The transaction is always rolled back, so deleting the inserts only serves to
                 // read the gross values and the model keeps them.
-                using (Transaction t = new Transaction(d))
+                using (Transaction t = new Transaction(doc))
                 {
-                    var a1 = hostObject.get_Parameter(BuiltInParameter.HOST_AREA_COMPUTED).AsDouble();
                     t.Start("SOLVERIA - temp delete inserts");
-                    d.Delete(inserts);
+                    doc.Delete(inserts);
                     // Without regenerating, the computed parameters would still hold the net
                     // values from before the delete.
-                    d.Regenerate();
+                    doc.Regenerate();
                     grossArea = hostObject.get_Parameter(BuiltInParameter.HOST_AREA_COMPUTED).AsDouble();
                     grossVolume = hostObject.get_Parameter(BuiltInParameter.HOST_VOLUME_COMPUTED).AsDouble();
 
