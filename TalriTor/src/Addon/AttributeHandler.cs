@@ -380,7 +380,7 @@ namespace TalriTor.Addon
 				}
 				info.Name = level.Name;
 				// Height and elevation both in metres.
-				info.Height = (double)level.BT_LevelHeight();
+				info.Height = level.BT_LevelHeight();
 				info.Level = Utils.ConvertToMeters(level.ProjectElevation);
 			}
 		}

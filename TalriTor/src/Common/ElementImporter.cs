@@ -1152,7 +1152,7 @@ namespace TalriTor.Common
                     return;
                 }
 
-                Element source = this.FindElementByName<T>(sourceDoc, element.Placeholder ?? element.Name) as Element;
+                Element source = this.FindElementByName<T>(sourceDoc, element.Placeholder ?? element.Name);
                 if (source != null)
                 {
                     ElementId newId = CopyElement(sourceDoc, targetDoc, source.Id);

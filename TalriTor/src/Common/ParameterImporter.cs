@@ -98,11 +98,11 @@ namespace TalriTor.Common
             ElementBinding binding = null;
             if (isInstance)
             {
-                binding = (ElementBinding)new InstanceBinding(categories);
+                binding = new InstanceBinding(categories);
             }
             else
             {
-                binding = (ElementBinding)new TypeBinding(categories);
+                binding = new TypeBinding(categories);
             }
             // now always remove definition first and then add it back for updating purposes
             if (doc.ParameterBindings.Contains(paramDefinition))
