@@ -684,11 +684,11 @@ namespace TalriTor.Common
             FilteredElementCollector collector = new FilteredElementCollector(doc);
             // Unlike FindElementByName, this returns null rather than InvalidElementId when
             // nothing matches.
-            Element elementId = collector.OfClass(typeof(T)).Where(x => x.Name == name).FirstOrDefault();
+            Element element = collector.OfClass(typeof(T)).Where(x => x.Name == name).FirstOrDefault();
 
-            if (elementId != null)
+            if (element != null)
             {
-                return elementId.Id;
+                return element.Id;
             }
 
             return null;
@@ -804,11 +804,11 @@ namespace TalriTor.Common
                 using (Transaction t = new Transaction(detailDoc))
                 {
                     t.Start("SolveRia - Import detail");
-                    FailureHandlingOptions FHO = t.GetFailureHandlingOptions();
+                    FailureHandlingOptions failureOptions = t.GetFailureHandlingOptions();
                     // DetailFailure handles warnings raised by the DWG import, so the import
                     // doesn't stop on a failure dialog.
-                    FHO.SetFailuresPreprocessor(new DetailFailure());
-                    t.SetFailureHandlingOptions(FHO);
+                    failureOptions.SetFailuresPreprocessor(new DetailFailure());
+                    t.SetFailureHandlingOptions(failureOptions);
 
                     ElementId idImportedDwg;
                     detailDoc.Import(detail.GetFile(), dwgImportOptions, view, out idImportedDwg);
@@ -816,7 +816,7 @@ namespace TalriTor.Common
                     t.Commit();
                 }
 
-                // Clean imported element, dleting materials and lines subcategories
+                // Clean imported element, deleting materials and lines subcategories
                 using (Transaction cleaningTransaction = new Transaction(detailDoc))
                 {
                     cleaningTransaction.Start("SolveRia - Import detail cleaning");
@@ -850,23 +850,23 @@ namespace TalriTor.Common
                 using (Transaction t = new Transaction(activeDoc))
                 {
                     t.Start("SolveRia - Load Family");
-                    Autodesk.Revit.DB.Family detailFamYear = null;
+                    Autodesk.Revit.DB.Family detailFamily = null;
                     // DetailLoadOption receives the progress form, so it can deal with the form
                     // when an existing family is overwritten.
                     IFamilyLoadOptions familyLoad = new DetailLoadOption(progress);
                     // A false result is treated as "already loaded", and the family is then looked
                     // up by name among detail components.
-                    bool success = activeDoc.LoadFamily(file, familyLoad, out detailFamYear);
+                    bool success = activeDoc.LoadFamily(file, familyLoad, out detailFamily);
                     if (!success)
                     {
-                        detailFamYear = this.FindFamilyByName(activeDoc, detail.GetName(), BuiltInCategory.OST_DetailComponents);
+                        detailFamily = this.FindFamilyByName(activeDoc, detail.GetName(), BuiltInCategory.OST_DetailComponents);
                     }
 
-                    if (detailFamYear != null)
+                    if (detailFamily != null)
                     {
                         // Only the first type is used; a detail family built from the template has
                         // just one.
-                        foreach (ElementId symbolId in detailFamYear.GetFamilySymbolIds())
+                        foreach (ElementId symbolId in detailFamily.GetFamilySymbolIds())
                         {
                             detailSym = activeDoc.GetElement(symbolId) as FamilySymbol;
                             break;
@@ -1740,10 +1740,10 @@ namespace TalriTor.Common
                 {
                     targetAppearance.Id,
                 };
-                ICollection<ElementId> copiedAppearanceId = CopyElements(appearanceDoc, targetDoc, sourceAppearanceIds);
+                ICollection<ElementId> copiedAppearanceIds = CopyElements(appearanceDoc, targetDoc, sourceAppearanceIds);
 
-                ElementId copiedAppearance = copiedAppearanceId.FirstOrDefault();
-                if (copiedAppearance != ElementId.InvalidElementId)
+                ElementId copiedAppearanceId = copiedAppearanceIds.FirstOrDefault();
+                if (copiedAppearanceId != ElementId.InvalidElementId)
                 {
                     if (appearance.Placeholder != null && appearance.Placeholder != appearance.Name)
                     {
@@ -1751,14 +1751,14 @@ namespace TalriTor.Common
                         {
                             t.Start("SolveRia - rename fill pattern");
 
-                            targetDoc.GetElement(copiedAppearance).Name = appearance.Name;
+                            targetDoc.GetElement(copiedAppearanceId).Name = appearance.Name;
 
                             t.Commit();
                         }
                     }
                 }
 
-                return copiedAppearance;
+                return copiedAppearanceId;
             }
 
             return targetAppearance.Id;
@@ -1832,7 +1832,7 @@ namespace TalriTor.Common
 
                 structuralAsset.Behavior = (StructuralBehavior)structuralProperties.Behavior;
 
-                // PropertySetElement.Update has conversion tnto a "internal unit" which is a superset of SI units.
+                // PropertySetElement.Update has conversion into a "internal unit" which is a superset of SI units.
 
                 // From Xml: kg/m3
                 if (structuralProperties.Density != 0)
