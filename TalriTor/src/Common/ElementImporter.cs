@@ -1431,7 +1431,7 @@ namespace TalriTor.Common
         {
             // The code 1 is passed to ParameterImporter as the parameter type for every pset
             // property, so all of them are created as the same type.
-            const int textType = 1;
+            const int textType = (int)ParameterType.Text;
             const BuiltInParameterGroup paramGroup = BuiltInParameterGroup.PG_DATA;
 
             using (Transaction t = new Transaction(targetDoc))
@@ -1496,7 +1496,7 @@ namespace TalriTor.Common
                                 // A units code of -2 is neither DUT_CUSTOM nor a Double unit here,
                                 // because the parameter is created as text type 1. The value
                                 // therefore takes the String branch and is written as is.
-                                SetParamValue(existingParam, value, -2);
+                                SetParamValue(existingParam, value, (int)DisplayUnitType.DUT_UNDEFINED);
                             }
                         }
                     }
