@@ -17,11 +17,11 @@ namespace TalriTor.Common
         {
             try
             {
-                var xmlWriter = new XmlSerializer(typeof(T));
+                var serializer = new XmlSerializer(typeof(T));
 
                 using (var writer = new StreamWriter(file))
                 {
-                    xmlWriter.Serialize(writer, obj);
+                    serializer.Serialize(writer, obj);
                 }
             }
             catch (Exception e)
@@ -35,11 +35,11 @@ namespace TalriTor.Common
             {
                 if (System.IO.File.Exists(file))
                 {
-                    var xmlWriter = new XmlSerializer(typeof(T));
+                    var serializer = new XmlSerializer(typeof(T));
 
                     using (StreamReader reader = new StreamReader(file))
                     {
-                        T obj = (T)xmlWriter.Deserialize(reader);
+                        T obj = (T)serializer.Deserialize(reader);
                         if (obj is XmlObject) (obj as XmlObject).XmlFile = file;
                         // Sandwich is tested before BaseProduct because a Sandwich is also a
                         // BaseProduct and would otherwise skip the per-layer user data.
@@ -67,14 +67,14 @@ namespace TalriTor.Common
         /// Parses the file a second time with XMLParser to read user data. Any non-zero result
         /// counts as failure.
         /// </summary>
-        public static void DeserializeUserData(BaseProduct material, string file)
+        public static void DeserializeUserData(BaseProduct product, string file)
         {
             var parser = new XMLParser();
             if (parser.Parse(file) != 0)
             {
                 throw new Exception("Failed to parse user data from file");
             }
-            material.UserData = parser.GetUserData("");
+            product.UserData = parser.GetUserData("");
         }
 
         public static void DeserializeUserData(Sandwich sandwich, string file)
