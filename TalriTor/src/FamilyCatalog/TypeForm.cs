@@ -84,8 +84,7 @@ namespace TalriTor.FamilyCatalog
 
             // Encoding.Default is the system ANSI code page on .NET Framework, so the file must be
             // saved in that code page for accents to survive.
-            IEnumerable<string> source = File.ReadLines(fileName, Encoding.Default);
-            return source;
+            return File.ReadLines(fileName, Encoding.Default);
         }
 
         private void familyTypesDgv_SelectionChanged(object sender, EventArgs e)
@@ -99,11 +98,11 @@ namespace TalriTor.FamilyCatalog
                 {
                     // Matches by exact, case-sensitive name against the symbols passed in.
                     // Selected rows with no matching symbol are left out of the result.
-                    var founded = symbols.Where(x => x.Name == row.Cells[0].Value.ToString()).FirstOrDefault();
+                    var found = symbols.Where(x => x.Name == row.Cells[0].Value.ToString()).FirstOrDefault();
 
-                    if (founded != null)
+                    if (found != null)
                     {
-                        result.Add(founded);
+                        result.Add(found);
                     }
                 }
 
