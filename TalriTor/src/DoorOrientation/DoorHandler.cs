@@ -74,8 +74,8 @@ namespace TalriTor.DoorOrientation
                 mirrored = !mirrored;
             }
 
-            var revertedData = infoGenerator.GetDoorReversedData(doc);
-            if (revertedData != null && revertedData.Contains(familyId))
+            var reversedIds = infoGenerator.GetDoorReversedData(doc);
+            if (reversedIds != null && reversedIds.Contains(familyId))
             {
                 mirrored = !mirrored;
             }
