@@ -197,12 +197,11 @@ namespace TalriTor.Common
             using (Schema schema = GetDoorSchema(doc))
             {
                 if (schema == null) return;
-                Entity entity = ds.GetEntity(schema);
                 using (var t = new Transaction(doc, "Saving door info"))
                 {
                     t.Start();
 
-                    entity = new Entity(schema);
+                    Entity entity = new Entity(schema);
                     entity.Set<IList<ElementId>>("door_reversed", reversedIds.ToList());
                     entity.Set<int>("door_created", (int)doorCreated);
                     ds.SetEntity(entity);
@@ -246,8 +245,7 @@ namespace TalriTor.Common
             {
                 if (schema == null)
                 {
-   
-            using (var t = new Transaction(doc, SettingsAddSchemaTransactionName))
+                    using (var t = new Transaction(doc, SettingsAddSchemaTransactionName))
                     {
                         t.Start();
                         using (SchemaBuilder schemaBuilder = new SchemaBuilder(Settings.Instance.SettingsGuid))
