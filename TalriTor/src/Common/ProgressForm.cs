@@ -84,14 +84,14 @@ namespace TalriTor.Common
             // ArgumentOutOfRangeException.
             if (value != -1)
             {
-                int actual = progressBar1.Value;
+                int previous = progressBar1.Value;
                 progressBar1.Value = value;
                 if (format != null)
                 {
                     label1.Text = String.Format(format, progressBar1.Value);
                 }
                 // Messages are pumped only when the value actually changed.
-                if (actual != value)
+                if (previous != value)
                 {
                     if (aDoEvents && IsCurrentThreadUI())
                     {
