@@ -50,9 +50,7 @@ namespace TalriTor.Addon
 
         public void Init(string brand)
         {
-            var parent_process = System.Diagnostics.Process.GetCurrentProcess();
-            var parent_window = parent_process.MainWindowHandle;
-            this.InitAddon(parent_window, "revit", brand, true);
+            this.InitAddon(System.Diagnostics.Process.GetCurrentProcess().MainWindowHandle, "revit", brand, true);
             this.InitServer(24001, 100);
 
             this.elementHandler = new ElementImportHandler();
