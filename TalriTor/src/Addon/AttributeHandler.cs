@@ -25,7 +25,7 @@ namespace TalriTor.Addon
 		{
 		}
 
-		//Single Attribtue Request
+		//Single Attribute Request
 		public override void HandleAttribute(AttributeType attributeType, string attributeId, AttributeProperty properties, out Newtonsoft.Json.Linq.JObject aTarget)
 		{
 			// The base handler calls back into the Get/List methods below, which read App. That is
