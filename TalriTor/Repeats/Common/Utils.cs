@@ -49,7 +49,7 @@ namespace TalriTor.Common
         /// </summary>
         /// <param name="kilogramSquareMeters"></param>
         /// <returns></returns>
-        public static double ConvertToKilogramSquareFeets(double kilogramSquareMeters)
+        public static double ConvertToKilogramSquareFeet(double kilogramSquareMeters)
         {
             // Converts kg/m² into internal units, kg/ft²: 1 kg/m² gives about 0.0929 kg/ft², since
             // a square foot is smaller than a square meter.

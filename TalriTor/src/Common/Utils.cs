@@ -39,7 +39,7 @@ namespace TalriTor.Common
         /// <summary>
         /// Converts kilograms per square metre into Revit internal units.
         /// </summary>
-        public static double ConvertToKilogramSquareFeets(double kilogramSquareMeters)
+        public static double ConvertToKilogramSquareFeet(double kilogramSquareMeters)
         {
             return UnitUtils.ConvertToInternalUnits(kilogramSquareMeters, DisplayUnitType.DUT_KILOGRAMS_PER_SQUARE_METER);
         }
