@@ -308,7 +308,7 @@ namespace TalriTor.Addon
 							using(TalriTor.Common.ElementImporter eimporter = new TalriTor.Common.ElementImporter(App))
 							{
 								// The last argument is true for materials and false for sandwich
-								// types. The shown code does not reveal what the flag controls.
+								// types: it binds the properties as instance or as type parameters.
 								eimporter.ImportPsetProperties(doc, material, psets, true);
 							}
 						}

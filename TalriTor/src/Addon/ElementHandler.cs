@@ -40,8 +40,8 @@ namespace TalriTor.Addon
         }
 
         /// <summary>
-        /// A new handler is created per call, so its layer cache lasts only as long as that
-        /// handler.
+        /// The base constructor calls these once, so each handler, with its layer cache, lasts as
+        /// long as this ElementHandler.
         /// </summary>
         public override IWallHandler GetWallHandler()
         {

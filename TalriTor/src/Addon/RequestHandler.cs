@@ -18,7 +18,7 @@ namespace TalriTor.Addon
         }
 
         /// <summary>
-        /// Each call creates a new generator, so no state is kept between requests.
+        /// The base constructor calls this once; the generator keeps no state between requests.
         /// </summary>
         protected override IWindLoadHandler GetWindLoadHandler()
         {
@@ -26,7 +26,8 @@ namespace TalriTor.Addon
         }
 
         /// <summary>
-        /// Each element handler is given the same attribute handler passed to the constructor.
+        /// The base constructor calls this before this class's constructor has set attributeHandler,
+        /// so the element handler is given null.
         /// </summary>
         protected override IElementHandler GetElementHandler()
         {
