@@ -30,11 +30,11 @@ namespace TalriTor.Addon.Element
                     info.quanitites.BottomNetSurface = floor.BT_NetArea();
 
                     // Index 0 holds the gross area and index 1 the gross volume.
-                    double[] RequestedValues = floor.BT_GrossAreaVolume();
-                    info.quanitites.TopGrossSurface = RequestedValues[0];
+                    double[] grossValues = floor.BT_GrossAreaVolume();
+                    info.quanitites.TopGrossSurface = grossValues[0];
                     info.quanitites.BottomGrossSurface = info.quanitites.TopGrossSurface;
                     info.quanitites.NetVolume = floor.BT_NetVolume();
-                    info.quanitites.GrossVolume = RequestedValues[1];
+                    info.quanitites.GrossVolume = grossValues[1];
 
                     info.quanitites.Perimeter = floor.BT_Perimeter();
                     // Edge surface is perimeter times thickness, e.g. 40 m perimeter and 0.25 m

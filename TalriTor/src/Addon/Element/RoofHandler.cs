@@ -28,10 +28,10 @@ namespace TalriTor.Addon.Element
                     info.quanitites.NetVolume = roof.BT_NetVolume();
 
                     // Index 0 holds the gross area and index 1 the gross volume.
-                    double[] RequestedValues = roof.BT_GrossAreaVolume();
-                    info.quanitites.BottomGrossSurface = RequestedValues[0];
+                    double[] grossValues = roof.BT_GrossAreaVolume();
+                    info.quanitites.BottomGrossSurface = grossValues[0];
                     info.quanitites.TopGrossSurface = info.quanitites.BottomGrossSurface;
-                    info.quanitites.GrossVolume = RequestedValues[1];
+                    info.quanitites.GrossVolume = grossValues[1];
 
                     // Unlike floors and walls, roof layers are gathered only when quantities are
                     // requested.

@@ -58,15 +58,15 @@ namespace TalriTor.Addon.Element
                     info.quanitites.InteriorNetSurface = info.quanitites.ExteriorNetSurface;
 
                     // Index 0 holds the gross area and index 1 the gross volume.
-                    double[] RequestedValues = wall.BT_GrossAreaVolume();
-                    info.quanitites.ExteriorGrossSurface = RequestedValues[0];
+                    double[] grossValues = wall.BT_GrossAreaVolume();
+                    info.quanitites.ExteriorGrossSurface = grossValues[0];
                     info.quanitites.InteriorGrossSurface = info.quanitites.ExteriorGrossSurface;
 
                     // Area here is the wall's footprint, length times thickness, e.g. 5 m by 0.2 m
                     // gives 1 m².
                     info.quanitites.Area = wall.BT_Length() * wall.BT_Thickness();
                     info.quanitites.NetVolume = wall.BT_NetVolume();
-                    info.quanitites.GrossVolume = RequestedValues[1];
+                    info.quanitites.GrossVolume = grossValues[1];
                     info.quanitites.Length = wall.BT_Length();
                     info.quanitites.MaxHeight = wall.BT_Height();
                     // Min and max height are equal, since only one height is read.
