@@ -14,33 +14,33 @@ namespace TalriTor.Common
     public class Utils
     {
         /// <summary>
-        /// Converts given inches to millimeters
+        /// Converts given feet to millimeters
         /// </summary>
-        /// <param name="inches"></param>
+        /// <param name="feet"></param>
         /// <returns></returns>
-        public static double ConvertToMillimeters(double inches)
+        public static double ConvertToMillimeters(double feet)
         {
             // Input is a length in Revit internal units, which are feet: 0.5 gives 152.4 mm.
-            return UnitUtils.ConvertFromInternalUnits(inches, Autodesk.Revit.DB.DisplayUnitType.DUT_MILLIMETERS);
+            return UnitUtils.ConvertFromInternalUnits(feet, Autodesk.Revit.DB.DisplayUnitType.DUT_MILLIMETERS);
         }
 
         /// <summary>
-        /// Convert inches to meters
+        /// Convert feet to meters
         /// </summary>
-        /// <param name="inches"></param>
+        /// <param name="feet"></param>
         /// <returns></returns>
-        public static double ConvertToMeters(double inches)
+        public static double ConvertToMeters(double feet)
         {
             // Same internal length input: 0.5 gives 0.1524 m.
-            return UnitUtils.ConvertFromInternalUnits(inches, Autodesk.Revit.DB.DisplayUnitType.DUT_METERS);
+            return UnitUtils.ConvertFromInternalUnits(feet, Autodesk.Revit.DB.DisplayUnitType.DUT_METERS);
         }
 
-        public static double CovertToInches(double milimenters)
+        public static double ConvertMillimetersToFeet(double millimeters)
         {
-            return UnitUtils.Convert(milimenters, Autodesk.Revit.DB.DisplayUnitType.DUT_MILLIMETERS, Autodesk.Revit.DB.DisplayUnitType.DUT_FEET_FRACTIONAL_INCHES);
+            return UnitUtils.Convert(millimeters, Autodesk.Revit.DB.DisplayUnitType.DUT_MILLIMETERS, Autodesk.Revit.DB.DisplayUnitType.DUT_FEET_FRACTIONAL_INCHES);
         }
 
-        public static double CovertMetersToInches(double meters)
+        public static double ConvertMetersToFeet(double meters)
         {
             return UnitUtils.Convert(meters, Autodesk.Revit.DB.DisplayUnitType.DUT_METERS, Autodesk.Revit.DB.DisplayUnitType.DUT_FEET_FRACTIONAL_INCHES);
         }
@@ -49,7 +49,7 @@ namespace TalriTor.Common
         /// </summary>
         /// <param name="kilogramSquareMeters"></param>
         /// <returns></returns>
-        public static double ConvertToKilogramSquareFeets(double kilogramSquareMeters)
+        public static double ConvertToKilogramSquareFeet(double kilogramSquareMeters)
         {
             // Converts kg/m² into internal units, kg/ft²: 1 kg/m² gives about 0.0929 kg/ft², since
             // a square foot is smaller than a square meter.
@@ -60,7 +60,7 @@ namespace TalriTor.Common
         /// </summary>
         /// <param name="value"></param>
         /// <returns></returns>
-        public static double CovertToM2(double value)
+        public static double ConvertToM2(double value)
         {
             // Input is internal area in square feet: 1 gives about 0.0929 m².
             return UnitUtils.ConvertFromInternalUnits(value, DisplayUnitType.DUT_SQUARE_METERS);
@@ -70,7 +70,7 @@ namespace TalriTor.Common
         /// </summary>
         /// <param name="value"></param>
         /// <returns></returns>
-        public static double CovertToM3(double value)
+        public static double ConvertToM3(double value)
         {
             // Input is internal volume in cubic feet: 1 gives about 0.0283 m³.
             return UnitUtils.ConvertFromInternalUnits(value, DisplayUnitType.DUT_CUBIC_METERS);

@@ -25,7 +25,7 @@ namespace TalriTor.Addon
 		{
 		}
 
-		//Single Attribtue Request
+		//Single Attribute Request
 		public override void HandleAttribute(AttributeType attributeType, string attributeId, AttributeProperty properties, out Newtonsoft.Json.Linq.JObject aTarget)
 		{
 			// The base handler calls back into the Get/List methods below, which read App. That is
@@ -308,7 +308,7 @@ namespace TalriTor.Addon
 							using(TalriTor.Common.ElementImporter eimporter = new TalriTor.Common.ElementImporter(App))
 							{
 								// The last argument is true for materials and false for sandwich
-								// types. The shown code does not reveal what the flag controls.
+								// types: it binds the properties as instance or as type parameters.
 								eimporter.ImportPsetProperties(doc, material, psets, true);
 							}
 						}
@@ -380,7 +380,7 @@ namespace TalriTor.Addon
 				}
 				info.Name = level.Name;
 				// Height and elevation both in metres.
-				info.Height = (double)level.BT_LevelHeight();
+				info.Height = level.BT_LevelHeight();
 				info.Level = Utils.ConvertToMeters(level.ProjectElevation);
 			}
 		}

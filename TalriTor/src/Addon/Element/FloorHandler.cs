@@ -30,11 +30,11 @@ namespace TalriTor.Addon.Element
                     info.quantities.BottomNetSurface = floor.BT_NetArea();
 
                     // Index 0 holds the gross area and index 1 the gross volume.
-                    double[] RequestedValues = floor.BT_GrossAreaVolume();
-                    info.quantities.TopGrossSurface = RequestedValues[0];
+                    double[] grossValues = floor.BT_GrossAreaVolume();
+                    info.quantities.TopGrossSurface = grossValues[0];
                     info.quantities.BottomGrossSurface = info.quantities.TopGrossSurface;
                     info.quantities.NetVolume = floor.BT_NetVolume();
-                    info.quantities.GrossVolume = RequestedValues[1];
+                    info.quantities.GrossVolume = grossValues[1];
 
                     info.quantities.Perimeter = floor.BT_Perimeter();
                     // Edge surface is perimeter times thickness, e.g. 40 m perimeter and 0.25 m
@@ -62,8 +62,8 @@ namespace TalriTor.Addon.Element
                                     new ElementHandler.LayerQuantity()
                                     {
                                         BuildingMaterial = id.ToString(),
-                                        NetVolume = Utils.CovertToM3(floor.GetMaterialVolume(id)),
-                                        ProjectedSurface = Utils.CovertToM2(floor.GetMaterialArea(id, false))
+                                        NetVolume = Utils.ConvertToM3(floor.GetMaterialVolume(id)),
+                                        ProjectedSurface = Utils.ConvertToM2(floor.GetMaterialArea(id, false))
                                     });
                             }
                         }

@@ -28,10 +28,10 @@ namespace TalriTor.Addon.Element
                     info.quantities.NetVolume = roof.BT_NetVolume();
 
                     // Index 0 holds the gross area and index 1 the gross volume.
-                    double[] RequestedValues = roof.BT_GrossAreaVolume();
-                    info.quantities.BottomGrossSurface = RequestedValues[0];
+                    double[] grossValues = roof.BT_GrossAreaVolume();
+                    info.quantities.BottomGrossSurface = grossValues[0];
                     info.quantities.TopGrossSurface = info.quantities.BottomGrossSurface;
-                    info.quantities.GrossVolume = RequestedValues[1];
+                    info.quantities.GrossVolume = grossValues[1];
 
                     // Unlike floors and walls, roof layers are gathered only when quantities are
                     // requested.
@@ -51,8 +51,8 @@ namespace TalriTor.Addon.Element
                                         new ElementHandler.LayerQuantity()
                                         {
                                             BuildingMaterial = id.ToString(),
-                                            NetVolume = Utils.CovertToM3(roof.GetMaterialVolume(id)),
-                                            ProjectedSurface = Utils.CovertToM2(roof.GetMaterialArea(id, false))
+                                            NetVolume = Utils.ConvertToM3(roof.GetMaterialVolume(id)),
+                                            ProjectedSurface = Utils.ConvertToM2(roof.GetMaterialArea(id, false))
                                         });
                                 }
                             }

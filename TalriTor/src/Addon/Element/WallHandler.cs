@@ -58,15 +58,15 @@ namespace TalriTor.Addon.Element
                     info.quantities.InteriorNetSurface = info.quantities.ExteriorNetSurface;
 
                     // Index 0 holds the gross area and index 1 the gross volume.
-                    double[] RequestedValues = wall.BT_GrossAreaVolume();
-                    info.quantities.ExteriorGrossSurface = RequestedValues[0];
+                    double[] grossValues = wall.BT_GrossAreaVolume();
+                    info.quantities.ExteriorGrossSurface = grossValues[0];
                     info.quantities.InteriorGrossSurface = info.quantities.ExteriorGrossSurface;
 
                     // Area here is the wall's footprint, length times thickness, e.g. 5 m by 0.2 m
                     // gives 1 m².
                     info.quantities.Area = wall.BT_Length() * wall.BT_Thickness();
                     info.quantities.NetVolume = wall.BT_NetVolume();
-                    info.quantities.GrossVolume = RequestedValues[1];
+                    info.quantities.GrossVolume = grossValues[1];
                     info.quantities.Length = wall.BT_Length();
                     info.quantities.MaxHeight = wall.BT_Height();
                     // Min and max height are equal, since only one height is read.
@@ -91,8 +91,8 @@ namespace TalriTor.Addon.Element
                                         new ElementHandler.LayerQuantity()
                                         {
                                             BuildingMaterial = id.ToString(),
-                                            NetVolume = Utils.CovertToM3(wall.GetMaterialVolume(id)),
-                                            ProjectedSurface = Utils.CovertToM2(wall.GetMaterialArea(id, false))
+                                            NetVolume = Utils.ConvertToM3(wall.GetMaterialVolume(id)),
+                                            ProjectedSurface = Utils.ConvertToM2(wall.GetMaterialArea(id, false))
                                         });
                                 }
                             }
