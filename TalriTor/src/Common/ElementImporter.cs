@@ -1558,10 +1558,10 @@ namespace TalriTor.Common
                                 Value = measure.Value,
                                 IsShared = true,
                                 IsInstance = true,
-                                Group = -5000131,
+                                Group = (int)BuiltInParameterGroup.PG_ADSK_MODEL_PROPERTIES,
                                 Guid = Guid.NewGuid().ToString(),
                                 IsIfc = false,
-                                ParameterType = 1,
+                                ParameterType = (int)ParameterType.Text,
                                 Units = -1,
                             });
                         }
